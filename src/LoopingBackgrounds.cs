@@ -1,0 +1,56 @@
+using UnityEngine;
+
+/// <summary>
+/// Moves a tile one full period once the camera is half a period away, so a 2x2 grid of tiles
+/// always covers the view.
+/// </summary>
+public class LoopingBackgrounds : MonoBehaviour
+{
+	private GameObject _camera;
+
+	private float _scaleX = 1f;
+
+	private float _scaleY = 1f;
+
+	public LoopingBackgrounds()
+	{
+	}
+
+	private void Start()
+	{
+		_camera = GameObject.FindGameObjectWithTag("MainCamera");
+		if (base.gameObject.transform.parent != null)
+		{
+			// The parent's scale stretches both the period and the threshold, so scaled tiles
+			// still join without gaps.
+			_scaleX = base.gameObject.transform.parent.localScale.x;
+			_scaleY = base.gameObject.transform.parent.localScale.y;
+		}
+	}
+
+	private void Update()
+	{
+		Vector3 vector = base.gameObject.transform.position;
+		float num = _camera.transform.position.x - base.gameObject.transform.position.x;
+		// With scale 1, a camera 64 units to the right moves the tile 128 units right, past its
+		// neighbour.
+		if (num >= 64f * _scaleX)
+		{
+			vector.x += 128f * _scaleX;
+		}
+		else if (num <= -64f * _scaleX)
+		{
+			vector.x -= 128f * _scaleX;
+		}
+		float num2 = _camera.transform.position.y - base.gameObject.transform.position.y;
+		if (num2 >= 36f * _scaleY)
+		{
+			vector.y += 72f * _scaleY;
+		}
+		else if (num2 <= -36f * _scaleY)
+		{
+			vector.y -= 72f * _scaleY;
+		}
+		base.gameObject.transform.position = vector;
+	}
+}

@@ -1,0 +1,67 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PreloadManager : MonoBehaviour
+{
+	public List<GameObject> PreloadObjects;
+	// Use this for initialization
+	void Awake ()
+	{
+	}
+
+	void Start ()
+	{
+		PreloadObjects = GameManager.Instance.ListAllPreloadables ();
+		DragonBonesFactory.Instance.ClearArmatureCache ();
+		StartCoroutine (loadRoutine ());
+	}
+
+	/// <summary>
+	/// Builds each distinct armature once so its first use in play costs less, then starts the
+	/// game.
+	/// </summary>
+	IEnumerator loadRoutine ()
+	{
+		List<string> ftr = new List<string> ();
+		yield return new WaitForEndOfFrame ();
+
+		{
+			SpriteManager.Instance.LoadingScreenHolder.SetActive (false);
+			foreach (GameObject go in PreloadObjects)
+			{
+				string dbLoad = "";
+				
+				foreach (DBComponent db in go.GetComponentsInChildren<DBComponent>())
+				{
+					// The ftr list dedupes by ArmatureKey across all objects, so a shared armature
+					// is built only once.
+					if (!ftr.Contains (db.ArmatureKey))
+					{
+						ftr.Add (db.ArmatureKey);
+						
+						DragonBonesObject r = DragonBonesFactory.Instance.BuildArmature (db.ArmatureKey);
+						r.gameObject.name = r.gameObject.name.Replace ("(Clone)", "");
+						r.gameObject.transform.SetParent (SpriteManager.Instance.LoadingScreenHolder.transform);
+						// Moves the armature far to the side so it is built but stays out of view.
+						GOMacros.SetPosition (r.gameObject, -1000, 0, 0);
+						dbLoad += r.gameObject.name + "_";
+					}
+				}
+				// Two frames per object spread the build cost so the loading screen does not
+				// stall.
+				yield return new WaitForEndOfFrame ();
+				yield return new WaitForEndOfFrame ();
+			}
+		}
+
+		// Cleared before and after the loop so no cached armatures from another scene or from this
+		// warm-up are kept.
+		DragonBonesFactory.Instance.ClearArmatureCache ();
+		
+		yield return new WaitForEndOfFrame ();
+		GetComponent<PreloaderFinished> ().StartGame ();
+		yield break;
+	}
+
+}

@@ -1,0 +1,51 @@
+using UnityEngine;
+
+// Riot shield gets more resilient to front projectiles, but remains weak towards rear projectiles
+public class RiotShield : MonoBehaviour, IDamageModifier {
+    private Entity _entity;
+    bool _shieldUp = false;
+
+    // Use this for initialization
+    void Start () {
+        _entity = gameObject.GetComponent<Entity>();
+
+        ShieldUp();
+        // Fire settings are set a little later, after the shooter has set its own.
+        LeanTween.delayedCall(0.16f, () => {
+            gameObject.GetComponent<SoldierShoot>().FireRate = 2.0f;
+            gameObject.GetComponent<SoldierShoot>().Burst = 1.0f;
+        });
+    }
+	
+	// Update is called once per frame
+	void Update () {
+
+    }
+
+    public void ShieldUp() {
+        _shieldUp = true;
+    }
+
+    public void ShieldDown() {
+    }
+
+    /// <summary>
+    /// Shots from the side the sprite faces do 1 damage; flipX true means facing left, and rear
+    /// shots keep full damage.
+    /// </summary>
+    public int ModifyDamage(int damage, Bullet bullet) {
+        if (_shieldUp) {
+            var flip = gameObject.GetComponentInChildren<SpriteRenderer>().flipX;
+
+            bool b = false;
+            var facingLeftAndBulletFromLeft = bullet.gameObject.transform.position.x < gameObject.transform.position.x && flip;
+            var facingRightAndBulletFromRight = bullet.gameObject.transform.position.x > gameObject.transform.position.x && !flip;
+            b = facingLeftAndBulletFromLeft || facingRightAndBulletFromRight;
+            if (b) {
+                return 1;
+            }
+        }
+
+        return damage;
+    }
+}
