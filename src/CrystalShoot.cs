@@ -8,6 +8,7 @@ public class CrystalShoot : ShootBase
 {
     float _aoe;
     float _expScale;
+    Sprite js;
     Object _particleHit;
     Object _particleBlast;
 

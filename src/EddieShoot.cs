@@ -7,6 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class EddieShoot : ShootBase
 {
+    Sprite js;
     Object _particleHit;
     Dictionary<Bullet, int> _bounces = new Dictionary<Bullet, int>();
     Dictionary<Bullet, bool> _returning = new Dictionary<Bullet, bool>();

@@ -110,7 +110,7 @@ public class EnemyAIBase : MonoBehaviour {
       
       // Every matching collider that passes the checks becomes the target in turn, so the last one
       // in the array wins and resetInRange can run more than once per tick.
-      if (TargetFunctions.isValidTarget(gameObject, collider) && TargetFunctions.isValidAngle(gameObject, angleFor) && isLineOfSight) {
+      if (TargetFunctions.isValidTarget(gameObject, collider, false) && TargetFunctions.isValidAngle(gameObject, angleFor, 180.0f) && isLineOfSight) {
         _currentTarget = collider.gameObject;
         resetInRange();
       }
@@ -132,7 +132,7 @@ public class EnemyAIBase : MonoBehaviour {
 
     // The 1.0 margin past _aiRange stops the target from switching in and out at the edge of the
     // range. Example: with a range of 4, a target is kept up to a distance of 5.
-    if (distance > _aiRange + 1.0f || !TargetFunctions.isValidAngle(gameObject, angleFor)) {
+    if (distance > _aiRange + 1.0f || !TargetFunctions.isValidAngle(gameObject, angleFor, 180.0f)) {
       resetOutRange();
     }
   }

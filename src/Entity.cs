@@ -423,7 +423,7 @@ public class Entity : MonoBehaviour, IPreloadable {
     /// depends on the game mode.
     /// </summary>
     private void onContinue() {
-        if (GameManager.Instance.Mode == GameMode.NORMAL || GameManager.Instance.Mode == GameMode.BOSSRUSH) {
+        if (GameManager.Instance.Mode == GameMode.ENDLESS || GameManager.Instance.Mode == GameMode.BOSSRUSH) {
             GameObject.Find("CanvasUI").GetComponent<GameOverHandler>().OnContinue(gameObject);
         } else {
             GameObject.Find("CanvasUI").GetComponent<PostStoryHandler>().OnContinue(gameObject);
@@ -434,7 +434,7 @@ public class Entity : MonoBehaviour, IPreloadable {
     }
 
     private void onQuit() {
-        if (GameManager.Instance.Mode == GameMode.NORMAL || GameManager.Instance.Mode == GameMode.BOSSRUSH) {
+        if (GameManager.Instance.Mode == GameMode.ENDLESS || GameManager.Instance.Mode == GameMode.BOSSRUSH) {
             GameObject.Find("CanvasUI").GetComponent<GameOverHandler>().OpenPopup(gameObject);
         } else {
             GameObject.Find("CanvasUI").GetComponent<PostStoryHandler>().OpenPopup(gameObject, false);

@@ -9,7 +9,7 @@ public class FloatingTextScript : MonoBehaviour {
 	
 	}
 
-    public void Initialize(GameObject newParent, string newText, float dur) {
+    public void Initialize(GameObject newParent, string newText, float dur = -1) {
         gameObject.transform.parent = newParent.transform;
         // Assigning parent keeps world position, so the local position now counts relative to the
         // new parent.

@@ -43,7 +43,7 @@ public class ObstacleMove : MonoBehaviour {
             _rigidBody.interpolation = RigidbodyInterpolation2D.None;
             _rigidBody.sleepMode = RigidbodySleepMode2D.StartAwake;
             _rigidBody.collisionDetectionMode = CollisionDetectionMode2D.Discrete;
-            _rigidBody.constraints = RigidbodyConstraints2D.FreezePositionY | RigidbodyConstraints2D.FreezeRotationZ | RigidbodyConstraints2D.FreezePositionX;
+            _rigidBody.constraints = RigidbodyConstraints2D.FreezePositionY | RigidbodyConstraints2D.FreezeRotation | RigidbodyConstraints2D.FreezePositionX;
         }
         _startPos = gameObject.transform.position;
         _endPos = gameObject.transform.position + EndPoint;

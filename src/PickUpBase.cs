@@ -106,7 +106,7 @@ public class PickUpBase : MonoBehaviour {
                 ps.startColor = Color.red;
 
                 buff.AddHealth(100, 0, null);
-                buff.Apply(p, p);
+                buff.Apply(p, p, 10.0f);
                 buff.DisplayIcon = AssetManager.Instance.Load("Sprites/Powerups/asset_regen") as Sprite;
                 buff.DisplayText = "100";
                 break;

@@ -32,15 +32,15 @@ public class PreloadManager : MonoBehaviour
 			{
 				string dbLoad = "";
 				
-				foreach (DBComponent db in go.GetComponentsInChildren<DBComponent>())
+				foreach (DragonBonesSprite db in go.GetComponentsInChildren<DragonBonesSprite>())
 				{
-					// The ftr list dedupes by ArmatureKey across all objects, so a shared armature
+					// The ftr list dedupes by DragonBonesPath across all objects, so a shared armature
 					// is built only once.
-					if (!ftr.Contains (db.ArmatureKey))
+					if (!ftr.Contains (db.DragonBonesPath))
 					{
-						ftr.Add (db.ArmatureKey);
+						ftr.Add (db.DragonBonesPath);
 						
-						DragonBonesObject r = DragonBonesFactory.Instance.BuildArmature (db.ArmatureKey);
+						GameObject r = (DragonBonesFactory.Instance.CreateArmature (db.DragonBonesPath).getDisplay () as DragonBones.UnityArmatureDisplay).Display as GameObject;
 						r.gameObject.name = r.gameObject.name.Replace ("(Clone)", "");
 						r.gameObject.transform.SetParent (SpriteManager.Instance.LoadingScreenHolder.transform);
 						// Moves the armature far to the side so it is built but stays out of view.

@@ -62,7 +62,7 @@ public class RoomManager : MonoBehaviour {
 		EnemiesCurrent = 0;	
 
 		//if the player is on the main mode, set up boss levels
-		if (GameManager.Instance.Mode == GameMode.MAIN) {
+		if (GameManager.Instance.Mode == GameMode.ENDLESS) {
 			if (boss) {
 				EnemyBias = 0;
 				ReactorBias = 0f;

@@ -59,6 +59,7 @@ public class ShootBase : MonoBehaviour, IPreloadable
 	protected List<float>	Multidelays		{ get { return _multidelays; }		set { _multidelays = value; } }
 	protected List<Vector3>	ShotOrigin		{ get { return _shotOrigin; }		set { _shotOrigin = value; } }
 	protected Sprite		_sprite;
+	protected const float	HALF_PI = Mathf.PI / 2;
 
 	public int Damage
 	{

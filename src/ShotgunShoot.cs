@@ -10,6 +10,7 @@ using UnityEngine;
 /// </summary>
 public class ShotgunShoot : ShootBase
 {
+	private Sprite spr;
 	private UnityEngine.Object _particleDeflect;
 	private UnityEngine.Object _particleHit;
 	private float _clampedAngle;

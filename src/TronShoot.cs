@@ -6,6 +6,7 @@ using UnityEngine;
 /// </summary>
 public class TronShoot : ShootBase
 {
+	private Sprite js;
 	private Object _particleHit;
 
 	public TronShoot()

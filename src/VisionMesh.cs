@@ -199,9 +199,8 @@ public class VisionMesh : MonoBehaviour
 		int amtTriangles = 3*(_vArray.Length - 2);
 		_tris = new int[amtTriangles];
 
-		int n = 0, v1 = 0, v2 = 1, v3 = 2;
 		// Each triangle is apex, v2, v3, with v2 and v3 stepping one ray each time.
-		for (int i = 0; i < amtTriangles; i += 3)
+		for (int i = 0, n = 0, v1 = 0, v2 = 1, v3 = 2; i < amtTriangles; i += 3)
 		{
 			_tris[n] = v1;
 			n++;

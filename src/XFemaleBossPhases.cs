@@ -64,7 +64,7 @@ public class XFemaleBossPhases : MonoBehaviour
 			this._movement.WillRun = false;
 
 			// The 2s delay gives a pause, with the force field up, before the next attack starts.
-			LeanTween.delayedCall (2f, delegate {
+			LeanTween.delayedCall (2f, delegate () {
 				this._slash.Activate (true);
 			});
 		}
@@ -79,7 +79,7 @@ public class XFemaleBossPhases : MonoBehaviour
 			this._movement.RangeToTarget = 6f;
 			this._slash.Activate (false);
 
-			LeanTween.delayedCall (2f, delegate {
+			LeanTween.delayedCall (2f, delegate () {
 				this._boomerang.Activate (true);
 			});
 
@@ -96,7 +96,7 @@ public class XFemaleBossPhases : MonoBehaviour
 			this._boomerang.Activate (false);
 
 
-			LeanTween.delayedCall (2f, delegate {
+			LeanTween.delayedCall (2f, delegate () {
 				this._slash.Activate (true);
 				this._kunai.Activate (true);
 			});

@@ -24,8 +24,8 @@ public class XFemaleBossSlash : ShootBase
     protected override void preloadVirtual()
     {
         _spriteBullet = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "projectile_tank");
-        _fireAudio = AssetManager.Instance.Load("Audio/alienshoot");
-        _hitAudio = AssetManager.Instance.Load("Audio/alienshoot_hit");
+        _fireAudio = (AudioClip)AssetManager.Instance.Load("Audio/alienshoot");
+        _hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/alienshoot_hit");
         _particleShoot = AssetManager.Instance.Load("Particles/EnemyShoot");
         // Before the game starts one spark is spawned and destroyed after 0.016 s with its audio
         // removed, so the particle is created once without being heard.

@@ -4,6 +4,7 @@ public class XMaleBossMissile : ShootBase
 {
     private float _aoe;
     private float _expScale;
+    private Sprite _spriteBullet;
     private Object _particleHit;
     private Object _particleBlast;
     private Object _particleShoot;
@@ -25,8 +26,8 @@ public class XMaleBossMissile : ShootBase
     protected override void preloadVirtual()
     {
         _spriteBullet = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "boss_rocket");
-        _fireAudio = AssetManager.Instance.Load("Audio/alienmissile");
-        _hitAudio = AssetManager.Instance.Load("Audio/alienmissile_hit");
+        _fireAudio = (AudioClip)AssetManager.Instance.Load("Audio/alienmissile");
+        _hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/alienmissile_hit");
         _bulletAnimator = AssetManager.Instance.LoadRuntimeAnimatorController("Particles/boss_rocket/boss_rocket");
         _impactMaterial = AssetManager.Instance.LoadMaterial("Particles/TorriNex/EnemyBulletExp");
         _particleShoot = AssetManager.Instance.Load("Particles/EnemyShoot");

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CameraParallax : MonoBehaviour
+{
+    public float XFactor;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Asset warm-up, called through PreloadInterface.LoadAssetsFromBehaviours.
+/// </summary>
+public interface IPreloadable
+{
+    void PreloadAssets();
+}

@@ -1,0 +1,359 @@
+// Stand-in for Unity's built-in components: renderers, animator, audio, particles, colliders,
+// rigidbody, camera, canvas, meshes. They hold their values and draw nothing; Animator and
+// AudioSource remember what was played so the game and a test can read it back.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public string sortingLayerName = "Default";
+        public int sortingLayerID;
+        public int sortingOrder;
+        public bool receiveShadows;
+        public bool useLightProbes;
+        public ShadowCastingMode shadowCastingMode;
+        public ReflectionProbeUsage reflectionProbeUsage;
+        public Material sharedMaterial;
+        [NonSerialized] bool _ownMaterial;
+
+        /// <summary>Unity hands out a per-renderer copy of the material on first access.</summary>
+        public Material material
+        {
+            get
+            {
+                if (!_ownMaterial && sharedMaterial != null) sharedMaterial = new Material(sharedMaterial);
+                _ownMaterial = true;
+                return sharedMaterial;
+            }
+            set { sharedMaterial = value; _ownMaterial = true; }
+        }
+
+        /// <summary>Seen by the camera: enabled on an active object inside the view of Camera.main.</summary>
+        public bool isVisible
+        {
+            get { return enabled && gameObject.activeInHierarchy && Camera.InView(transform.position); }
+        }
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite;
+        public Color color = Color.white;
+        public bool flipX, flipY;
+    }
+    public class MeshRenderer : Renderer { }
+    public class ParticleSystemRenderer : Renderer { }
+    public class LineRenderer : Renderer { }
+    public class TrailRenderer : Renderer { public float time; }
+
+    public class MeshFilter : Component
+    {
+        public Mesh mesh = new Mesh();
+        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices = new Vector3[0];
+        public Vector2[] uv = new Vector2[0];
+        public int[] triangles = new int[0];
+        public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
+        public void Optimize() { }
+        public void RecalculateBounds() { }
+        public void RecalculateNormals() { }
+    }
+
+    public class TextMesh : Component
+    {
+        public string text = "";
+        public Color color = Color.white;
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string state;
+        public bool IsName(string name) { return state == name; }
+    }
+
+    public class Animator : Behaviour
+    {
+        public RuntimeAnimatorController runtimeAnimatorController;
+        public float speed = 1f;
+        /// <summary>Every state played, in order; the last is the current one.</summary>
+        [NonSerialized] public List<string> Played = new List<string>();
+        public void Play(string stateName) { Played.Add(stateName); }
+        public void Play(string stateName, int layer) { Play(stateName); }
+        public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
+        public void Stop() { Played.Add(null); }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { state = Played.Count > 0 ? Played[Played.Count - 1] : null };
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public bool loop;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool mute;
+        public bool playOnAwake = true;
+        [NonSerialized] bool _playing;
+        /// <summary>Every clip played, one-shots included, in order.</summary>
+        [NonSerialized] public List<AudioClip> Played = new List<AudioClip>();
+        public bool isPlaying { get { return _playing; } }
+        public void Play() { _playing = clip != null; if (clip != null) Played.Add(clip); }
+        public void Stop() { _playing = false; }
+        public void Pause() { _playing = false; }
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) Played.Add(clip); }
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static float volume = 1f;
+        public static bool pause;
+    }
+
+    public class ParticleSystem : Component
+    {
+        public struct Burst
+        {
+            public float time; public short minCount, maxCount;
+            public Burst(float _time, short _minCount, short _maxCount) { time = _time; minCount = _minCount; maxCount = _maxCount; }
+        }
+        public struct MinMaxCurve
+        {
+            public float constant;
+            public MinMaxCurve(float constant) { this.constant = constant; }
+            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
+        }
+        public struct MinMaxGradient
+        {
+            public Gradient gradient;
+            public MinMaxGradient(Gradient gradient) { this.gradient = gradient; }
+            public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(gradient); }
+        }
+        [Serializable] public class EmissionData { public bool enabled = true; public MinMaxCurve rate = 10f; public Burst[] bursts = new Burst[0]; }
+        [Serializable] public class ColorData { public bool enabled; public MinMaxGradient color; }
+        [Serializable] public class SheetData { public bool enabled; public int numTilesX = 1, numTilesY = 1; }
+
+        public struct EmissionModule
+        {
+            internal EmissionData d;
+            public bool enabled { get { return d.enabled; } set { d.enabled = value; } }
+            public MinMaxCurve rate { get { return d.rate; } set { d.rate = value; } }
+            public void SetBursts(Burst[] bursts) { d.bursts = bursts; }
+        }
+        public struct ColorOverLifetimeModule
+        {
+            internal ColorData d;
+            public bool enabled { get { return d.enabled; } set { d.enabled = value; } }
+            public MinMaxGradient color { get { return d.color; } set { d.color = value; } }
+        }
+        public struct TextureSheetAnimationModule
+        {
+            internal SheetData d;
+            public bool enabled { get { return d.enabled; } set { d.enabled = value; } }
+            public int numTilesX { get { return d.numTilesX; } set { d.numTilesX = value; } }
+            public int numTilesY { get { return d.numTilesY; } set { d.numTilesY = value; } }
+        }
+
+        public Color startColor = Color.white;
+        public float startSize = 1f;
+        public float startLifetime = 1f;
+        public float startRotation;
+        public float startSpeed = 5f;
+        public float duration = 1f;
+        public bool loop;
+        public bool playOnAwake = true;
+        public EmissionData emissionData = new EmissionData();
+        public ColorData colorData = new ColorData();
+        public SheetData sheetData = new SheetData();
+        [NonSerialized] bool _playing, _paused;
+        [NonSerialized] float _startedAt = -1f;
+
+        public EmissionModule emission { get { return new EmissionModule { d = emissionData }; } }
+        public ColorOverLifetimeModule colorOverLifetime { get { return new ColorOverLifetimeModule { d = colorData }; } }
+        public TextureSheetAnimationModule textureSheetAnimation { get { return new TextureSheetAnimationModule { d = sheetData }; } }
+
+        public bool isPlaying { get { return _playing && !_paused && (loop || Time.time < _startedAt + duration); } }
+        public bool isPaused { get { return _paused; } }
+        public void Play() { Play(true); }
+        public void Play(bool withChildren)
+        {
+            if (!_paused || !_playing) _startedAt = Time.time;
+            _playing = true;
+            _paused = false;
+            if (withChildren) foreach (ParticleSystem p in Children()) p.Play(false);
+        }
+        public void Pause() { Pause(true); }
+        public void Pause(bool withChildren)
+        {
+            _paused = true;
+            if (withChildren) foreach (ParticleSystem p in Children()) p.Pause(false);
+        }
+        public void Stop() { Stop(true); }
+        public void Stop(bool withChildren)
+        {
+            _playing = false;
+            if (withChildren) foreach (ParticleSystem p in Children()) p.Stop(false);
+        }
+        /// <summary>Alive while emitting, or while its last particles live out their lifetime.</summary>
+        public bool IsAlive() { return IsAlive(true); }
+        public bool IsAlive(bool withChildren)
+        {
+            bool alive = _paused || _playing && (loop || Time.time < _startedAt + duration + startLifetime);
+            if (withChildren) foreach (ParticleSystem p in Children()) alive |= p.IsAlive(false);
+            return alive;
+        }
+        IEnumerable<ParticleSystem> Children()
+        {
+            foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) yield return p;
+        }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger;
+        public Vector2 offset;
+        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size = Vector2.one;
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                Vector3 c = transform.TransformPoint(offset);
+                return new Bounds(new Vector3(c.x, c.y, 0), new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0));
+            }
+        }
+    }
+
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius = 0.5f;
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 c = transform.TransformPoint(offset);
+                float r = radius * Math.Abs(transform.lossyScale.x);
+                return new Bounds(new Vector3(c.x, c.y, 0), new Vector3(r * 2, r * 2, 0));
+            }
+        }
+    }
+
+    public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
+    public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
+    public enum RigidbodySleepMode2D { NeverSleep, StartAwake, StartAsleep }
+    [Flags]
+    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
+
+    /// <summary>A kinematic body as the game uses it: MovePosition moves its object.</summary>
+    public class Rigidbody2D : Component
+    {
+        public bool isKinematic;
+        public bool useAutoMass;
+        public float mass = 1f, drag, angularDrag = 0.05f, gravityScale = 1f;
+        public CollisionDetectionMode2D collisionDetectionMode;
+        public RigidbodyConstraints2D constraints;
+        public RigidbodyInterpolation2D interpolation;
+        public RigidbodySleepMode2D sleepMode = RigidbodySleepMode2D.StartAwake;
+        public Vector2 velocity;
+        [NonSerialized] bool _asleep;
+
+        public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
+        public void MovePosition(Vector2 p) { position = p; _asleep = false; }
+        public bool IsAwake() { return !_asleep; }
+        public bool IsSleeping() { return _asleep; }
+        public void Sleep() { _asleep = true; }
+        public void WakeUp() { _asleep = false; }
+    }
+
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode;
+        public Camera worldCamera;
+        public int sortingOrder;
+        public string sortingLayerName = "Default";
+    }
+
+    public class Light : Behaviour { public Color color = Color.white; public float intensity = 1f; public float range = 10f; }
+
+    /// <summary>An orthographic camera: plain arithmetic between world, screen and viewport.</summary>
+    public class Camera : Behaviour
+    {
+        public float orthographicSize = 5f;
+        public bool orthographic = true;
+        public Color backgroundColor = Color.black;
+
+        public static Camera main
+        {
+            get
+            {
+                GameObject go = GameObject.FindGameObjectWithTag("MainCamera");
+                return go != null ? go.GetComponent<Camera>() : null;
+            }
+        }
+
+        float Aspect { get { return (float)Screen.width / Screen.height; } }
+
+        public Vector3 WorldToViewportPoint(Vector3 p)
+        {
+            Vector3 c = transform.position;
+            return new Vector3((p.x - c.x) / (2 * orthographicSize * Aspect) + 0.5f, (p.y - c.y) / (2 * orthographicSize) + 0.5f, p.z - c.z);
+        }
+        public Vector3 ViewportToWorldPoint(Vector3 v)
+        {
+            Vector3 c = transform.position;
+            return new Vector3(c.x + (v.x - 0.5f) * 2 * orthographicSize * Aspect, c.y + (v.y - 0.5f) * 2 * orthographicSize, c.z + v.z);
+        }
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 v = WorldToViewportPoint(p);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+        }
+        public Vector3 ScreenToWorldPoint(Vector3 s)
+        {
+            return ViewportToWorldPoint(new Vector3(s.x / Screen.width, s.y / Screen.height, s.z));
+        }
+
+        internal static bool InView(Vector3 p)
+        {
+            Camera cam = main;
+            if (cam == null) return false;
+            Vector3 v = cam.WorldToViewportPoint(p);
+            return v.x >= 0 && v.x <= 1 && v.y >= 0 && v.y <= 1;
+        }
+    }
+
+    public static class Graphics
+    {
+        /// <summary>The last blit: source, destination, material (nothing is drawn).</summary>
+        public static object[] LastBlit;
+        public static void Blit(Texture source, RenderTexture dest) { LastBlit = new object[] { source, dest, null }; }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { LastBlit = new object[] { source, dest, mat }; }
+    }
+
+    public static class StaticBatchingUtility
+    {
+        public static void Combine(GameObject staticBatchRoot) { }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+}

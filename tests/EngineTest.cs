@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from a fresh engine, a seeded Random, an empty PlayerPrefs folder of its own
+/// and no game singletons.
+/// </summary>
+public abstract class EngineTest : IDisposable
+{
+    readonly string _prefsDir = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N"));
+
+    protected EngineTest()
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS_DIR", _prefsDir);
+        UnityEngine.Debug.Echo = false;
+        EngineHost.Reset(1234);
+        ForgetSingletons();
+    }
+
+    /// <summary>A new start of the game: the saved prefs are read again, every singleton rebuilt.</summary>
+    protected static void Restart()
+    {
+        PlayerPrefs.Reload();
+        ForgetSingletons();
+    }
+
+    static void ForgetSingletons()
+    {
+        foreach (Type t in typeof(GameManager).Assembly.GetTypes())
+        {
+            FieldInfo f = t.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
+            if (f != null && !t.ContainsGenericParameters) f.SetValue(null, null);
+        }
+    }
+
+    public void Dispose()
+    {
+        if (Directory.Exists(_prefsDir)) Directory.Delete(_prefsDir, true);
+    }
+}
