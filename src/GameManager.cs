@@ -159,8 +159,8 @@ public class GameManager
         //Setting proper sprites
         SaveManager.CharacterData data = SaveManager.Instance.CharData[ index ];
         newAlien.GetComponent<CharControl>().DataIndex = index;
-        newAlien.GetComponentInChildren<Animator>()        .runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>( data.animator_key );
-        newAlien.GetComponentInChildren<SpriteRenderer>()  .sprite                    = Resources.Load<Sprite>                  ( data.sprite_key );
+        newAlien.GetComponentInChildren<Animator>(true)        .runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>( data.animator_key );
+        newAlien.GetComponentInChildren<SpriteRenderer>(true)  .sprite                    = Resources.Load<Sprite>                  ( data.sprite_key );
         newAlien.GetComponent<PreloadInterface>()          .PreloadFolders            .Add                                     ( data.textures_folder );
         newAlien.name = data.name;
 
@@ -170,13 +170,13 @@ public class GameManager
             newAlien.AddComponent( Type.GetType( s ));
         }
 
-        newAlien.GetComponentInChildren<Animator>().enabled = true;
+        newAlien.GetComponentInChildren<Animator>(true).enabled = true;
 
         // Indices 0 to 11 swap the static sprite for a DragonBones rig with a per-character offset
         // and scale. Any other index keeps the sprite loaded from the save data.
         if( index == 0 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Eddie/DragonBones";
@@ -187,7 +187,7 @@ public class GameManager
 
         if( index == 1 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Rifle/DragonBones";
@@ -198,7 +198,7 @@ public class GameManager
 
         if( index == 2 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Missile/DragonBones";
@@ -209,7 +209,7 @@ public class GameManager
 
         if( index == 3 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Tank/DragonBones";
@@ -220,7 +220,7 @@ public class GameManager
 
         if( index == 4 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Sniper/DragonBones";
@@ -231,7 +231,7 @@ public class GameManager
 
         if( index == 5 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Energy/DragonBones";
@@ -242,7 +242,7 @@ public class GameManager
 
         if( index == 6 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Bomb/DragonBones";
@@ -253,7 +253,7 @@ public class GameManager
 
         if( index == 7 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Buzz/DragonBones";
@@ -264,7 +264,7 @@ public class GameManager
 
         if( index == 8 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Geist/DragonBones";
@@ -276,7 +276,7 @@ public class GameManager
 
         if( index == 9 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Razor/DragonBones";
@@ -287,7 +287,7 @@ public class GameManager
 
         if( index == 10 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Fire/DragonBones";
@@ -298,7 +298,7 @@ public class GameManager
 
         if( index == 11 )
         {
-            newAlien.GetComponentInChildren<SpriteRenderer>().sprite = null;
+            newAlien.GetComponentInChildren<SpriteRenderer>(true).sprite = null;
             DragonBonesSprite dragonBones = newAlien.transform.Find( "HeadRotation" ).Find( "PlayerSprite" ).gameObject.AddComponent<DragonBonesSprite>();
 
             dragonBones.DragonBonesPath = "Sprites/Aliens/Tron/DragonBones";

@@ -32,7 +32,8 @@ public class LTDescr
     internal Kind kind;
     internal GameObject target;   // null for a delayedCall
     internal RectTransform rect;
-    internal float duration, delay, passed, applied;
+    internal float duration, passed, applied;
+    public float delay;
     internal bool started, paused, finished;
     internal LeanTweenType ease = LeanTweenType.linear;
     internal Vector3 from, to;
@@ -45,6 +46,8 @@ public class LTDescr
     internal Action<object> onCompleteObject;
 
     public int id { get { return _id; } }
+
+    public float time { get { return duration; } }
 
     public LTDescr setDelay(float delay) { this.delay = delay; return this; }
 

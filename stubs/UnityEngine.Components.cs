@@ -176,6 +176,7 @@ namespace UnityEngine
         public ColorData colorData = new ColorData();
         public SheetData sheetData = new SheetData();
         [NonSerialized] bool _playing, _paused;
+        [NonSerialized] internal bool woken;
         [NonSerialized] float _startedAt = -1f;
 
         public EmissionModule emission { get { return new EmissionModule { d = emissionData }; } }

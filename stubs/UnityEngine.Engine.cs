@@ -96,6 +96,7 @@ namespace UnityEngine
 
         internal static void Register(Component c)
         {
+            WakeParticles(c.gameObject);
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
             _behaviours.Add(mb);
@@ -110,6 +111,14 @@ namespace UnityEngine
             AddRoot(root);
             foreach (GameObject go in all) _behaviours.AddRange(go.components.OfType<MonoBehaviour>());
             foreach (Behaviour b in root.ActiveBehaviours()) if (b is MonoBehaviour) Activate((MonoBehaviour)b);
+            WakeParticles(root);
+        }
+
+        /// <summary>Particle systems set to play on awake start when their object first becomes active.</summary>
+        static void WakeParticles(GameObject go)
+        {
+            foreach (ParticleSystem p in go.GetComponentsInChildren<ParticleSystem>())
+                if (p.playOnAwake && !p.woken) { p.woken = true; p.Play(false); }
         }
 
         static void Activate(MonoBehaviour mb)
@@ -134,6 +143,7 @@ namespace UnityEngine
             }
             foreach (Behaviour b in after.Where(b => !before.Contains(b)))
                 if (b is MonoBehaviour) Activate((MonoBehaviour)b);
+            if (go.alive) WakeParticles(go);
         }
 
         static void Call(MonoBehaviour mb, string message)
