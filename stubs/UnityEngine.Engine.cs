@@ -339,7 +339,7 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly && f.FieldType.IsClass) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly && f.FieldType.IsClass) continue;
                     object v = f.GetValue(src);
                     bool keep;
                     object c = CopyValue(v, f.FieldType, map, out keep);
@@ -370,7 +370,7 @@ namespace UnityEngine
                 foreach (object e in (IList)v) n.Add(CopyValue(e, type.GetGenericArguments()[0], map, out k));
                 return n;
             }
-            if (type.IsSerializable && !(v is Delegate) && type.Namespace != "System.Collections.Generic")
+            if ((type.Attributes & TypeAttributes.Serializable) != 0 && !(v is Delegate) && type.Namespace != "System.Collections.Generic")
             {
                 object n = Activator.CreateInstance(type, true);
                 CopyFields(v, n, type, map);

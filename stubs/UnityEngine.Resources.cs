@@ -93,7 +93,7 @@ namespace UnityEngine
             if (!Directory.Exists(dir)) return null;
             string stem = Path.GetFileName(path);
             foreach (string file in Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == stem)
-                         .OrderBy(f => f.EndsWith(".prefab") ? 0 : 1))
+                         .OrderBy(f => f.EndsWith(".prefab") ? 0 : 1).ThenBy(f => f, StringComparer.Ordinal))
             {
                 Object asset = LoadFile(file, systemTypeInstance);
                 if (asset != null) return asset;
