@@ -240,20 +240,6 @@ namespace UnityEngine
         }
     }
 
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 c = transform.TransformPoint(offset);
-                float r = radius * Math.Abs(transform.lossyScale.x);
-                return new Bounds(new Vector3(c.x, c.y, 0), new Vector3(r * 2, r * 2, 0));
-            }
-        }
-    }
-
     public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
     public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
     public enum RigidbodySleepMode2D { NeverSleep, StartAwake, StartAsleep }

@@ -97,6 +97,7 @@ namespace UnityEngine
         internal static void Register(Component c)
         {
             WakeParticles(c.gameObject);
+            if (c is Collider2D) Physics2D.Add((Collider2D)c);
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
             _behaviours.Add(mb);
@@ -110,6 +111,7 @@ namespace UnityEngine
             foreach (GameObject go in all) go.isTemplate = false;
             AddRoot(root);
             foreach (GameObject go in all) _behaviours.AddRange(go.components.OfType<MonoBehaviour>());
+            foreach (GameObject go in all) foreach (Collider2D c in go.components.OfType<Collider2D>()) Physics2D.Add(c);
             foreach (Behaviour b in root.ActiveBehaviours()) if (b is MonoBehaviour) Activate((MonoBehaviour)b);
             WakeParticles(root);
         }
@@ -279,6 +281,7 @@ namespace UnityEngine
         static void Kill(Component c)
         {
             c.destroyed = true;
+            if (c is Collider2D) Physics2D.Remove((Collider2D)c);
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
             mb.StopAllCoroutines();
