@@ -18,7 +18,8 @@ public static class GOMacros
     }
 
     /// <summary>
-    /// Channels are 0-255. Sets the SpriteRenderer's colour, or the UI Graphic's (Image, Text).
+    /// Channels are 0-255. Sets the colour of the SpriteRenderer, the TextMesh or the UI Graphic
+    /// (Image, Text) on the object.
     /// </summary>
     public static void SetColor(this GameObject go, int r, int g, int b, int a = 255)
     {
@@ -27,6 +28,11 @@ public static class GOMacros
         if (sprite != null)
         {
             sprite.color = color;
+        }
+        TextMesh text = go.GetComponent<TextMesh>();
+        if (text != null)
+        {
+            text.color = color;
         }
         Graphic graphic = go.GetComponent<Graphic>();
         if (graphic != null)

@@ -312,8 +312,13 @@ public class RoomBehaviour : MonoBehaviour
                 // The maximum passes +1 because Random.Range with ints does not include its upper
                 // bound.
                 int count = Random.Range(Manager.SpawnMin, Manager.SpawnMax + 1);
-                for (int i = 0; i < count; i++)
-                    SpawnEnemy();
+                // SpawnEnemy needs the walls, which are made once every room exists, so the
+                // spawns wait until the generator is done.
+                LeanTween.delayedCall(0f, () =>
+                {
+                    for (int i = 0; i < count && this != null; i++)
+                        SpawnEnemy();
+                });
             }
             else if (rand <= 0.7f)
             {
@@ -670,10 +675,9 @@ public class RoomBehaviour : MonoBehaviour
             Vector3 op = getDoorBiased();
 
             Vector2 origin = CenterPosition;
-            // RaycastAll takes a direction as its second argument, but it is given origin plus the
-            // door offset here. Any hit on a room collider other than this one blocks that door
-            // choice.
-            RaycastHit2D[] hits = Physics2D.RaycastAll(origin, origin + new Vector2(op.x, op.y), 60, 1 << LayerMask.NameToLayer("Rooms"));
+            // The ray runs from the centre toward the door. Any hit on a room collider other than
+            // this one blocks that door choice.
+            RaycastHit2D[] hits = Physics2D.RaycastAll(origin, new Vector2(op.x, op.y), 60, 1 << LayerMask.NameToLayer("Rooms"));
             bool flag = false;
             foreach (RaycastHit2D h in hits)
             {
@@ -1259,6 +1263,8 @@ public class RoomBehaviour : MonoBehaviour
         // size2 has no effect on the position here, so the saw always starts in a top corner.
         trap.transform.localPosition = new Vector3(size ? -halfSize.x : halfSize.x, size2 ? halfSize.y : halfSize.y);
         trap.GetComponent<DragonBonesSprite>().DragonBonesPath = "Sprites/Stages/Stage" + GameManager.Instance.TileSet + "/Traps/saw";
+        // The prefab is kept inactive so that the armature is built from this path on activation.
+        trap.SetActive(true);
         ObstacleMove move = trap.GetComponent<ObstacleMove>();
         move.Period = Random.Range(0f, 1f) < 0.50f ? 1 : 2;
         trap.GetComponentInChildren<ObstacleDamage>().Damage = 10;
