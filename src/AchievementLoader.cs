@@ -140,7 +140,7 @@ public class AchievementLoader : MonoBehaviour
         original.Clear();
         foreach (AchievementManager.AchievementData ach in orderedList)
         {
-            // Reached tiers are dropped, so Random only shows unfinished achievements.
+            // Achievements at their last tier are dropped, so Random only shows unfinished ones.
             if (ach.progress >= ach.nearestTier())
             {
                 Debug.Log(ach.progress + " / " + ach.nearestTier());

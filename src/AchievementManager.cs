@@ -41,14 +41,14 @@ public class AchievementManager
 		}
 
 		/// <summary>
-		/// Returns the first tier not yet passed, or the last tier once all are passed. Both lists
+		/// Returns the first tier not yet reached, or the last tier once all are reached. Both lists
 		/// must be non-empty.
 		/// </summary>
 		public int nearestTier()
 		{
 			for (int i = 0; i < tiers.Count; i++)
 			{
-				if (progress <= tiers[i])
+				if (progress < tiers[i])
 				{
 					return tiers[i];
 				}

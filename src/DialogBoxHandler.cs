@@ -11,8 +11,8 @@ public class DialogBoxHandler : MonoBehaviour {
     private int _currentText;
 
 	/// <summary>
-	/// Reads the prefab text set by DialogManager before paging it; CreateDialog sets the text
-	/// before Instantiate returns control, so Awake sees the message.
+	/// Awake runs inside Instantiate, before CreateDialog sets the message, so the text is paged in
+	/// Start.
 	/// </summary>
 	void Awake() {
         _box = gameObject.transform.Find("Box").gameObject;
@@ -20,8 +20,6 @@ public class DialogBoxHandler : MonoBehaviour {
         _allText = new List<string>();
 
         _textObject = _box.transform.Find("Text").gameObject;
-        splitText(45, 3);
-        _textObject.GetComponent<Text>().text = _allText[0];
         
     }
 
@@ -30,6 +28,8 @@ public class DialogBoxHandler : MonoBehaviour {
     /// character display.
     /// </summary>
     void Start() {
+        splitText(45, 3);
+        _textObject.GetComponent<Text>().text = _allText[0];
         OpenPopup();
 
         GameObject arrow = gameObject.transform.Find("Box").Find("Arrow").gameObject;
@@ -52,8 +52,8 @@ public class DialogBoxHandler : MonoBehaviour {
 
     /// <summary>
     /// Pages words into lines under chars characters and pages of lines lines. Each line starts
-    /// with a space. A single word as long as the limit still goes on its own line, since the first
-    /// check uses an empty line. Empty text yields no pages, and Awake's _allText[0] then throws.
+    /// with a space. A single word as long as the limit never fits even an empty line, so the loop
+    /// never ends. Empty text yields no pages, and Start's _allText[0] then throws.
     /// </summary>
     private void splitText(int chars, int lines) {
         int maxChars = chars;
