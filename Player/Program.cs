@@ -27,7 +27,7 @@ public static class Program
         {
             // Walk right all along; jump for a quarter second every two seconds.
             Input.SetKey(KeyCode.RightArrow, true);
-            Input.SetKey(KeyCode.UpArrow, t % 2f < 0.25f);
+            Input.SetKey(KeyCode.Space, t % 2f < 0.25f);
             EngineHost.Step(Step);
         }
 

@@ -19,6 +19,9 @@ public static class Scenes
                 cam.tag = "MainCamera";
                 cam.transform.position = new Vector3(0, 0, -10);
                 Root(roots, "GameStage");
+                Child(Root(roots, "CanvasBackground", typeof(Canvas)), "Image", typeof(UnityEngine.UI.Image));
+                GameObject quad = Child(Root(roots, "Backgrounds"), "roomQuad", typeof(MeshFilter), typeof(MeshRenderer), typeof(QuadTextureParallax));
+                quad.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"));
                 Root(roots, "RandomMissionUILoader", typeof(RandomMissionUILoader));
                 Root(roots, "Preloader", typeof(PreloadManager), typeof(PreloaderFinished));
                 break;
@@ -38,6 +41,13 @@ public static class Scenes
             go.AddComponent(t);
         }
         roots.Add(go);
+        return go;
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        GameObject go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
         return go;
     }
 }

@@ -58,6 +58,10 @@ public class PreloadManager : MonoBehaviour
 		// Cleared before and after the loop so no cached armatures from another scene or from this
 		// warm-up are kept.
 		DragonBonesFactory.Instance.ClearArmatureCache ();
+
+		// The copies from ListAllPreloadables belong to this warm-up, which removes them.
+		foreach (GameObject go in PreloadObjects)
+			Destroy (go);
 		
 		yield return new WaitForEndOfFrame ();
 		GetComponent<PreloaderFinished> ().StartGame ();

@@ -219,7 +219,7 @@ namespace DragonBones
                 {
                     if (armatureData.name != armatureName) continue;
                     UnityEngine.GameObject go = new UnityEngine.GameObject(armatureName);
-                    go.AddComponent<UnityEngine.MeshRenderer>();
+                    go.AddComponent<UnityEngine.MeshRenderer>().material = new UnityEngine.Material(UnityEngine.Shader.Find("Sprites/Default"));
                     return new Armature(armatureName, new UnityArmatureDisplay(go));
                 }
             }

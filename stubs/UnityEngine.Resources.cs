@@ -184,6 +184,7 @@ namespace UnityEngine
                 {
                     Type t = FindType(ce.GetProperty("type").GetString());
                     Component c = t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : go.AddComponent(t);
+                    EmptyLists(c);
                     foreach (JsonProperty p in ce.EnumerateObject())
                         if (p.Name == "enabled") ((Behaviour)c).SetEnabledQuiet(p.Value.GetBoolean());
                         else if (p.Name != "type") Set(c, p.Name, p.Value, root, links);
@@ -196,6 +197,19 @@ namespace UnityEngine
                     go.transform._children.Add(child.transform);
                 }
             return go;
+        }
+
+        /// <summary>Unity's serializer never leaves a serialized list or array null.</summary>
+        static void EmptyLists(Component c)
+        {
+            for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+                    bool list = f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
+                    if (serialized && list && f.GetValue(c) == null)
+                        f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+                }
         }
 
         static string Str(JsonElement e, string key, string def)
