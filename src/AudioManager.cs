@@ -35,6 +35,7 @@ public class AudioManager : MonoBehaviour
 	{
 		_instance = this;
 		SoundEnabled = SaveManager.Instance.GetAudioOn();
+		AudioListener.volume = SoundEnabled ? 1f : 0f;
 		_bgm = null;
 	}
 
@@ -79,13 +80,13 @@ public class AudioManager : MonoBehaviour
 		{
 			_bgm = base.gameObject.AddComponent<AudioSource>();
 		}
-		// The clip is set even while muted, so ToggleSound can start it later.
+		// The clip, loop and volume are set even while muted, so ToggleSound can start it later.
 		_bgm.clip = clip;
+		_bgm.loop = true;
+		_bgm.volume = volume * MusicVolume;
 		if (SoundEnabled)
 		{
 			_bgm.Stop();
-			_bgm.loop = true;
-			_bgm.volume = volume * MusicVolume;
 			_bgm.Play();
 		}
 	}

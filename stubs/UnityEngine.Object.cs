@@ -113,6 +113,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            if (componentType == typeof(RectTransform)) return MakeRect();
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 if (typeof(Component).IsAssignableFrom(rc.m_Type0) && !rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null)
                     AddComponent(rc.m_Type0);
@@ -121,6 +122,21 @@ namespace UnityEngine
             components.Add(c);
             if (alive) EngineHost.Register(c);
             return c;
+        }
+
+        /// <summary>As in Unity, an added RectTransform (UI components require one) replaces the Transform.</summary>
+        RectTransform MakeRect()
+        {
+            Transform old = transform;
+            if (old is RectTransform) return (RectTransform)old;
+            RectTransform rt = new RectTransform { localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
+            rt.gameObject = this;
+            rt._parent = old._parent;
+            rt._children = old._children;
+            foreach (Transform child in rt._children) child._parent = rt;
+            if (rt._parent != null) rt._parent._children[rt._parent._children.IndexOf(old)] = rt;
+            components[0] = rt;
+            return rt;
         }
 
         public Component GetComponent(Type type)

@@ -59,6 +59,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Graphic : MonoBehaviour
     {
         public Color m_Color = Color.white;
