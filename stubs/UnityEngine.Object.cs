@@ -117,17 +117,6 @@ namespace UnityEngine
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 if (typeof(Component).IsAssignableFrom(rc.m_Type0) && !rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null)
                     AddComponent(rc.m_Type0);
-            if (componentType == typeof(RectTransform) && !(transform is RectTransform))
-            {
-                // As in Unity, a RectTransform takes the place of the object's Transform.
-                Transform old = transform;
-                RectTransform rt = new RectTransform { gameObject = this, _parent = old._parent, _children = old._children,
-                    localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
-                if (old._parent != null) old._parent._children[old._parent._children.IndexOf(old)] = rt;
-                foreach (Transform ch in rt._children) ch._parent = rt;
-                components[0] = rt;
-                return rt;
-            }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.gameObject = this;
             components.Add(c);
