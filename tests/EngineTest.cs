@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,6 +28,22 @@ public abstract class EngineTest : IDisposable
     {
         PlayerPrefs.Reload();
         ForgetSingletons();
+    }
+
+    /// <summary>
+    /// What the character screen's Play does for an endless run, with the Player's scenes; returns
+    /// the leader once the level has started.
+    /// </summary>
+    protected static GameObject StartEndlessRun(int character)
+    {
+        SceneManager.sceneLoaded += (scene, mode) => Scenes.Build(scene.name);
+        GameManager.Instance.SetStarter(character);
+        GameManager.Instance.StartNewEndlessGame();
+        for (int i = 0; i < 600 && !GameManager.Instance.GameStarted; i++)
+        {
+            EngineHost.Step(1f / 60f);
+        }
+        return GameObject.FindGameObjectWithTag("Player");
     }
 
     static void ForgetSingletons()
