@@ -285,12 +285,17 @@ namespace UnityEngine
         public bool orthographic = true;
         public Color backgroundColor = Color.black;
 
+        static Camera _main;
+
+        /// <summary>The enabled camera on the object tagged MainCamera (the last one found is kept).</summary>
         public static Camera main
         {
             get
             {
+                if (_main != null && _main.isActiveAndEnabled && _main.gameObject.tag == "MainCamera") return _main;
                 GameObject go = GameObject.FindGameObjectWithTag("MainCamera");
-                return go != null ? go.GetComponent<Camera>() : null;
+                _main = go != null ? go.GetComponent<Camera>() : null;
+                return _main;
             }
         }
 

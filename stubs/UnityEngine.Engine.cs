@@ -91,7 +91,11 @@ namespace UnityEngine
         /// <summary>Every live object, roots in creation order, each hierarchy depth-first.</summary>
         internal static IEnumerable<GameObject> AllObjects()
         {
-            return _roots.ToList().SelectMany(r => r.transform.Walk(true)).Select(t => t.gameObject).Where(g => !g.destroyed);
+            List<GameObject> all = new List<GameObject>();
+            foreach (GameObject root in _roots.ToList())
+                foreach (Transform t in root.transform.Walk(true))
+                    if (!t.gameObject.destroyed) all.Add(t.gameObject);
+            return all;
         }
 
         internal static void Register(Component c)

@@ -405,12 +405,18 @@ namespace UnityEngine
         static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
         /// <summary>This transform and its descendants, depth-first; inactive branches skipped unless asked.</summary>
-        internal IEnumerable<Transform> Walk(bool includeInactive)
+        internal List<Transform> Walk(bool includeInactive)
         {
-            if (!includeInactive && !gameObject.activeSelf) yield break;
-            yield return this;
-            foreach (Transform c in _children.ToList())
-                foreach (Transform d in c.Walk(includeInactive)) yield return d;
+            List<Transform> found = new List<Transform>();
+            AddTo(found, includeInactive);
+            return found;
+        }
+
+        void AddTo(List<Transform> found, bool includeInactive)
+        {
+            if (!includeInactive && !gameObject.activeSelf) return;
+            found.Add(this);
+            for (int i = 0; i < _children.Count; i++) _children[i].AddTo(found, includeInactive);
         }
 
         public Transform Find(string n)
