@@ -309,8 +309,10 @@ namespace UnityEngine
             foreach (KeyValuePair<object, object> pair in map.ToList())
                 if (pair.Key is Component) CopyFields(pair.Key, pair.Value, pair.Key.GetType(), map);
             copy.name = srcRoot.name + "(Clone)";
-            if (position.HasValue) copy.transform.localPosition = position.Value;
-            if (rotation.HasValue) copy.transform.localRotation = rotation.Value;
+            // The copy is a root, placed where the original stands in the world unless told otherwise.
+            copy.transform.localPosition = position ?? srcRoot.transform.position;
+            copy.transform.localRotation = rotation ?? srcRoot.transform.rotation;
+            copy.transform.localScale = srcRoot.transform.lossyScale;
             EngineHost.GoLive(copy);
             return original is Component ? (Object)map[original] : copy;
         }
