@@ -541,8 +541,9 @@ public class CharControl : MonoBehaviour, IPreloadable
 		{
 			_nextWallJump = true;
 			animateSpriteFlip();
-			// Calling an IEnumerator method without StartCoroutine runs none of its body.
-			cloneFlip();
+			// Followers take the leader's facing 0.1 s later, also when animateSpriteFlip returned
+			// early at zero speed.
+			StartCoroutine(cloneFlip());
 			cloneWallJump();
 		}
 	}

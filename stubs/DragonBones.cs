@@ -219,7 +219,8 @@ namespace DragonBones
                 {
                     if (armatureData.name != armatureName) continue;
                     UnityEngine.GameObject go = new UnityEngine.GameObject(armatureName);
-                    go.AddComponent<UnityEngine.MeshRenderer>();
+                    // The display draws with the atlas material, which the game tints.
+                    go.AddComponent<UnityEngine.MeshRenderer>().sharedMaterial = new UnityEngine.Material(new UnityEngine.Shader { name = "Sprites/Default" });
                     return new Armature(armatureName, new UnityArmatureDisplay(go));
                 }
             }

@@ -246,7 +246,7 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
 
-    /// <summary>A kinematic body as the game uses it: MovePosition moves its object.</summary>
+    /// <summary>A kinematic body as the game uses it: MovePosition moves its object at the physics step.</summary>
     public class Rigidbody2D : Component
     {
         public bool isKinematic;
@@ -260,7 +260,16 @@ namespace UnityEngine
         [NonSerialized] bool _asleep;
 
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-        public void MovePosition(Vector2 p) { position = p; _asleep = false; }
+        [NonSerialized] Vector2? _moveTo;
+        internal static readonly List<Rigidbody2D> moving = new List<Rigidbody2D>();
+
+        /// <summary>As in Unity, the body gets there in the physics step after FixedUpdate; the last call wins.</summary>
+        public void MovePosition(Vector2 p) { if (_moveTo == null) moving.Add(this); _moveTo = p; _asleep = false; }
+        internal static void ApplyMoves()
+        {
+            foreach (Rigidbody2D rb in moving) { if (!rb.destroyed) rb.position = rb._moveTo.Value; rb._moveTo = null; }
+            moving.Clear();
+        }
         public bool IsAwake() { return !_asleep; }
         public bool IsSleeping() { return _asleep; }
         public void Sleep() { _asleep = true; }

@@ -24,7 +24,7 @@ namespace UnityEngine
         static readonly List<Collider2D> _colliders = new List<Collider2D>();
         static HashSet<KeyValuePair<Collider2D, Collider2D>> _touching = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
 
-        internal static void Reset() { _colliders.Clear(); _touching.Clear(); }
+        internal static void Reset() { _colliders.Clear(); _touching.Clear(); Rigidbody2D.moving.Clear(); }
         internal static void Add(Collider2D c) { _colliders.Add(c); }
         internal static void Remove(Collider2D c) { _colliders.Remove(c); }
 
@@ -97,9 +97,10 @@ namespace UnityEngine
 
         static Bounds Flat(Bounds b) { b.center = new Vector3(b.center.x, b.center.y, 0); b.extents = new Vector3(b.extents.x, b.extents.y, 0); return b; }
 
-        /// <summary>Sends OnTriggerEnter2D for the pairs that started to overlap this step.</summary>
+        /// <summary>Moves the bodies given a MovePosition, then sends OnTriggerEnter2D for the pairs that started to overlap this step.</summary>
         internal static void Step()
         {
+            Rigidbody2D.ApplyMoves();
             List<Collider2D> live = Live(-1).ToList();
             HashSet<KeyValuePair<Collider2D, Collider2D>> now = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
             foreach (Collider2D a in live)

@@ -187,6 +187,7 @@ namespace UnityEngine
                     foreach (JsonProperty p in ce.EnumerateObject())
                         if (p.Name == "enabled") ((Behaviour)c).SetEnabledQuiet(p.Value.GetBoolean());
                         else if (p.Name != "type") Set(c, p.Name, p.Value, root, links);
+                    EmptyLists(c);
                 }
             if (e.TryGetProperty("children", out v))
                 foreach (JsonElement ch in v.EnumerateArray())
@@ -196,6 +197,17 @@ namespace UnityEngine
                     go.transform._children.Add(child.transform);
                 }
             return go;
+        }
+
+        /// <summary>Unity's serializer leaves no serialized list or array field of a prefab's script null.</summary>
+        static void EmptyLists(Component c)
+        {
+            if (!(c is MonoBehaviour)) return;
+            for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && f.GetValue(c) == null
+                        && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                        f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
         }
 
         static string Str(JsonElement e, string key, string def)
