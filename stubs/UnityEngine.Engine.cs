@@ -24,6 +24,11 @@ namespace UnityEngine
         /// <summary>A fresh engine: no objects, time at 0, Random seeded, PlayerPrefs read again.</summary>
         public static void Reset(int seed = 0)
         {
+            foreach (GameObject go in AllObjects())
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             _roots.Clear();
             _behaviours.Clear();
             _pendingDestroy.Clear();

@@ -184,10 +184,10 @@ namespace UnityEngine
                 {
                     Type t = FindType(ce.GetProperty("type").GetString());
                     Component c = t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : go.AddComponent(t);
-                    EmptyLists(c);
                     foreach (JsonProperty p in ce.EnumerateObject())
                         if (p.Name == "enabled") ((Behaviour)c).SetEnabledQuiet(p.Value.GetBoolean());
                         else if (p.Name != "type") Set(c, p.Name, p.Value, root, links);
+                    EmptyLists(c);
                 }
             if (e.TryGetProperty("children", out v))
                 foreach (JsonElement ch in v.EnumerateArray())
@@ -199,17 +199,15 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>Unity's serializer never leaves a serialized list or array null.</summary>
+        /// <summary>Unity's serializer leaves no serialized list or array field of a prefab's script null.</summary>
         static void EmptyLists(Component c)
         {
-            for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+            if (!(c is MonoBehaviour)) return;
+            for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-                    bool list = f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>);
-                    if (serialized && list && f.GetValue(c) == null)
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && f.GetValue(c) == null
+                        && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
                         f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
-                }
         }
 
         static string Str(JsonElement e, string key, string def)
