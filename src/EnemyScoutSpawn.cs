@@ -87,9 +87,9 @@ public class EnemyScoutSpawn:MonoBehaviour {
 	
 	private IEnumerator summonList() {
 		_index = 0;
-		while( enabled ) {
+		if( enabled ) {
 			for( int i = 0; i < Summoned; i++ ) {
-				// _index keeps rising across rounds and indexes both _summons and _pos.
+				// One round: _index runs up to Summoned and indexes both _summons and _pos.
 				StartCoroutine(summonOne(_index));
 				_index++;
 				yield return new WaitForSeconds(0.33f);
@@ -101,10 +101,9 @@ public class EnemyScoutSpawn:MonoBehaviour {
 	
 	private IEnumerator summonOne(int index) {
 		Vector3 p = Vector3.zero;
-		// Random horizontal offset of up to one unit either side; each step raises the effect by
-		// 0.35 units.
+		// Random horizontal offset of up to one unit either side, and 0.35 units up.
 		p.x += UnityEngine.Random.Range(-1.0f, 1.0f);
-		while( enabled ) {
+		if( enabled ) {
 			p.y += 0.35f;
 			if ( this != null && this.gameObject != null ) {
 				 GameObject particle = Instantiate(_spawnParticle, p+this.gameObject.transform.position, Quaternion.identity) as GameObject;

@@ -229,13 +229,17 @@ namespace UnityEngine
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size = Vector2.one;
+        /// <summary>The world-space box around the collider's corners, rotated ones too.</summary>
         public override Bounds bounds
         {
             get
             {
-                Vector3 s = transform.lossyScale;
-                Vector3 c = transform.TransformPoint(offset);
-                return new Bounds(new Vector3(c.x, c.y, 0), new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0));
+                Vector3 a = transform.TransformPoint(offset - size * 0.5f), b = transform.TransformPoint(offset + size * 0.5f);
+                Vector3 c = transform.TransformPoint(offset + new Vector2(size.x, -size.y) * 0.5f), d = transform.TransformPoint(offset + new Vector2(-size.x, size.y) * 0.5f);
+                Bounds box = new Bounds();
+                box.SetMinMax(new Vector3(Math.Min(Math.Min(a.x, b.x), Math.Min(c.x, d.x)), Math.Min(Math.Min(a.y, b.y), Math.Min(c.y, d.y))),
+                    new Vector3(Math.Max(Math.Max(a.x, b.x), Math.Max(c.x, d.x)), Math.Max(Math.Max(a.y, b.y), Math.Max(c.y, d.y))));
+                return box;
             }
         }
     }
