@@ -117,14 +117,17 @@ public class Entity : MonoBehaviour, IPreloadable {
     }
 
     /// <summary>
-    /// Restores full health, shield and despawn timer. It must be called again after health or
-    /// shield maxima change, as AlarmDroneShoot does.
+    /// Restores full health, shield and despawn timer, and shows them on the lifebar. It must be
+    /// called again after health or shield maxima change, as AlarmDroneShoot does.
     /// </summary>
     public void ResetEntity ()
     {
         _curTime = timeOut;
         _curHealth = health;
         _curShield = shield;
+        if (_lifeBarScript != null) {
+            _lifeBarScript.RefreshDisplayText(GetHealth(), GetShield());
+        }
 
         ResetCameraReference();
     }

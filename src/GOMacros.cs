@@ -18,8 +18,9 @@ public static class GOMacros
     }
 
     /// <summary>
-    /// Channels are 0-255. Sets the colour of the SpriteRenderer, the TextMesh or the UI Graphic
-    /// (Image, Text) on the object.
+    /// Channels are 0-255. Sets the colour of the SpriteRenderer, the TextMesh (through its
+    /// renderer's material, the colour LeanTween.alpha fades) or the UI Graphic (Image, Text) on
+    /// the object.
     /// </summary>
     public static void SetColor(this GameObject go, int r, int g, int b, int a = 255)
     {
@@ -32,7 +33,7 @@ public static class GOMacros
         TextMesh text = go.GetComponent<TextMesh>();
         if (text != null)
         {
-            text.color = color;
+            go.GetComponent<Renderer>().material.color = color;
         }
         Graphic graphic = go.GetComponent<Graphic>();
         if (graphic != null)

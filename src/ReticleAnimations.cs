@@ -32,10 +32,10 @@ public class ReticleAnimations : MonoBehaviour {
 
     void Start()
     {
-        LeanTween.alpha(_left, 255, 0.3f);
-        LeanTween.alpha(_down, 255, 0.3f);
-        LeanTween.alpha(_right, 255, 0.3f);
-        LeanTween.alpha(_up, 255, 0.3f);
+        LeanTween.alpha(_left, 1, 0.3f);
+        LeanTween.alpha(_down, 1, 0.3f);
+        LeanTween.alpha(_right, 1, 0.3f);
+        LeanTween.alpha(_up, 1, 0.3f);
 
         LeanTween.moveLocalX(_left, -0.7f, 0.3f);
         LeanTween.moveLocalX(_right, 0.7f, 0.3f);

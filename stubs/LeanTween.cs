@@ -42,6 +42,7 @@ public class LTDescr
     internal SpriteRenderer[] sprites;
     internal UnityEngine.UI.Graphic[] graphics;
     internal Color[] fromColors;
+    internal Material[] materials;
     internal Action onComplete;
     internal Action<object> onCompleteObject;
 
@@ -75,6 +76,13 @@ public class LTDescr
                 sprites = sr != null ? new SpriteRenderer[] { sr } : new SpriteRenderer[0];
                 fromColors = new Color[sprites.Length];
                 for (int i = 0; i < sprites.Length; i++) fromColors[i] = sprites[i].color;
+                // Without a sprite, the material colour of every renderer in the hierarchy fades.
+                List<Material> mats = new List<Material>();
+                if (sr == null)
+                    foreach (Renderer r in target.GetComponentsInChildren<Renderer>(true))
+                        if (r.material != null) mats.Add(r.material);
+                materials = mats.ToArray();
+                fromF = materials.Length > 0 ? materials[0].color.a : 0;
                 break;
             case Kind.AlphaGraphic:
             case Kind.ColorGraphic:
@@ -122,6 +130,12 @@ public class LTDescr
                     Color c = sprites[i].color;
                     c.a = Lerp(fromColors[i].a, toF, e);
                     sprites[i].color = c;
+                }
+                foreach (Material m in materials)
+                {
+                    Color c = m.color;
+                    c.a = Lerp(fromF, toF, e);
+                    m.color = c;
                 }
                 break;
             case Kind.AlphaGraphic:
@@ -291,7 +305,8 @@ public static class LeanTween
     public static LTDescr scaleX(GameObject gameObject, float to, float time) { return AddF(LTDescr.Kind.ScaleX, gameObject, to, time); }
     public static LTDescr scaleY(GameObject gameObject, float to, float time) { return AddF(LTDescr.Kind.ScaleY, gameObject, to, time); }
 
-    // Fades the SpriteRenderer of the object.
+    // Fades the SpriteRenderer of the object; without one, the material colour of the renderers
+    // of the object and its children (a TextMesh's text, for one).
     public static LTDescr alpha(GameObject gameObject, float to, float time) { return AddF(LTDescr.Kind.AlphaSprite, gameObject, to, time); }
 
     // Fades every UI Graphic on the rect's object and its (active) children.

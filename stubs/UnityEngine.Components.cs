@@ -1,6 +1,7 @@
 // Stand-in for Unity's built-in components: renderers, animator, audio, particles, colliders,
 // rigidbody, camera, canvas, meshes. They hold their values and draw nothing; Animator and
-// AudioSource remember what was played so the game and a test can read it back.
+// AudioSource remember what was played so the game and a test can read it back. An Animator
+// entering a state calls the animation events of that state's clip, as its controller lists them.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -73,6 +74,15 @@ namespace UnityEngine
         public Color color = Color.white;
     }
 
+    /// <summary>A controller state: its clip's events (function, string parameter) at its start,
+    /// and the state it exits to after length seconds (none when null).</summary>
+    internal class AnimatorStateData
+    {
+        public List<KeyValuePair<string, string>> events = new List<KeyValuePair<string, string>>();
+        public float length;
+        public string exit;
+    }
+
     public struct AnimatorStateInfo
     {
         internal string state;
@@ -85,10 +95,54 @@ namespace UnityEngine
         public float speed = 1f;
         /// <summary>Every state played, in order; the last is the current one.</summary>
         [NonSerialized] public List<string> Played = new List<string>();
-        public void Play(string stateName) { Played.Add(stateName); }
-        public void Play(string stateName, int layer) { Play(stateName); }
-        public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
+        [NonSerialized] float _stateTime;
+        static readonly List<Animator> _timed = new List<Animator>();
+
+        // Playing the current state again goes on with it; another state (or a given start time)
+        // is entered afresh.
+        public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
+        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            bool same = Played.Count > 0 && Played[Played.Count - 1] == stateName;
+            Played.Add(stateName);
+            if (!same || !float.IsNegativeInfinity(normalizedTime)) Enter(stateName);
+        }
         public void Stop() { Played.Add(null); }
+
+        /// <summary>
+        /// Entering a state of the controller (an enabled Animator on an active object) calls its
+        /// clip's animation events on the object's scripts, and a state with an exit goes on to it
+        /// after its clip's length.
+        /// </summary>
+        void Enter(string stateName)
+        {
+            _stateTime = 0;
+            AnimatorStateData state;
+            if (runtimeAnimatorController == null || !isActiveAndEnabled || !runtimeAnimatorController.states.TryGetValue(stateName, out state)) return;
+            foreach (KeyValuePair<string, string> e in state.events) gameObject.SendMessage(e.Key, e.Value);
+            if (state.exit != null && !_timed.Contains(this)) _timed.Add(this);
+        }
+
+        /// <summary>The frame's animation step (after Update): timed states run out into their exits.</summary>
+        internal static void Advance(float dt)
+        {
+            foreach (Animator a in _timed.ToArray())
+            {
+                AnimatorStateData state = null;
+                string current = a.Played.Count > 0 ? a.Played[a.Played.Count - 1] : null;
+                if (a.destroyed || a.runtimeAnimatorController == null || current == null || !a.runtimeAnimatorController.states.TryGetValue(current, out state) || state.exit == null)
+                {
+                    _timed.Remove(a);
+                    continue;
+                }
+                if (!a.isActiveAndEnabled) continue;
+                a._stateTime += dt * a.speed;
+                if (a._stateTime >= state.length) a.Play(state.exit);
+            }
+        }
+
+        internal static void ResetAll() { _timed.Clear(); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return new AnimatorStateInfo { state = Played.Count > 0 ? Played[Played.Count - 1] : null };

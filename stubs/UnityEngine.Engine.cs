@@ -1,6 +1,7 @@
 // Stand-in for Unity's player loop: the host entry (EngineHost.Step) advances one frame by a
-// given time step: fixed steps, Update, coroutines, LateUpdate, tweens, then the end of the frame
-// (end-of-frame waits, deferred destroys, a pending scene load). Nothing reads the wall clock.
+// given time step: fixed steps, Update, coroutines, the animators' step, LateUpdate, tweens, the
+// main camera's OnRenderImage, then the end of the frame (end-of-frame waits, deferred destroys, a
+// pending scene load). Nothing reads the wall clock.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,6 +40,7 @@ namespace UnityEngine
             Physics2D.Reset();
             LeanTween.reset();
             DragonBones.WorldClock.reset();
+            Animator.ResetAll();
             Advertisements.Advertisement.ResetStandIn();
             GoogleMobileAds.Api.RewardBasedVideoAd.ResetStandIn();
             ChartboostSDK.Chartboost.ResetStandIn();
@@ -71,8 +73,10 @@ namespace UnityEngine
             Broadcast("Update");
             ResumeWaiting(w => w == null || (w is WaitForSeconds && Time.time >= ((WaitForSeconds)w).seconds) || (w is Coroutine && ((Coroutine)w).done));
             RunInvokes();
+            Animator.Advance(Time.deltaTime);
             Broadcast("LateUpdate");
             LeanTween.update();
+            RenderImage();
             ResumeWaiting(w => w is WaitForEndOfFrame);
             EndOfFrame();
             Input.EndFrame();
@@ -174,6 +178,30 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in _behaviours.ToList())
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled && mb.HasMessage(message)) Call(mb, message);
+        }
+
+        /// <summary>
+        /// The main camera's image, once a frame: OnRenderImage(source, destination) of each enabled
+        /// script on the object tagged MainCamera, chained, the last one writing to the screen (null).
+        /// </summary>
+        static void RenderImage()
+        {
+            Camera cam = Camera.main;
+            if (cam == null || !cam.isActiveAndEnabled) return;
+            List<MonoBehaviour> effects = cam.GetComponents<MonoBehaviour>().Where(m => m.isActiveAndEnabled && OnRenderImage(m) != null).ToList();
+            RenderTexture source = new RenderTexture();
+            for (int i = 0; i < effects.Count; i++)
+            {
+                RenderTexture destination = i < effects.Count - 1 ? new RenderTexture() : null;
+                try { OnRenderImage(effects[i]).Invoke(effects[i], new object[] { source, destination }); }
+                catch (TargetInvocationException e) { LogException(e.InnerException); }
+                source = destination;
+            }
+        }
+
+        static MethodInfo OnRenderImage(MonoBehaviour mb)
+        {
+            return mb.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
 
         static void RunInvokes()

@@ -1,7 +1,8 @@
 // Stand-in for Unity's asset loading (Resources, LayerMask's names) and asset types. Assets are
 // read from the Resources/ folder beside the binaries: a prefab is a JSON template (X.prefab),
 // art is a blank placeholder file named like the asset (.png, .wav, .controller, .mat, ...),
-// text is a TextAsset (.json, .txt). A missing path gives null, as in Unity.
+// text is a TextAsset (.json, .txt). An animator controller may list its states' animation
+// events and exits (see RuntimeAnimatorController.Read). A missing path gives null, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,7 +23,32 @@ namespace UnityEngine
         public Rect rect = new Rect(0, 0, 1, 1);
     }
     public class AudioClip : Object { public float length; }
-    public class RuntimeAnimatorController : Object { }
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly Dictionary<string, AnimatorStateData> states = new Dictionary<string, AnimatorStateData>();
+
+        /// <summary>A blank placeholder has no states; otherwise {"states": {"Name": {"events":
+        /// [{"functionName", "stringParameter"}], "length": seconds, "exit": "Other"}}}.</summary>
+        internal static RuntimeAnimatorController Read(string text)
+        {
+            RuntimeAnimatorController controller = new RuntimeAnimatorController();
+            if (text.Trim() == "") return controller;
+            using (JsonDocument doc = JsonDocument.Parse(text))
+                foreach (JsonProperty p in doc.RootElement.GetProperty("states").EnumerateObject())
+                {
+                    AnimatorStateData state = new AnimatorStateData();
+                    JsonElement v;
+                    if (p.Value.TryGetProperty("events", out v))
+                        foreach (JsonElement e in v.EnumerateArray())
+                            state.events.Add(new KeyValuePair<string, string>(e.GetProperty("functionName").GetString(),
+                                e.TryGetProperty("stringParameter", out v) ? v.GetString() : null));
+                    if (p.Value.TryGetProperty("length", out v)) state.length = v.GetSingle();
+                    if (p.Value.TryGetProperty("exit", out v)) state.exit = v.GetString();
+                    controller.states[p.Name] = state;
+                }
+            return controller;
+        }
+    }
     public class Shader : Object
     {
         public static Shader Find(string name) { return new Shader { name = name }; }
@@ -135,7 +161,7 @@ namespace UnityEngine
             else if (ext == ".png" || ext == ".jpg" || ext == ".psd")
                 asset = type == typeof(Sprite) ? (Object)new Sprite { texture = new Texture2D { name = name } } : new Texture2D();
             else if (ext == ".wav" || ext == ".ogg" || ext == ".mp3") asset = new AudioClip { name = name };
-            else if (ext == ".controller") asset = new RuntimeAnimatorController { name = name };
+            else if (ext == ".controller") asset = RuntimeAnimatorController.Read(File.ReadAllText(file));
             else if (ext == ".mat") asset = new Material(new Shader { name = "Sprites/Default" }) { name = name };
             else if (ext == ".shader") asset = new Shader { name = name };
             else if (ext == ".txt" || ext == ".json" || ext == ".bytes") asset = new TextAsset { name = name, text = File.ReadAllText(file) };
