@@ -214,7 +214,7 @@ public static class LeanTween
             if (ratio >= 1f)
             {
                 Remove(d);
-                d.Complete();
+                try { d.Complete(); } catch (Exception e) { EngineHost.LogException(e); }
             }
         }
     }

@@ -167,7 +167,7 @@ namespace UnityEngine
             catch (Exception e) { LogException(e); }
         }
 
-        static void LogException(Exception e)
+        internal static void LogException(Exception e)
         {
             Exceptions.Add(e);
             Debug.LogException(e);

@@ -104,7 +104,7 @@ namespace UnityEngine
         {
             List<Behaviour> list = new List<Behaviour>();
             if (alive && activeInHierarchy)
-                foreach (Component c in transform.Walk(true).SelectMany(t => t.gameObject.components))
+                foreach (Component c in transform.Walk(false).SelectMany(t => t.gameObject.components))
                     if (c is Behaviour) list.Add((Behaviour)c);
             return list;
         }
