@@ -65,8 +65,10 @@ public class CharacterScrollerHandler : MonoBehaviour {
             if(!GameManager.WebDemoCharacters.Contains(i) || GameManager.Instance.LockedAlienIndices().Contains(i)) {
                 GOMacros.SetScale(image, 0, 0, 0);
 
-                // Each call while still locked adds another "?" child, since this branch never
-                // checks for an existing one.
+                // A box keeps the "?" it already has, so unlocking removes the only one.
+                if(listCtrl.listBoxes[i].gameObject.transform.Find("?")) {
+                    continue;
+                }
                 GameObject newImage = new GameObject();
                 newImage.transform.SetParent(listCtrl.listBoxes[i].gameObject.transform);
                 newImage.AddComponent<Image>();
@@ -193,9 +195,10 @@ public class CharacterScrollerHandler : MonoBehaviour {
 
         if(_charInfo != null) {
             // DontRequireReceiver lets the info panel omit either handler without an error; the
-            // starter is set only when the panel exists.
-            _charInfo.SendMessage("SetInfo", index, SendMessageOptions.DontRequireReceiver);
+            // starter is set only when the panel exists. SetUpgrades goes first: it scrolls the
+            // upgrade list back to the top when the index differs from the one SetInfo stores.
             _charInfo.SendMessage("SetUpgrades", index, SendMessageOptions.DontRequireReceiver);
+            _charInfo.SendMessage("SetInfo", index, SendMessageOptions.DontRequireReceiver);
             GameManager.Instance.SetStarter(index);
         }
 

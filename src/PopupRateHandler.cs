@@ -23,7 +23,7 @@ public class PopupRateHandler : MonoBehaviour
 			SaveManager.Instance.SetRatingPending(1);
 		}
 
-		if(SaveManager.Instance.GetRatingPending() != 1 || GameManager.WebDemoMode)
+		if(!(rateA || rateB) || GameManager.WebDemoMode)
 		{
 			Destroy(this.gameObject);
 		}

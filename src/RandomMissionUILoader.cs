@@ -14,6 +14,8 @@ public class RandomMissionUILoader : MonoBehaviour {
     {
         // Runs in Awake so the canvases exist before any other Start looks them up.
         _randomUI = (GameObject)Instantiate(Resources.Load("UI/InGame/RandomMissionUI"));
+        // Renamed from "RandomMissionUI(Clone)" so GameOverHandler's GameObject.Find matches it.
+        _randomUI.name = "RandomMissionUI";
         // All three canvases use screen-space overlay, so they need no camera.
         _randomUI.transform.Find("CanvasGamepad").gameObject.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
         _randomUI.transform.Find("CanvasUI").gameObject.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;

@@ -1180,6 +1180,9 @@ public class SaveManager
             UPGRADE_LEVEL.Add(CharData[i].upgrade_key);
             KILLS.Add(CharData[i].kills_key);
         }
+
+        // The install time is written on the first start and kept after that.
+        PlayerPrefs.SetString(INSTALL_TIME, GetInstallTime().Ticks.ToString());
     }
 
     #region SPECIALIZED
@@ -1399,7 +1402,9 @@ public class SaveManager
 
     /// <summary>
     /// Unlock state is keyed by the display name plus "_UNLOCKED". Only the character at index 0
-    /// defaults to unlocked, so a fresh install always starts with that one alien available.
+    /// defaults to unlocked, so a fresh install always starts with that one alien available. Stars
+    /// on the tenth level of the unit's sector (index - 1, clamped to the five sectors) unlock it
+    /// too, as the info panel tells the player.
     /// </summary>
     public bool GetUnitUnlocked(int index)
     {
@@ -1407,7 +1412,8 @@ public class SaveManager
         // An index outside CharData throws ArgumentOutOfRangeException before PlayerPrefs is
         // touched.
         var i = (PlayerPrefs.GetInt(data.name + "_UNLOCKED", index == 0 ? 1 : 0)) == 1;
-        return i;
+        var sectors = SagaMapManager.Instance.Sectors;
+        return i || sectors[Mathf.Min(sectors.Count - 1, Mathf.Max(0, index - 1))].levels[9].stars > 0;
     }
 
     public void SetUnitUnlocked(int index, bool b)
@@ -1471,17 +1477,16 @@ public class SaveManager
 
     string INSTALL_TIME = "INSTALL_TIME";
     /// <summary>
-    /// This field holds the same key string as INSTALL_TIME, so the rating counter and the install
-    /// time share one PlayerPrefs entry. Unity's PlayerPrefs keeps a separate value per type, so
-    /// GetInt and GetString on the same key do not read each other's data.
+    /// A key of its own: Unity's PlayerPrefs holds one value per key, so sharing INSTALL_TIME's key
+    /// would overwrite the install time.
     /// </summary>
-    string RATING_PENDING = "INSTALL_TIME";
+    string RATING_PENDING = "RATING_PENDING";
     string RATING_PLAYS = "RATING_PLAYS";
 
 	/// <summary>
-	/// When no install time has been stored, each call falls back to midnight of the current day.
-	/// The result therefore moves forward day by day until some value is written under this key.
-	/// long.Parse throws if the stored string is not a plain integer.
+	/// When no install time has been stored, this falls back to midnight of the current day; init
+	/// writes the result back, so the first start's day is kept. long.Parse throws if the stored
+	/// string is not a plain integer.
 	/// </summary>
 	public DateTime GetInstallTime()
 	{

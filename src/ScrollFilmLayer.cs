@@ -132,7 +132,7 @@ public class ScrollFilmLayer : MonoBehaviour {
             if (Mathf.Abs(_scrollRect.horizontalNormalizedPosition - x) < 0.05f) {	
                 if(i != _autoIndex){	
                     _autoIndex = i;	
-                    gameObject.SendMessage("OnAutoSelect", SendMessageOptions.DontRequireReceiver);	
+                    gameObject.SendMessage("OnAutoSelect", this, SendMessageOptions.DontRequireReceiver);	
                 }	
             }
         }
@@ -309,7 +309,7 @@ public class ScrollFilmLayer : MonoBehaviour {
         _contentStartPos = pos;
         _contentEndPos = pos;
 
-		gameObject.SendMessage ("OnScrollSnap", SendMessageOptions.DontRequireReceiver);	
+		gameObject.SendMessage ("OnScrollSnap", this, SendMessageOptions.DontRequireReceiver);	
 	}
 
 	private void setButtonsEnabled(bool e){

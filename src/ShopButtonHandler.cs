@@ -20,8 +20,8 @@ public class ShopButtonHandler : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Enlarges this item to full size and shrinks the others to 0.9, then passes the item and its
-	/// position in the scroller to the info panel.
+	/// Enlarges this item to full size and shrinks the others to 0.9, then passes the item's
+	/// position in the scroller to the info panel (CharInfoHandler.SetInfo and SetUpgrades).
 	/// </summary>
 	private void clickListener(){
 		Debug.Log ("click");
@@ -38,7 +38,7 @@ public class ShopButtonHandler : MonoBehaviour {
 			_shopInfo = GameObject.Find ("Item Info");
 		}
 
-		_shopInfo.SendMessage ("SetInfo", gameObject);
+		_shopInfo.SendMessage ("SetInfo", _shopScroller.GetItems().IndexOf (gameObject));
         // IndexOf returns -1 if this object is not one of the scroller's items.
         _shopInfo.SendMessage ("SetUpgrades", _shopScroller.GetItems().IndexOf (gameObject));
 	}

@@ -47,8 +47,9 @@ public class ShopScrollerHandler : MonoBehaviour {
 			_shopInfo = GameObject.Find ("Item Info");
 		}
 
-        _shopInfo.SendMessage ("SetInfo", item);
-        // The index passed is always 0, whichever item is given.
+        // The info panel (CharInfoHandler) takes the item's position. The index passed is always
+        // 0, which is the current item at the first snap, the only one that selects.
+        _shopInfo.SendMessage ("SetInfo", index);
         _shopInfo.SendMessage ("SetUpgrades", index);
 		
 	}
