@@ -277,16 +277,37 @@ namespace UnityEngine
     {
         public bool isTrigger;
         public Vector2 offset;
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        [NonSerialized] Bounds _box;
+        [NonSerialized] int _boxAt = -1;
+        [NonSerialized] Vector2 _boxSize, _boxOffset;
+
+        /// <summary>The world box, worked out again only when a transform above it, its size or its offset changed.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                Vector2 size = Size;
+                if (_boxAt < 0 || size != _boxSize || offset != _boxOffset || transform.ChangedSince(_boxAt))
+                {
+                    _box = WorldBox();
+                    _boxAt = Transform.clock;
+                    _boxSize = size;
+                    _boxOffset = offset;
+                }
+                return _box;
+            }
+        }
+        internal virtual Vector2 Size { get { return Vector2.zero; } }
+        protected virtual Bounds WorldBox() { return new Bounds(transform.position, Vector3.zero); }
     }
 
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size = Vector2.one;
+        internal override Vector2 Size { get { return size; } }
         /// <summary>The world-space box around the collider's corners, rotated ones too.</summary>
-        public override Bounds bounds
+        protected override Bounds WorldBox()
         {
-            get
             {
                 Vector3 a = transform.TransformPoint(offset - size * 0.5f), b = transform.TransformPoint(offset + size * 0.5f);
                 Vector3 c = transform.TransformPoint(offset + new Vector2(size.x, -size.y) * 0.5f), d = transform.TransformPoint(offset + new Vector2(-size.x, size.y) * 0.5f);

@@ -369,9 +369,23 @@ namespace UnityEngine
     {
         [NonSerialized] internal Transform _parent;
         [NonSerialized] internal List<Transform> _children = new List<Transform>();
-        public Vector3 localPosition;
-        public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
+        Vector3 _localPosition;
+        Quaternion _localRotation = Quaternion.identity;
+        Vector3 _localScale = Vector3.one;
+        /// <summary>A clock that ticks on every change of any transform, and when this one last changed.</summary>
+        internal static int clock;
+        [NonSerialized] internal int stamp;
+
+        public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; stamp = ++clock; } }
+        public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; stamp = ++clock; } }
+        public Vector3 localScale { get { return _localScale; } set { _localScale = value; stamp = ++clock; } }
+
+        /// <summary>Whether this transform or one above it changed after the given tick.</summary>
+        internal bool ChangedSince(int tick)
+        {
+            for (Transform t = this; t != null; t = t._parent) if (t.stamp > tick) return true;
+            return false;
+        }
 
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
@@ -391,6 +405,7 @@ namespace UnityEngine
             if (_parent != null) _parent._children.Remove(this);
             else EngineHost.RemoveRoot(gameObject);
             _parent = p;
+            stamp = ++clock;
             if (p != null) p._children.Add(this);
             else if (gameObject.alive) EngineHost.AddRoot(gameObject);
             if (worldPositionStays)

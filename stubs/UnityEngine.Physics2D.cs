@@ -33,7 +33,7 @@ namespace UnityEngine
             for (int i = 0; i < _colliders.Count; i++)
             {
                 Collider2D c = _colliders[i];
-                if (!c.destroyed && c.isActiveAndEnabled && (layerMask & 1 << c.gameObject.layer) != 0) yield return c;
+                if ((layerMask & 1 << c.gameObject.layer) != 0 && !c.destroyed && c.isActiveAndEnabled) yield return c;
             }
         }
 
