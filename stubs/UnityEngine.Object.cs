@@ -189,9 +189,12 @@ namespace UnityEngine
             return EngineHost.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        /// <summary>Stands for "no argument": a one-parameter method is not called without one.</summary>
+        internal static readonly object NoValue = new object();
+
+        public void SendMessage(string methodName) { SendMessage(methodName, NoValue, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, NoValue, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             Deliver(new[] { this }, methodName, value, options);
@@ -202,13 +205,13 @@ namespace UnityEngine
             for (Transform t = transform; t != null; t = t.parent) chain.Add(t.gameObject);
             Deliver(chain, methodName, value, options);
         }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, NoValue, options); }
         public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
         {
             Deliver(transform.Walk(false).Select(t => t.gameObject).ToList(), methodName, value, options);
         }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, NoValue, options); }
+        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, NoValue, SendMessageOptions.RequireReceiver); }
 
         static void Deliver(IEnumerable<GameObject> targets, string methodName, object value, SendMessageOptions options)
         {
@@ -319,6 +322,11 @@ namespace UnityEngine
         {
             MethodInfo m = FindMessage(GetType(), name);
             if (m == null) return false;
+            if (m.GetParameters().Length == 1 && value == GameObject.NoValue)
+            {
+                Debug.LogError("Failed to call function " + name + " of class " + GetType().Name + ": it needs an argument");
+                return false;
+            }
             object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
             object r;
             try { r = m.Invoke(this, args); }
