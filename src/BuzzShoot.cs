@@ -38,8 +38,7 @@ public class BuzzShoot : ShootBase {
 		Cooldown = 1.5f;
 		BulletLife = 4.0f;
 		BulletSpeed = 15f;
-		// Starts at 2 so each bolt survives at least one bounce; the bounce upgrade adds its level
-		// on top.
+		// Starts at 2 so each bolt survives at least one bounce; Chain Up adds its level on top.
 		BulletHP = 2;
 		BulletHoming = 0.0f;
 		BulletIntercept = false;
@@ -61,9 +60,9 @@ public class BuzzShoot : ShootBase {
 			//Wider Radius
 			_aoe = 8f;
 		}
-		if(SaveManager.Instance.GetUpgradeForUnit(7,2) > 0) {
-			//Bounce off enemy
-			BulletHP += SaveManager.Instance.GetUpgradeForUnit(7, 2);
+		if(SaveManager.Instance.GetUpgradeForUnit(7,3) > 0) {
+			//Chain once more per level
+			BulletHP += SaveManager.Instance.GetUpgradeForUnit(7, 3);
 		}
 
 		base.Awake();

@@ -90,10 +90,10 @@ public class CrystalShoot : ShootBase
             Burst += 1;
         }
 
-        // This replaces the base damage. The per-level bonus in Start is added on top of it, for
-        // example 8 + 2*2 = 12 at level 2.
+        // Each level adds 5 to the base damage, so level 1 gives 8. The per-level bonus in Start is
+        // added on top of it, for example 8 + 2*2 = 12 at Damage Up level 2.
         if (SaveManager.Instance.GetUpgradeForUnit(6, 3) > 0) {
-            Damage = 8;
+            Damage += 5 * SaveManager.Instance.GetUpgradeForUnit(6, 3);
         }
 		
 		base.Awake();

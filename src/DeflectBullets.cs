@@ -16,10 +16,14 @@ public class DeflectBullets : MonoBehaviour
 
     /// <summary>
     /// Turns an incoming bullet back on its shooter: source and target are swapped, then InitSource
-    /// is called for the new owner.
+    /// is called for the new owner. Damage without a bullet has nothing to turn.
     /// </summary>
     public void EntityOnHealthDamage(Bullet bullet)
     {
+        if (bullet == null)
+        {
+            return;
+        }
         Debug.Log("deflect damage");
         GameObject temp = bullet.Source;
         bullet.Source = gameObject;

@@ -30,6 +30,7 @@ public class Entity : MonoBehaviour, IPreloadable {
     private int _curShield;
     private float _curTime; // Current time
     private float _regenTime; // R egenerating shield time
+    private float _regenHealth, _regenShield; // Buff regen not yet added, under one point
     private GameObject _lifebar;
 
     CameraTarget _camTarget;
@@ -96,6 +97,7 @@ public class Entity : MonoBehaviour, IPreloadable {
     private void Start ()
     {
         PreloadAssets();
+        ResetEntity();
         // The lifebar is parented to the entity so it follows it and is destroyed with it.
         _lifebar = (GameObject)Instantiate(_bar);
         _lifebar.transform.SetParent(gameObject.transform);
@@ -112,8 +114,6 @@ public class Entity : MonoBehaviour, IPreloadable {
         _collisionControl = GetComponent<CollisionControl2D>();
         _charControl = GetComponent<CharControl>();
         _buffList = GetComponent<BuffList>();
-
-        ResetEntity();
     }
 
     /// <summary>
@@ -285,13 +285,15 @@ public class Entity : MonoBehaviour, IPreloadable {
             float newHealthPerc = _buffList.TotalHealth();
             float newShieldPerc = _buffList.TotalShield();
 
-            newHealthPerc *= Time.deltaTime;
-            newShieldPerc *= Time.deltaTime;
+            _regenHealth += newHealthPerc * Time.deltaTime;
+            _regenShield += newShieldPerc * Time.deltaTime;
 
-            // The buff totals are per-second rates scaled by frame time. The int cast drops
-            // fractions each frame, so very small rates may never add up.
-            _curHealth = (int)Mathf.Min(_curHealth + newHealthPerc, GetMaxHealth());
-            _curShield = (int)Mathf.Min(_curShield + newShieldPerc, GetMaxShield());
+            // The buff totals are per-second rates scaled by frame time. Whole points are added
+            // and the fractions carried to the next frame, so small rates still add up.
+            _curHealth = (int)Mathf.Min(_curHealth + (int)_regenHealth, GetMaxHealth());
+            _curShield = (int)Mathf.Min(_curShield + (int)_regenShield, GetMaxShield());
+            _regenHealth -= (int)_regenHealth;
+            _regenShield -= (int)_regenShield;
         }
     }
     IEnumerator restartGame()

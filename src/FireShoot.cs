@@ -169,7 +169,7 @@ public class FireShoot : ShootBase
 		if(bullet.HP <= 0)
 		{
 			bullet.DetachParticle();
-			GameObject.Destroy(bullet);
+			GameObject.Destroy(bullet.gameObject);
 		}
 	}
 

@@ -48,8 +48,8 @@ public class GhostShoot : ShootBase
 		
 		ShotOrigin.Add(new Vector3(0f, -0.4f, 0));
 		
-		// Slot 0 adds one shot to the burst (2→3). Slot 2 raises BulletHP from 3 to 6, and the
-		// same slot also adds damage on hits.
+		// Slot 0 adds one shot to the burst (2→3). Slot 2 raises BulletHP from 3 to 6; slot 3 adds
+		// damage on hits.
 		if(SaveManager.Instance.GetUpgradeForUnit(UnitInfo.eTyp.Ghost, 0) > 0)
 		{
 			Burst += 1;
@@ -163,7 +163,7 @@ public class GhostShoot : ShootBase
 	public override void OnUnitHit(Bullet bullet, GameObject unit)
 	{
 		// This bonus is added to the bullet itself, so it grows by 2 on every unit it hits.
-		if(SaveManager.Instance.GetUpgradeForUnit(UnitInfo.eTyp.Ghost, 2) > 0)
+		if(SaveManager.Instance.GetUpgradeForUnit(UnitInfo.eTyp.Ghost, 3) > 0)
 		{
 			bullet.Damage += 2;
 		}
@@ -182,7 +182,7 @@ public class GhostShoot : ShootBase
 	
 	public override void OnBulletHit(Bullet bullet, GameObject target)
 	{
-		if(SaveManager.Instance.GetUpgradeForUnit(UnitInfo.eTyp.Ghost, 2) > 0)
+		if(SaveManager.Instance.GetUpgradeForUnit(UnitInfo.eTyp.Ghost, 3) > 0)
 		{
 			bullet.Damage += 2;
 		}

@@ -71,8 +71,8 @@ public class RazorSlash : ShootBase
         FireRate -= 0.08f * SaveManager.Instance.GetUpgradeForUnit(9, 3); // Quick Reload
         Damage = Damage + (2 * SaveManager.Instance.GetUpgradeForUnit(9, 4)); // Razor Blade
         // Shield and health changes only take effect after ResetEntity below.
-        this.gameObject.GetComponent<Entity>().shield = this.gameObject.GetComponent<Entity>().shield + (3 * SaveManager.Instance.GetUpgradeForUnit(9, 5)); // Armored Jumpbeasts
-        this.gameObject.GetComponent<Entity>().health = this.gameObject.GetComponent<Entity>().health + (3 * SaveManager.Instance.GetUpgradeForUnit(9, 6)); // Armored Jumpbeasts
+        this.gameObject.GetComponent<Entity>().shield = this.gameObject.GetComponent<Entity>().shield + (3 * SaveManager.Instance.GetUpgradeForUnit(9, 6)); // Armored Jumpbeasts
+        this.gameObject.GetComponent<Entity>().health = this.gameObject.GetComponent<Entity>().health + (3 * SaveManager.Instance.GetUpgradeForUnit(9, 5)); // Armored Jumpbeasts
         // Long Range raises bullet life and target range by the same 0.3 per level.
         BulletLife += 0.3f * SaveManager.Instance.GetUpgradeForUnit(9, 1); // Long Range
         TargetRange += 0.3f * SaveManager.Instance.GetUpgradeForUnit(9, 1); // Long Range

@@ -31,10 +31,10 @@ public class RiotShield : MonoBehaviour, IDamageModifier {
 
     /// <summary>
     /// Shots from the side the sprite faces do 1 damage; flipX true means facing left, and rear
-    /// shots keep full damage.
+    /// shots keep full damage. Damage without a bullet (a slam, the out-of-bounds kill) is full.
     /// </summary>
     public int ModifyDamage(int damage, Bullet bullet) {
-        if (_shieldUp) {
+        if (_shieldUp && bullet != null) {
             var flip = gameObject.GetComponentInChildren<SpriteRenderer>().flipX;
 
             bool b = false;

@@ -381,9 +381,8 @@ public class ShotgunShoot : ShootBase
 
 	private void deflectBullet(GameObject target)
 	{
-		// The entry added is _currentTarget, not the deflected bullet, and OnBulletHit tests the
-		// same value.
-		_deflected.Add(_currentTarget);
+		// A bullet is deflected once; OnBulletHit skips the ones already listed.
+		_deflected.Add(target);
 		
 		var bulletC = target.GetComponent<Bullet>();
 		// The bullet now belongs to this unit and heads back toward its former owner.
@@ -416,7 +415,7 @@ public class ShotgunShoot : ShootBase
     
     public override void OnBulletHit(Bullet bullet, GameObject target)
     {
-		if (!_deflected.Contains(_currentTarget))
+		if (!_deflected.Contains(target))
 		{
 			deflectBullet(target);
 		}

@@ -200,7 +200,9 @@ public static class LeanTween
             if (ratio >= 1f)
             {
                 Remove(d);
-                d.Complete();
+                // The library runs in a MonoBehaviour's Update: a callback that throws is logged.
+                try { d.Complete(); }
+                catch (Exception e) { EngineHost.Exceptions.Add(e); Debug.LogException(e); }
             }
         }
     }
