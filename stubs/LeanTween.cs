@@ -200,9 +200,7 @@ public static class LeanTween
             if (ratio >= 1f)
             {
                 Remove(d);
-                // The library runs in a MonoBehaviour's Update: a callback that throws is logged.
-                try { d.Complete(); }
-                catch (Exception e) { EngineHost.Exceptions.Add(e); Debug.LogException(e); }
+                d.Complete();
             }
         }
     }
