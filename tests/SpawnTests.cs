@@ -100,6 +100,7 @@ public class SpawnTests : EngineTest
     public void AScoutsReadySummonsAppearBesideItOnceEach()
     {
         GameObject leader = StartEndlessRun(0);
+        leader.GetComponent<ShootBase>().enabled = false;
         GameObject scout = Soldier(leader.transform.position + new Vector3(2, 0, 0));
         EnemyScoutSpawn call = scout.AddComponent<EnemyScoutSpawn>();
         call.Summoned = 2;
