@@ -23,10 +23,23 @@ public static class Program
         GameManager.Instance.SetStarter(0);
         GameManager.Instance.StartNewEndlessGame();
 
+        // Walk right, turning round whenever a second of walking gained no ground; jump for a
+        // quarter second every two seconds.
+        float direction = 1, lastX = 0, checkAt = 1;
         for (float t = 0; t < seconds; t += Step)
         {
-            // Walk right all along; jump for a quarter second every two seconds.
-            Input.SetKey(KeyCode.RightArrow, true);
+            GameObject walker = GameObject.FindGameObjectWithTag("Player");
+            if (walker != null && t >= checkAt)
+            {
+                if (Mathf.Abs(walker.transform.position.x - lastX) < 0.5f)
+                {
+                    direction = -direction;
+                }
+                lastX = walker.transform.position.x;
+                checkAt = t + 1;
+            }
+            Input.SetKey(KeyCode.RightArrow, direction > 0);
+            Input.SetKey(KeyCode.LeftArrow, direction < 0);
             Input.SetKey(KeyCode.Space, t % 2f < 0.25f);
             EngineHost.Step(Step);
         }
@@ -42,6 +55,9 @@ public static class Program
         Console.WriteLine("player:  " + (leader != null ? leader.name + " at " + leader.transform.position : "none active"));
         Console.WriteLine("health:  " + (entity != null ? entity.GetHealth() + "/" + entity.health : "-"));
         Console.WriteLine("coins:   " + game.CurrentScore);
+        GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
+        Console.WriteLine("enemies: " + enemies.Length + " about, " + enemies.Count(e => e.GetComponent<Entity>().GetHealth() < e.GetComponent<Entity>().health)
+            + " hurt, " + AchievementManager.Instance.GetAchievements()["Eliminate"].progress + " killed");
         Console.WriteLine("errors:  " + EngineHost.Exceptions.Count);
     }
 }
