@@ -82,7 +82,7 @@ public class GameOverHandler : MonoBehaviour {
 		}
 
         if(GameManager.WebDemoMode) {
-            GameObject transition = GameObject.Find("RandomMissionUI").transform.Find("CanvasTransition").Find("LoadingFade").gameObject;
+            GameObject transition = GameObject.Find("CanvasTransition").GetComponent<LoadingTransition>().FadeLoad;
             transition.transform.Find("Text").gameObject.SetActive(false);
             _popup.transform.Find("GameOverPopup").Find("TitleImg").gameObject.SetActive(false);
             _popup.transform.Find("GameOverPopup").Find("Best").gameObject.SetActive(false);

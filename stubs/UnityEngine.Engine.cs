@@ -37,6 +37,7 @@ namespace UnityEngine
             Resources.ClearCache();
             SceneManager.sceneLoaded = null;
             Physics2D.Reset();
+            Camera.ResetMain();
             LeanTween.reset();
             DragonBones.WorldClock.reset();
             Advertisements.Advertisement.ResetStandIn();
@@ -50,6 +51,9 @@ namespace UnityEngine
         /// <summary>Advances the game by one frame of dt seconds (scaled by Time.timeScale).</summary>
         public static void Step(float dt)
         {
+            // What the host did between frames belongs to the frame before: its destroys are done
+            // before this frame's scripts run, as Unity does them before the next frame.
+            DestroyDue();
             Time.frameCount++;
             Time.unscaledDeltaTime = dt;
             Time.unscaledTime += dt;
@@ -232,13 +236,18 @@ namespace UnityEngine
             _pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
         }
 
-        static void EndOfFrame()
+        static void DestroyDue()
         {
             foreach (KeyValuePair<Object, float> d in _pendingDestroy.Where(d => d.Value <= Time.time + 1e-6f).ToList())
             {
                 _pendingDestroy.Remove(d);
                 if (d.Key) DestroyNow(d.Key);
             }
+        }
+
+        static void EndOfFrame()
+        {
+            DestroyDue();
             if (_pendingScene != null)
             {
                 string name = _pendingScene;
