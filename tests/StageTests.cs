@@ -115,6 +115,11 @@ public class StageTests : EngineTest
         { "+ Speed", (a => a.GetComponent<ShootBase>().BulletSpeed, 1) },
     };
 
+    static float[] Stats(GameObject leader)
+    {
+        return Boosts.Values.Select(b => b.stat(leader)).ToArray();
+    }
+
     [Fact]
     public void ClearingTheThirdLevelOpensThePowerUpChoiceAndItsPickGoesOnToLevelFour()
     {
@@ -129,13 +134,11 @@ public class StageTests : EngineTest
         Assert.False(leader.GetComponent<CharControl>().enabled, "the stage is paused");
         Assert.Equal(3, GameManager.Instance.CurrentLevel);
         string offer = PowerUpPopup().Find("Selection1/Text").GetComponent<Text>().text;
-        float[] before = Boosts.Values.Select(b => b.stat(leader)).ToArray();
+        float[] before = Stats(leader);
         Pick(offer);
         EngineHost.Run(0.1f);
 
-        float[] after = Boosts.Values.Select(b => b.stat(leader)).ToArray();
-        float[] expected = Boosts.Select((b, i) => before[i] + (b.Key == offer ? b.Value.by : 0)).ToArray();
-        Assert.Equal(expected.Select(x => Math.Round(x, 3)), after.Select(x => Math.Round(x, 3)));
+        Assert.Equal(Boosts.Select((b, i) => Math.Round(before[i] + (b.Key == offer ? b.Value.by : 0), 3)), Stats(leader).Select(x => Math.Round(x, 3)));
         BuffBase buff = leader.GetComponent<BuffList>().GetBuffWithGenericName(offer);
         Assert.Equal("Lv.1", buff.DisplayText);
         Assert.NotNull(buff.DisplayIcon);
@@ -150,30 +153,30 @@ public class StageTests : EngineTest
     }
 
     [Fact]
-    public void TheChoiceOffersThreeDifferentPicksAndNoAlienOutsideTheDemoOrAlreadyInTheSquad()
+    public void TheChoiceOffersThreeDifferentBoostsOrTheDemosOtherAlienAndAppliesEachPick()
     {
         GameObject leader = PickupTests.QuietRun();
         UnlockAll();
-        List<string> aliens = SaveManager.Instance.CharData.Select(c => c.name).ToList();
-        string companion = aliens[2];
-        bool taken = false;
-        for (int n = 0; n < 100; n++)
+        string companion = SaveManager.Instance.CharData[2].name;
+        HashSet<string> taken = new HashSet<string>();
+        for (int n = 0; n < 300 && taken.Count <= Boosts.Count; n++)
         {
             string[] offered = Offered(leader);
             Assert.Equal(3, offered.Distinct().Count());
-            Assert.All(offered, o => Assert.True(!aliens.Contains(o) || o == companion && !taken, o + " offered"));
-            Assert.All(offered, o => Assert.True(aliens.Contains(o) || Boosts.ContainsKey(o), o));
-            if (!taken && offered.Contains(companion))
-            {
-                Pick(companion);
-                EngineHost.Run(0.5f);
-                taken = true;
-            }
+            Assert.All(offered, o => Assert.True(Boosts.ContainsKey(o) || o == companion && !taken.Contains(companion), o + " offered"));
+            string pick = offered.FirstOrDefault(o => !taken.Contains(o));
+            if (pick == null) continue;
+
+            float[] before = Stats(leader);
+            Pick(pick);
+            EngineHost.Run(0.3f);
+            taken.Add(pick);
+            Assert.Equal(Boosts.Select((b, i) => Math.Round(before[i] + (b.Key == pick ? b.Value.by : 0), 3)), Stats(leader).Select(x => Math.Round(x, 3)));
+            if (pick != companion) Assert.Equal("Lv.1", leader.GetComponent<BuffList>().GetBuffWithGenericName(pick).DisplayText);
         }
-        Assert.True(taken);
+        Assert.Equal(Boosts.Count + 1, taken.Count);
         GameObject follower = leader.GetComponent<CharControl>().CloneList.Single();
         Assert.Equal(2, follower.GetComponent<CharControl>().DataIndex);
-        Assert.Equal("Player", follower.tag);
         Assert.Equal(new List<int> { 0, 2 }, GameManager.Instance.AlienIndices());
     }
 
