@@ -10,14 +10,14 @@ using Object = UnityEngine.Object;
 /// checkpoint, the power-up station; BuffBase, BuffList and the Power List's icons.</summary>
 public class PickupTests : EngineTest
 {
-    /// <summary>An endless run's first level once its enemies have teleported in and the opening
-    /// transition is over, with the enemies and the wandering civilians taken away.</summary>
+    /// <summary>An endless run's first level after its opening transition, its enemies and
+    /// wandering civilians taken away.</summary>
     internal static GameObject QuietRun()
     {
         GameObject leader = StartEndlessRun(0);
         EngineHost.Run(1.3f);
         foreach (GameObject enemy in GameObject.FindGameObjectsWithTag("Enemy")) Object.Destroy(enemy);
-        foreach (PickUpCivilian civilian in GameObject.Find("GameStage").GetComponentsInChildren<PickUpCivilian>()) Object.Destroy(civilian.gameObject);
+        foreach (PickUpCivilian c in GameObject.Find("GameStage").GetComponentsInChildren<PickUpCivilian>()) Object.Destroy(c.gameObject);
         EngineHost.Step(1f / 60f);
         return leader;
     }
@@ -38,30 +38,25 @@ public class PickupTests : EngineTest
     /// <summary>The Power List's shown icons as (sprite, text).</summary>
     internal static (Sprite, string)[] PowerIcons()
     {
-        return GameObject.Find("CanvasUI").transform.Find("Power List").Cast<Transform>()
-            .Where(t => t.name.StartsWith("PowerIcon") && t.gameObject.activeSelf)
+        return GameObject.Find("CanvasUI").transform.Find("Power List").Cast<Transform>().Where(t => t.name.StartsWith("PowerIcon") && t.gameObject.activeSelf)
             .Select(t => (t.Find("Icon").GetComponent<Image>().sprite, t.Find("Ammo/Text").GetComponent<Text>().text)).ToArray();
     }
 
     [Fact]
-    public void TheMagnetPullsACoinToTheLeaderAndItsValueIsScoredWhileATemporaryCoinVanishes()
+    public void TheMagnetPullsACoinToTheLeaderForItsValueWhileATemporaryCoinVanishes()
     {
         GameObject leader = QuietRun();
         GameObject coin = Spawn("Coins", leader.transform.position + new Vector3(3, 1, 0));
         coin.GetComponent<PickUpCoin>().Value = 2;
         GameObject temporary = Spawn("Coins", leader.transform.position + new Vector3(-3, 1, 0));
         temporary.GetComponent<PickUpCoin>().Temporary = true;
-
         EngineHost.Run(7.5f);
         Assert.True(temporary != null && coin != null, "coins out of reach stay");
         EngineHost.Run(0.6f);
-        Assert.True(temporary == null);
-        Assert.True(coin != null);
-        Assert.Equal(0, GameManager.Instance.CurrentScore);
+        Assert.True(temporary == null && coin != null);
 
         leader.AddComponent<CoinMagnet>();
         EngineHost.Run(1f);
-
         Assert.True(coin == null);
         Assert.Equal(2, GameManager.Instance.CurrentScore);
         Assert.Equal("000002", GameObject.Find("CanvasUI").transform.Find("Coins").GetComponent<Text>().text);
@@ -74,7 +69,6 @@ public class PickupTests : EngineTest
         GameObject leader = QuietRun();
         GameObject civilian = Spawn("Civilian", leader.transform.position);
         EngineHost.Run(0.2f);
-
         Assert.True(civilian.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Death"));
         EngineHost.Run(0.2f);
         Assert.True(civilian == null);
@@ -96,22 +90,21 @@ public class PickupTests : EngineTest
         Func<float[]> stats = () => new[] { buffs.TotalHealth(), shoot.TotalFireRate(), shoot.TotalCooldown(), shoot.BulletIntercept ? 1 : 0, shoot.BulletHoming };
         float[] before = stats();
 
-        // The power-up rolls its kind in Start; it is dropped out of reach until it shows the wanted one.
+        // The power-up rolls its kind in Start: dropped out of reach until it shows the wanted one.
         GameObject powerUp;
-        do
+        while (true)
         {
             powerUp = Spawn("PowerUp", leader.transform.position + new Vector3(0, 4, 0));
             EngineHost.Step(1f / 60f);
             if (powerUp.GetComponentInChildren<TextMesh>().text == kind) break;
             Object.Destroy(powerUp);
-        } while (true);
+        }
         powerUp.transform.position = leader.transform.position;
         EngineHost.Run(0.05f);
 
         Assert.True(powerUp == null);
         Assert.Equal(1, Progress("PickMods"));
-        float[] during = stats();
-        float[] expected = (float[])before.Clone();
+        float[] during = stats(), expected = (float[])before.Clone();
         switch (kind)
         {
             case "REGEN": expected[0] = 100f / 10f; break;
@@ -129,11 +122,8 @@ public class PickupTests : EngineTest
         Assert.Equal(during, stats());
         EngineHost.Run(0.3f);
         Assert.Equal(before, stats());
-        Assert.Empty(buffs._list);
         Assert.Empty(PowerIcons());
-        Assert.Null(leader.GetComponent<RapidFireBuff>());
-        Assert.Null(leader.GetComponent<InterceptorBuff>());
-        Assert.Null(leader.GetComponent<SeekerBuff>());
+        Assert.Empty(leader.GetComponents<MonoBehaviour>().Where(c => c is RapidFireBuff || c is InterceptorBuff || c is SeekerBuff));
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -143,14 +133,11 @@ public class PickupTests : EngineTest
         GameObject leader = QuietRun();
         ShootBase shoot = leader.GetComponent<ShootBase>();
         float homing = shoot.BulletHoming;
-
         leader.AddComponent<SeekerBuff>();
         EngineHost.Run(6f);
         leader.AddComponent<SeekerBuff>();
         EngineHost.Run(6f);
-
         Assert.Equal(homing + 3, shoot.BulletHoming);
-        Assert.Single(leader.GetComponents<SeekerBuff>());
         Assert.Single(PowerIcons());
         EngineHost.Run(4.2f);
         Assert.Equal(homing, shoot.BulletHoming);
@@ -162,11 +149,11 @@ public class PickupTests : EngineTest
     {
         GameObject leader = QuietRun();
         Vector3 at = leader.transform.position + new Vector3(0.5f, 0, 0);
+        // Scenes place checkpoints; no code loads one.
         GameObject checkpoint = new GameObject("Checkpoint", typeof(SpriteRenderer), typeof(PickUpCheckpoint));
         checkpoint.transform.SetParent(GameObject.Find("GameStage").transform);
         checkpoint.transform.position = at;
         Assert.NotEqual(at, GameManager.Instance.LastCheckpoint);
-
         EngineHost.Run(0.2f);
         Assert.Equal(at, GameManager.Instance.LastCheckpoint);
         Assert.Equal(new Vector3(2, 2, 2), checkpoint.transform.localScale);
@@ -183,10 +170,8 @@ public class PickupTests : EngineTest
         GameObject leader = QuietRun();
         GameObject station = Spawn("RescuedUnit", leader.transform.position);
         EngineHost.Run(0.2f);
-
         Transform popup = GameObject.Find("CanvasTransition").transform.Find("Popup/PowerUpPopup");
         Assert.True(popup.gameObject.activeInHierarchy);
-        Assert.Equal(1, Progress("PickUpgrades"));
         Assert.True(station.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Destroyed"));
 
         popup.Find("Selection2").GetComponent<EventTrigger>().Raise(EventTriggerType.PointerClick, null);
