@@ -460,9 +460,17 @@ public class GameManager
             }
 
             level.unlocked = true;
-            sector.lastLevel = CurrentLevel;
+            // Guarded as in the same-sector case: replaying an earlier sector's last level must not
+            // lower the next sector's lastLevel or the furthest sector reached.
+            if( CurrentLevel > sector.lastLevel )
+            {
+                sector.lastLevel = CurrentLevel;
+            }
             sector.unlocked = true;
-            SagaMapManager.Instance.LastSector = CurrentSector;
+            if( CurrentSector > SagaMapManager.Instance.LastSector )
+            {
+                SagaMapManager.Instance.LastSector = CurrentSector;
+            }
             sector.levels[ CurrentLevel - 1 ] = level;
             SagaMapManager.Instance.Sectors[ sectorIndex ] = sector;
         }

@@ -17,6 +17,7 @@ public abstract class UiTest : EngineTest
     protected GameObject Make(string path, params Type[] components)
     {
         string[] names = path.Split('/');
+        _roots.RemoveAll(r => r == null); // the roots of a scene since unloaded
         GameObject go = _roots.FirstOrDefault(r => r.name == names[0]);
         if (go == null) (go = new GameObject(names[0], typeof(RectTransform))).SetActive(false);
         if (!_roots.Contains(go)) _roots.Add(go);
