@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -24,7 +25,8 @@ public static class Program
         GameManager.Instance.StartNewEndlessGame();
 
         // Walk right, turning round whenever a second of walking gained no ground; jump for a
-        // quarter second every two seconds.
+        // quarter second every two seconds, from the ground (so a drop through a floor door is
+        // not undone by a jump in the air).
         float direction = 1, lastX = 0, checkAt = 1;
         for (float t = 0; t < seconds; t += Step)
         {
@@ -40,8 +42,9 @@ public static class Program
             }
             Input.SetKey(KeyCode.RightArrow, direction > 0);
             Input.SetKey(KeyCode.LeftArrow, direction < 0);
-            Input.SetKey(KeyCode.Space, t % 2f < 0.25f);
+            Input.SetKey(KeyCode.Space, t % 2f < 0.25f && (Input.GetKey(KeyCode.Space) || walker == null || walker.GetComponent<CollisionControl2D>().FrameCollisions.below));
             EngineHost.Step(Step);
+            CountEnemyActivity();
         }
 
         GameManager game = GameManager.Instance;
@@ -58,6 +61,33 @@ public static class Program
         GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
         Console.WriteLine("enemies: " + enemies.Length + " about, " + enemies.Count(e => e.GetComponent<Entity>().GetHealth() < e.GetComponent<Entity>().health)
             + " hurt, " + AchievementManager.Instance.GetAchievements()["Eliminate"].progress + " killed");
+        Console.WriteLine("enemy moves and shots: " + _enemyTravel.ToString("0.0", CultureInfo.InvariantCulture) + " units walked or flown, "
+            + _enemyShots.Count + " shots, alien hurt " + _aliensHurt + " times");
         Console.WriteLine("errors:  " + EngineHost.Exceptions.Count);
+    }
+
+    // Enemy activity, read from the game's objects after each frame: how far the enemies moved,
+    // the bullets they fired, and the times the leader lost health or shield.
+    static readonly Dictionary<GameObject, Vector3> _enemyAt = new Dictionary<GameObject, Vector3>();
+    static readonly HashSet<Bullet> _enemyShots = new HashSet<Bullet>();
+    static float _enemyTravel;
+    static int _aliensHurt, _lastLife = -1;
+
+    static void CountEnemyActivity()
+    {
+        foreach (GameObject enemy in GameObject.FindGameObjectsWithTag("Enemy"))
+        {
+            Vector3 was;
+            if (_enemyAt.TryGetValue(enemy, out was)) _enemyTravel += Vector3.Distance(was, enemy.transform.position);
+            _enemyAt[enemy] = enemy.transform.position;
+        }
+        GameObject stage = GameObject.Find("GameStage");
+        if (stage != null)
+            foreach (Bullet b in stage.GetComponentsInChildren<Bullet>())
+                if (b.Source != null && b.Source.tag == "Enemy") _enemyShots.Add(b);
+        GameObject leader = GameObject.FindGameObjectWithTag("Player");
+        int life = leader != null ? leader.GetComponent<Entity>().GetHealth() + leader.GetComponent<Entity>().GetShield() : -1;
+        if (_lastLife >= 0 && life >= 0 && life < _lastLife) _aliensHurt++;
+        _lastLife = life;
     }
 }

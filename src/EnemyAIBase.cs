@@ -47,13 +47,13 @@ public class EnemyAIBase : MonoBehaviour {
   
   IEnumerator AIUpdateRoutine() {
     while (true) {
+      yield return new WaitForSeconds(0.16f);
+
       // The coroutine keeps running when the component is disabled; this check turns each tick
       // into a no-op, so a dead enemy stops thinking.
       if (enabled) {
         AIUpdate();
       }
-
-      yield return new WaitForSeconds(0.16f);
     }
   }
   

@@ -185,8 +185,12 @@ public class EnemyAIScoutRun : EnemyAIBase {
     playAnimation("Hit");
     _didActivate = true;
     
+    if (_lastTarget == null) { 
+      reverseWalk();
+      return;
+    }
+    
     float walkDir = Mathf.Sign(_walkSpeed);
-    // These hit handlers do not check _lastTarget for null before using it.
     float dir = Mathf.Sign(Mathf.Cos(GOMacros.getAngleTo(gameObject, _lastTarget) * Mathf.Deg2Rad));
       
     if (walkDir == dir) {
@@ -196,6 +200,11 @@ public class EnemyAIScoutRun : EnemyAIBase {
   
   protected void EntityOnShieldDamage() {
     _didActivate = true;
+    
+    if (_lastTarget == null) { 
+      reverseWalk();
+      return;
+    }
     
     float walkDir = Mathf.Sign(_walkSpeed);
     float dir = Mathf.Sign(Mathf.Cos(GOMacros.getAngleTo(gameObject, _lastTarget) * Mathf.Deg2Rad));

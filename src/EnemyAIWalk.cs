@@ -111,6 +111,10 @@ public class EnemyAIWalk : EnemyAIBase {
   protected void EntityOnHealthDamage() {
     playAnimation("Hit");
     
+    if (_lastTarget == null) { 
+      return;
+    }
+    
     float walkDir = Mathf.Sign(_walkSpeed);
     float dir = Mathf.Sign(Mathf.Cos(GOMacros.getAngleTo(gameObject, _lastTarget) * Mathf.Deg2Rad));
       
@@ -121,6 +125,10 @@ public class EnemyAIWalk : EnemyAIBase {
   }
   
   protected void EntityOnShieldDamage() {
+    if (_lastTarget == null) { 
+      return;
+    }
+  
     float walkDir = Mathf.Sign(_walkSpeed);
     float dir = Mathf.Sign(Mathf.Cos(GOMacros.getAngleTo(gameObject, _lastTarget) * Mathf.Deg2Rad));
     

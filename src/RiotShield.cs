@@ -27,6 +27,7 @@ public class RiotShield : MonoBehaviour, IDamageModifier {
     }
 
     public void ShieldDown() {
+        _shieldUp = false;
     }
 
     /// <summary>

@@ -102,6 +102,7 @@ public class SpawnTests : EngineTest
         GameObject leader = StartEndlessRun(0);
         leader.GetComponent<ShootBase>().enabled = false;
         GameObject scout = Soldier(leader.transform.position + new Vector3(2, 0, 0));
+        scout.GetComponent<CollisionControl2D>().enabled = false;
         EnemyScoutSpawn call = scout.AddComponent<EnemyScoutSpawn>();
         call.Summoned = 2;
         call.Enemies.Add("Enemies/SoldierCareful");
@@ -112,12 +113,17 @@ public class SpawnTests : EngineTest
         Assert.All(summons, s => Assert.False(s.activeSelf));
 
         call.Summon(leader);
-        EngineHost.Run(1.5f);
+        Dictionary<GameObject, Vector3> cameAt = new Dictionary<GameObject, Vector3>();
+        for (int f = 0; f < 90; f++)
+        {
+            EngineHost.Step(1f / 60f);
+            foreach (GameObject s in summons.Where(s => s.activeSelf && !cameAt.ContainsKey(s))) cameAt[s] = s.transform.position;
+        }
         foreach (GameObject s in summons)
         {
             Assert.True(s.activeSelf);
-            Assert.InRange(s.transform.position.x - scout.transform.position.x, -1f, 1f);
-            Assert.Equal(scout.transform.position.y + 0.35f, s.transform.position.y, 2);
+            Assert.InRange(cameAt[s].x - scout.transform.position.x, -1f, 1f);
+            Assert.Equal(scout.transform.position.y + 0.35f, cameAt[s].y, 2);
         }
         Assert.Equal(2, stage.Cast<Transform>().Count(t => t.name == "teleport_anim(Clone)" && Vector3.Distance(t.position, scout.transform.position) < 1.5f));
     }

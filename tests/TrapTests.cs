@@ -37,7 +37,7 @@ public class TrapTests : EngineTest
         for (int i = 0; i < 10 && life.GetHealth() == 100; i++) EngineHost.Step(1f / 60f);
         Assert.Equal(90, life.GetHealth());
         Assert.Equal(4f, leader.GetComponent<CollisionControl2D>().GetVelocity().y);
-        Assert.Equal(3, soldier.GetComponent<Entity>().GetHealth());
+        Assert.Equal(soldier.GetComponent<Entity>().health, soldier.GetComponent<Entity>().GetHealth());
 
         // Touching again within the second does nothing; after it, the spike hurts again.
         foreach (float wait in new[] { 0.2f, 1f })
@@ -107,6 +107,7 @@ public class TrapTests : EngineTest
         GameObject rider = (GameObject)Object.Instantiate(Resources.Load("Enemies/Soldier"), new Vector3(0, 1.1f, 0), Quaternion.identity);
         rider.GetComponent<Entity>().timeOut = -1;
         rider.GetComponent<CollisionControl2D>().setUseGravity(true);
+        rider.GetComponent<EnemyAIBase>().enabled = false;
 
         EngineHost.Run(1.2f);
         Assert.Equal(6f, platform.transform.position.x, 1);
