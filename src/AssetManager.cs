@@ -37,7 +37,8 @@ public class AssetManager
 
 	/// <summary>
 	/// Typed loaders share this cache. A path first loaded as a different type comes back from the
-	/// typed methods as null through the as cast.
+	/// typed methods as null through the as cast; materials are kept apart, since a material may
+	/// share its path with a prefab.
 	/// </summary>
 	public UnityEngine.Object Load(string path)
 	{
@@ -66,12 +67,12 @@ public class AssetManager
 	public Material LoadMaterial(string path)
 	{
 		UnityEngine.Object value = null;
-		if (_resources.TryGetValue(path, out value))
+		if (_resources.TryGetValue(path + ".mat", out value))
 		{
 			return value as Material;
 		}
 		value = Resources.Load<Material>(path);
-		_resources.Add(path, value);
+		_resources.Add(path + ".mat", value);
 		return value as Material;
 	}
 

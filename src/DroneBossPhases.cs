@@ -98,6 +98,8 @@ public class DroneBossPhases : MonoBehaviour {
         // Spawn point is RoomCenter-relative and local to the boss's parent: x within ±7, y within
         // -3..4.
         Vector3 spawnPos = _movement.RoomCenter + new Vector3(Random.Range(-7f, 7f), Random.Range(-3f, 4f), 0f);
+        int altLvl = GameManager.Instance.CurrentLevel;
+        int tmpLvl = GameManager.Instance.AlarmLevel;
         LeanTween.delayedCall(0.016f, () => {
             // Unity's overloaded null check skips the spawn if the boss was destroyed during the
             // delay.
@@ -109,10 +111,8 @@ public class DroneBossPhases : MonoBehaviour {
         LeanTween.delayedCall(0.6f, () => {
             if (this != null && gameObject != null) {
                 // spawn drone
-                int altLvl = GameManager.Instance.CurrentLevel;
-                int tmpLvl = GameManager.Instance.AlarmLevel;
-                // Level and alarm level are overridden only while the enemy is instantiated, so
-                // its setup reads these values; both are restored right after.
+                // Level and alarm level are overridden until the enemy's Start has read them (the
+                // next frame); both are then restored to the values from before the summon.
                 GameManager.Instance.CurrentLevel = 9;
                 GameManager.Instance.AlarmLevel = 3;
 
@@ -128,8 +128,10 @@ public class DroneBossPhases : MonoBehaviour {
                 drone.transform.SetParent(gameObject.transform.parent, false);
                 drone.transform.localPosition = spawnPos;
 
-                GameManager.Instance.CurrentLevel = altLvl;
-                GameManager.Instance.AlarmLevel = tmpLvl;
+                LeanTween.delayedCall(0.016f, () => {
+                    GameManager.Instance.CurrentLevel = altLvl;
+                    GameManager.Instance.AlarmLevel = tmpLvl;
+                });
             }
         });
     }

@@ -45,7 +45,7 @@ public class EnemyAIBase : MonoBehaviour {
     MaxHeight = _startPosition.y + MaxHeight;
   }
   
-  IEnumerator AIUpdateRoutine() {
+  protected IEnumerator AIUpdateRoutine() {
     while (true) {
       // The coroutine keeps running when the component is disabled; this check turns each tick
       // into a no-op, so a dead enemy stops thinking.

@@ -144,6 +144,8 @@ public class GunshipBossPhases : MonoBehaviour {
         string enemy = "Enemies/SoldierHunter";
         // Spawns 5 units below the boss, within ±6 x, in the parent's local space.
         Vector3 spawnPos = gameObject.transform.localPosition + new Vector3(Random.Range(-6f, 6f), -5f, 0f);
+        int altLvl = GameManager.Instance.CurrentLevel;
+        int tmpLvl = GameManager.Instance.SoldierLevel;
         LeanTween.delayedCall(0.016f, () => {
             if (this != null && gameObject != null) {
                 GameObject particle = Instantiate(_spawnParticle, spawnPos, new Quaternion()) as GameObject;
@@ -152,9 +154,8 @@ public class GunshipBossPhases : MonoBehaviour {
         });
         LeanTween.delayedCall(0.6f, () => {
             if (this != null && gameObject != null) {
-                int altLvl = GameManager.Instance.CurrentLevel;
-                int tmpLvl = GameManager.Instance.SoldierLevel;
-                // Level values are overridden only while instantiating, then restored.
+                // Level values are overridden until the soldier's Start has read them (the next
+                // frame), then restored to the values from before the summon.
                 GameManager.Instance.CurrentLevel = 4;
                 GameManager.Instance.SoldierLevel = 2;
 
@@ -172,8 +173,10 @@ public class GunshipBossPhases : MonoBehaviour {
                     ai.SetCurrentTarget(_guns.GetCurrentTarget());
                 }
 
-                GameManager.Instance.CurrentLevel = altLvl;
-                GameManager.Instance.SoldierLevel = tmpLvl;
+                LeanTween.delayedCall(0.016f, () => {
+                    GameManager.Instance.CurrentLevel = altLvl;
+                    GameManager.Instance.SoldierLevel = tmpLvl;
+                });
             }
         });
     }

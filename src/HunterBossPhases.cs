@@ -32,8 +32,8 @@ public class HunterBossPhases : MonoBehaviour {
 	}
 	
 	public void EntityOnHealthDamage(Bullet bullet) {
-		// In phase 1 the boss turns to face whatever hit it.
-		if(Phase == 1) {
+		// In phase 1 the boss turns to face the bullet that hit it, when a bullet did.
+		if(Phase == 1 && bullet != null) {
 			float angle = Mathf.Deg2Rad*GOMacros.getAngleTo(gameObject,bullet.gameObject);
 			gameObject.GetComponent<SpriteRenderer>().flipX = Mathf.Sign(Mathf.Cos(angle)) < 0f;
 		}
@@ -124,7 +124,7 @@ public class HunterBossPhases : MonoBehaviour {
 	}
 	
 	private void EntityOnShieldDamage(Bullet bullet) {
-		if(Phase == 1) {
+		if(Phase == 1 && bullet != null) {
 			float angle = Mathf.Deg2Rad*GOMacros.getAngleTo(gameObject,bullet.gameObject);
 			gameObject.GetComponent<SpriteRenderer>().flipX = Mathf.Sign(Mathf.Cos(angle)) < 0f;
 		}

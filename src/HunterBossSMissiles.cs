@@ -134,7 +134,7 @@ public class HunterBossSMissiles : ShootBase {
 		GameObject bullet = GameObject.Instantiate(_bulletPrefab,new Vector3(spawnX,spawnY,0f),this.transform.rotation) as GameObject;//caching matters here
 		// Parented to GameStage so the rocket does not move with the boss.
 		bullet.transform.SetParent(GameObject.Find("GameStage").transform);
-		bullet.transform.RotateAroundLocal(Vector3.forward,-90f);
+		bullet.transform.RotateAroundLocal(Vector3.forward,-90f*Mathf.Deg2Rad);
 		CollisionControl2D collisionControl = bullet.GetComponent<CollisionControl2D>();
 		Bullet bul = bullet.GetComponent<Bullet>();
 		collisionControl.setUseGravity(false);

@@ -11,6 +11,7 @@ public class MechBossKnockback : ShootBase {
     protected override void preloadVirtual ()
     {
         _impactMaterial = AssetManager.Instance.LoadMaterial("Particles/asset_tank_impact");
+        _fireAudio = (AudioClip)AssetManager.Instance.Load("Audio/alienshoot");
         _particleHit = AssetManager.Instance.Load("Particles/TorriNex/EnemyBulletExp");
     }
 	

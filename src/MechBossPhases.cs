@@ -39,7 +39,7 @@ public class MechBossPhases : MonoBehaviour
     public void EntityOnHealthDamage(Bullet bullet)
     {
         //! Rotate Boss towards collision if on first phase
-        if (Phase == 1)
+        if (Phase == 1 && bullet != null)
         {
             float angle = Mathf.Deg2Rad * GOMacros.getAngleTo(gameObject, bullet.gameObject);
             gameObject.GetComponent<SpriteRenderer>().flipX = Mathf.Sign(Mathf.Cos(angle)) < 0;
@@ -114,7 +114,7 @@ public class MechBossPhases : MonoBehaviour
     void EntityOnShieldDamage(Bullet bullet)
     {
         //! Rotate Boss towards collision if on first phase
-        if (Phase == 1)
+        if (Phase == 1 && bullet != null)
         {
             float angle = Mathf.Deg2Rad * GOMacros.getAngleTo(gameObject, bullet.gameObject);
             gameObject.GetComponent<SpriteRenderer>().flipX = Mathf.Sign(Mathf.Cos(angle)) < 0;

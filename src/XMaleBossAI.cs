@@ -20,6 +20,7 @@ public class XMaleBossAI : EnemyAIBase
     public Vector3 RoomCenter = new Vector3(28, 5);
     private bool _forcedJump;
     private float _jumpCounter;
+    private bool _aiStopped;
 
     private void Awake()
     {
@@ -40,6 +41,18 @@ public class XMaleBossAI : EnemyAIBase
     private void OnEnable()
     {
         StartCoroutine(BossAIRoutine());
+        // Hiding the object (BossRoomLock) also stopped the base AI loop started in Start.
+        if (_aiStopped)
+        {
+            _aiStopped = false;
+            StartCoroutine(AIUpdateRoutine());
+        }
+    }
+
+    private void OnDisable()
+    {
+        if (_control2D != null && !gameObject.activeInHierarchy)
+            _aiStopped = true;
     }
 
     private void Update()
