@@ -45,7 +45,7 @@ public class EnemyAIBase : MonoBehaviour {
     MaxHeight = _startPosition.y + MaxHeight;
   }
   
-  IEnumerator AIUpdateRoutine() {
+  protected IEnumerator AIUpdateRoutine() {
     while (true) {
       yield return new WaitForSeconds(0.16f);
 
