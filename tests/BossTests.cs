@@ -86,10 +86,9 @@ public class BossTests : CombatTest
         return GameObject.Find("GameStage").GetComponentsInChildren<PickUpCoin>().Count(c => c.Value == 5 && c.Temporary);
     }
 
-    /// <summary>Only the minions still missing from the enemy roster may fail (summoned null prefabs).</summary>
     static void AssertNoFaults()
     {
-        Assert.All(EngineHost.Exceptions, e => Assert.True(e is ArgumentException && e.StackTrace.Contains("summon"), e.ToString()));
+        Assert.Empty(EngineHost.Exceptions);
     }
 
     [Fact]
