@@ -131,14 +131,12 @@ public class SceneNavigationTests : EngineTest
         Assert.Equal("BEST SCORE:\nLVL 7 - 001234", scores.transform.Find("High").GetComponent<Text>().text);
     }
 
-    /// <summary>
-    /// Only the scrolling runs here: TitleLooper.Start dresses the rooms through the level
-    /// generator, whose floor checks need Physics2D (a later issue), so its web-demo save reset
-    /// (after the rooms) is not reached yet.
-    /// </summary>
     [Fact]
-    public void TitleRoomsScrollLeftAndWrapWhileTheBackdropDoesNot()
+    public void TitleRoomsScrollLeftAndWrapWhileTheDemoResetsTheSave()
     {
+        SaveManager.Instance.AddCoins(50);
+        SaveManager.Instance.AddUpgradeForUnit(2, 1);
+        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
         GameObject stage = new GameObject("GameStage");
         foreach (string part in new[] { "Room1", "Room2", "Room3", "4", "5", "6" })
             new GameObject(part).transform.SetParent(stage.transform, false);
@@ -146,6 +144,9 @@ public class SceneNavigationTests : EngineTest
         EngineHost.Step(0.01f);
         Transform room = stage.transform.Find("Room1"), backdrop = stage.transform.Find("4");
         Assert.NotNull(room.GetComponent<RoomBehaviour>());
+        Assert.Equal(2000, SaveManager.Instance.GetCoins());
+        Assert.Equal(0, SaveManager.Instance.GetUpgradeForUnit(2, 1));
+        Assert.True(SaveManager.Instance.GetUnitUnlocked(11));
         float x = room.localPosition.x, bx = backdrop.localPosition.x;
 
         EngineHost.Run(1f, 0.125f);
@@ -153,5 +154,6 @@ public class SceneNavigationTests : EngineTest
         EngineHost.Run(3f, 0.125f);
         Assert.InRange(room.localPosition.x, 32f - 5f, 32f);
         Assert.Equal(bx - 20f, backdrop.localPosition.x, 2);
+        Assert.Empty(EngineHost.Exceptions);
     }
 }
