@@ -220,7 +220,11 @@ namespace UnityEngine
             {
                 if (!go.alive || !go.activeInHierarchy) continue;
                 foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToList())
-                    if (!mb.destroyed && mb.Message(methodName, value, true)) received = true;
+                {
+                    // As in Unity, a receiver's exception is logged and the sender goes on.
+                    try { if (!mb.destroyed && mb.Message(methodName, value, true)) received = true; }
+                    catch (Exception e) { received = true; EngineHost.LogException(e); }
+                }
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
