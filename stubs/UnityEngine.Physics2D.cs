@@ -1,7 +1,7 @@
 // Stand-in for Unity's 2D physics queries (Physics2D, RaycastHit2D) over the enabled colliders of
 // active objects, as axis-aligned boxes, with layer masks; triggers are hit too, and a ray that
 // starts inside a collider hits it at distance 0 (Unity's defaults). Each fixed step, a collider
-// on an object with a Rigidbody2D that starts to overlap a trigger (or a trigger that starts to
+// under a Rigidbody2D (on its object or a parent) that starts to overlap a trigger (or a trigger that starts to
 // overlap it) gets OnTriggerEnter2D, and so does the other side.
 using System;
 using System.Collections.Generic;
@@ -105,7 +105,7 @@ namespace UnityEngine
             HashSet<KeyValuePair<Collider2D, Collider2D>> now = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
             foreach (Collider2D a in live)
             {
-                if (a.GetComponent<Rigidbody2D>() == null) continue;
+                if (a.GetComponentInParent<Rigidbody2D>() == null) continue;
                 Bounds ab = Flat(a.bounds);
                 foreach (Collider2D b in live)
                 {
