@@ -93,7 +93,7 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
-        /// <summary>Every state played, in order; the last is the current one.</summary>
+        /// <summary>The states entered, in order; the last is the current one.</summary>
         [NonSerialized] public List<string> Played = new List<string>();
         [NonSerialized] float _stateTime;
         static readonly List<Animator> _timed = new List<Animator>();
@@ -105,8 +105,9 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime)
         {
             bool same = Played.Count > 0 && Played[Played.Count - 1] == stateName;
+            if (same && float.IsNegativeInfinity(normalizedTime)) return;
             Played.Add(stateName);
-            if (!same || !float.IsNegativeInfinity(normalizedTime)) Enter(stateName);
+            Enter(stateName);
         }
         public void Stop() { Played.Add(null); }
 
