@@ -375,7 +375,6 @@ namespace UnityEngine
         public Color backgroundColor = Color.black;
 
         static Camera _main;
-        internal static void ResetMain() { _main = null; }
 
         /// <summary>The enabled camera on the object tagged MainCamera (the last one found is kept).</summary>
         public static Camera main

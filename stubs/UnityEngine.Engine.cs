@@ -43,7 +43,6 @@ namespace UnityEngine
             Resources.ClearCache();
             SceneManager.sceneLoaded = null;
             Physics2D.Reset();
-            Camera.ResetMain();
             LeanTween.reset();
             DragonBones.WorldClock.reset();
             Animator.ResetAll();
