@@ -52,8 +52,8 @@ public class DialogBoxHandler : MonoBehaviour {
 
     /// <summary>
     /// Pages words into lines under chars characters and pages of lines lines. Each line starts
-    /// with a space. A single word as long as the limit never fits even an empty line, so the loop
-    /// never ends. Empty text yields no pages, and Start's _allText[0] then throws.
+    /// with a space. A single word as long as the limit still goes on its own line, since an empty
+    /// line always takes the first word. Empty text yields no pages, and Start's _allText[0] then throws.
     /// </summary>
     private void splitText(int chars, int lines) {
         int maxChars = chars;
@@ -65,7 +65,7 @@ public class DialogBoxHandler : MonoBehaviour {
 
         while(allWords.Count > 0) {
             string tempText = "";
-            while(allWords.Count > 0 && (tempText.Length + allWords[0].Length < maxChars)) {
+            while(allWords.Count > 0 && (tempText.Length == 0 || tempText.Length + allWords[0].Length < maxChars)) {
                 tempText = tempText + " " + allWords[0];
                 allWords.RemoveAt(0);
             }

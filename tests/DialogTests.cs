@@ -69,13 +69,13 @@ public class DialogTests : EngineTest
     public void LinesHoldUpTo45CharactersAndPagesThreeLines()
     {
         GameObject map = new GameObject("Canvas", typeof(RectTransform));
-        string word = "abcdefgh", line = string.Concat(Enumerable.Repeat(" " + word, 5));
-        DialogManager.Instance.CreateDialog(map, "UI/Dialog/alienguy_ex5", string.Join(" ", Enumerable.Repeat(word, 16)));
+        string word = "abcdefgh", line = string.Concat(Enumerable.Repeat(" " + word, 5)), longWord = new string('x', 45);
+        DialogManager.Instance.CreateDialog(map, "UI/Dialog/alienguy_ex5", string.Join(" ", Enumerable.Repeat(word, 16)) + " " + longWord + " end");
         EngineHost.Step(0.02f);
         GameObject dialog = Dialogs(map)[0];
         Assert.Equal(45, line.Length);
         Assert.Equal(line + "\n" + line + "\n" + line, Shown(dialog));
         Advance(dialog);
-        Assert.Equal(" " + word + "\n", Shown(dialog));
+        Assert.Equal(" " + word + "\n " + longWord + "\n end", Shown(dialog));
     }
 }
