@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class AdHandlerAdMob : AdHandler
 {
-    private System.Action<AdHandler.Result> _adCallback = null;
+    private static System.Action<AdHandler.Result> _adCallback = null;
 
     private AdMobDelegate _delegateBehavior = null;
 
@@ -52,7 +52,8 @@ public class AdHandlerAdMob : AdHandler
     public override void Show(System.Action<AdHandler.Result> callback)
     {
         // Stored before the readiness check because the reward event comes back asynchronously and
-        // is routed to the last callback passed in.
+        // is routed to the last callback passed in. It is shared by every AppAds, since each one's
+        // delegate hears the SDK's one reward event, and is used once.
         _adCallback = callback;
         if (!IsReady())
         {
@@ -78,9 +79,11 @@ public class AdHandlerAdMob : AdHandler
     /// </summary>
     public void OnAdComplete(AdHandler.Result res)
     {
-        if (_adCallback != null)
+        System.Action<AdHandler.Result> callback = _adCallback;
+        _adCallback = null;
+        if (callback != null)
         {
-            _adCallback(res);
+            callback(res);
         }
     }
 }
@@ -91,7 +94,7 @@ public class AdHandlerAdMob : AdHandler
 /// </summary>
 public class AdHandlerChartboost : AdHandler
 {
-    private System.Action<AdHandler.Result> _adCallback = null;
+    private static System.Action<AdHandler.Result> _adCallback = null;
 
     private ChartboostDelegate _delegateBehavior = null;
 
@@ -157,9 +160,11 @@ public class AdHandlerChartboost : AdHandler
     /// </summary>
     public void OnAdComplete()
     {
-        if (_adCallback != null)
+        System.Action<AdHandler.Result> callback = _adCallback;
+        _adCallback = null;
+        if (callback != null)
         {
-            _adCallback(Result.SUCCESS);
+            callback(Result.SUCCESS);
         }
     }
 }

@@ -42,6 +42,12 @@ public class AdsTests : UiTest
         Assert.Equal(new[] { true, true, false }, results);
         Assert.DoesNotContain(Hits(), h => h.StartsWith("ButtonAds"));
         Assert.True(Chartboost.hasRewardedVideo(CBLocation.Default));
+
+        // Every AppAds hears the SDK's one event: a video shown for another pays only that one.
+        AppAds other = new GameObject("Ads", typeof(AppAds)).GetComponent<AppAds>();
+        EngineHost.Step(0.01f);
+        other.ShowVideoAd(r => { }, 1);
+        Assert.Equal(new[] { true, true, false }, results);
         Assert.Empty(EngineHost.Exceptions);
     }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using GoogleMobileAds.Api;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;
@@ -93,12 +94,19 @@ public class ShopTests : UiTest
         GameObject none = new GameObject("AdButton", typeof(AppAds), typeof(AdButtonHandler));
         EngineHost.Step(0.01f);
         Assert.False(none.activeSelf);
-        Advertisement.SetReadyForTest("rewardedVideo", ShowResult.Finished);
+        RewardBasedVideoAd.SetReadyForTest(true);
         GameObject button = new GameObject("AdButton", typeof(AppAds), typeof(AdButtonHandler));
         EngineHost.Step(0.01f);
         button.GetComponent<AdButtonHandler>().OnWatch();
         Assert.Equal("012200", TextAt("Canvas/UICoins/Coins"));
         Assert.False(button.activeSelf);
+
+        // Every AppAds hears the SDK's one reward event; the next video pays only the shop.
+        shop = (GameObject)Object.Instantiate(Resources.Load("UI/Popup/PopupShop"));
+        EngineHost.Step(0.01f);
+        RewardBasedVideoAd.SetReadyForTest(true);
+        shop.GetComponent<PopupShopHandler>().OnWatch();
+        Assert.Equal("012300", shop.transform.Find("Image/Coins").GetComponent<Text>().text);
         Assert.Empty(EngineHost.Exceptions);
     }
 }
