@@ -64,15 +64,15 @@ public class ScrollFilmLayer : MonoBehaviour {
 		_currentIndex = 0;
         _snapInf = false;
 		_items = new List<GameObject> ();
-	}
-	
-	// Use this for initialization
-	void Start () {
 		_viewPort = gameObject.transform.FindChild ("Viewport").gameObject;
 		_viewTransform = _viewPort.GetComponent<RectTransform>();
 		_contentLayer = _viewPort.transform.FindChild ("Content").gameObject;
 		_contentTransform = _contentLayer.GetComponent<RectTransform> ();
 		_scrollRect = gameObject.GetComponent<ScrollRect> ();
+	}
+	
+	// Use this for initialization
+	void Start () {
 		
         if (DrawImmediately) {
 			DrawItems ();

@@ -22,11 +22,11 @@ public class AchievementTests : EngineTest
     // A scroll view of the menu's achievements panel: loader and film layer on it, Viewport/Content under it.
     static AchievementLoader ListView(int sorting)
     {
-        GameObject view = new GameObject("Achievements", typeof(RectTransform), typeof(ScrollRect), typeof(ScrollFilmLayer));
-        view.GetComponent<ScrollFilmLayer>().DrawImmediately = false;
+        GameObject view = new GameObject("Achievements", typeof(RectTransform), typeof(ScrollRect));
         GameObject viewport = new GameObject("Viewport", typeof(RectTransform));
         viewport.transform.SetParent(view.transform, false);
         new GameObject("Content", typeof(RectTransform)).transform.SetParent(viewport.transform, false);
+        view.AddComponent<ScrollFilmLayer>().DrawImmediately = false; // its Awake finds Viewport/Content
         AchievementLoader loader = view.AddComponent<AchievementLoader>();
         loader.SortingType = sorting;
         return loader;

@@ -58,11 +58,11 @@ public abstract class UiTest : EngineTest
         foreach (string p in "NameBg/Name Description Image/UpgradesButton Image/PlayButton Image/UnlockButton/Sector Image/UnlockButton/Price".Split(' ')) Make(name + "/" + p, typeof(Text));
     }
 
-    /// <summary>CharacterSelect, or UpgradeScreen with the upgrade list: twelve portraits, info panel, big portrait, Play.</summary>
-    protected void CharacterScreen(bool upgrades)
+    /// <summary>CharacterSelect, or UpgradeScreen with the upgrade list: twelve portraits, info panel, big portrait, Play; the scroller starts first.</summary>
+    protected void CharacterScreen(bool upgrades, int remembered = 0)
     {
         const string list = "Canvas/Character Scroller/Scroll View/Viewport/Content/Box";
-        CharacterScrollerHandler.LastSelectedChar = 0;
+        CharacterScrollerHandler.LastSelectedChar = remembered;
         CharacterScrollerHandler.LastListedChar = 1;
         MenuScene();
         Make("Canvas/UITutorial").SetActive(false);

@@ -65,6 +65,18 @@ public class ShopTests : UiTest
         Assert.Empty(EngineHost.Exceptions);
     }
 
+    /// <summary>The scroller's Start, selecting the remembered alien, runs before the upgrade list's.</summary>
+    [Fact]
+    public void TheUpgradeListFillsForARememberedAlienWhenTheScrollerStartsFirst()
+    {
+        InScene("UpgradeScreen");
+        CharacterScreen(true, 2);
+        foreach (SaveManager.UpgradeData u in SaveManager.Instance.CharData[2].upgrades)
+            Assert.Equal(u.name, TextAt(Slots + u.index + "/Name"));
+        Assert.Equal("UNLOCK?", TextAt(Slots + "3/BuyUpgrade/Max"));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
     /// <summary>The demo never opens the shop; here the popup is made as BuyCoins makes it past its gate.</summary>
     [Fact]
     public void TheCoinShopGivesAHundredCoinsForAnAdAndEachPackItsCoins()
