@@ -111,7 +111,6 @@ public class CharInfoHandler : MonoBehaviour {
 
 		SaveManager.Instance.SetUnitUnlocked (_currentIndex, false);
 
-		SetUpgrades (_currentIndex);
 		if (GameManager.WebDemoMode) {
 			// Subtracts a large amount before adding 2000, so the balance ends at 2000 whatever it
 			// was.
@@ -120,6 +119,10 @@ public class CharInfoHandler : MonoBehaviour {
 			SaveManager.Instance.AddCoins(2000);
 			SaveManager.Instance.SetUnitUnlocked (_currentIndex, true);
 		}
+
+		GameObject coins_go = GameObject.Find("Canvas").transform.Find("UICoins").Find("Coins").gameObject;
+		coins_go.GetComponent<UnityEngine.UI.Text>().text = SaveManager.Instance.GetCoins().ToString("D6");
+		SetUpgrades (_currentIndex);
 
 		var charScroller = GameObject.Find("Canvas").transform.Find("Character Scroller").Find("Scroll View").gameObject;
 		CharacterScrollerHandler handler = charScroller.GetComponent<CharacterScrollerHandler>();

@@ -43,6 +43,9 @@ public class ShopTests : UiTest
         Info().ResetUpgrades();
         Assert.Equal(2000, SaveManager.Instance.GetCoins());
         Assert.Equal(0, SaveManager.Instance.GetUpgradeForUnit(0, 3));
+        Assert.Equal("002000", TextAt("Canvas/UICoins/Coins"));
+        Assert.Equal("50", TextAt(Slots + "3/BuyUpgrade/Text"));
+        Assert.True(GameObject.Find(Slots + "0/BuyUpgrade").GetComponent<Button>().interactable);
         // Another alien's upgrade list starts at the top.
         ScrollRect scroll = GameObject.Find("Character Info/Scroll View").GetComponent<ScrollRect>();
         scroll.GetComponent<ScrollFilmLayer>().snapNext(4);
