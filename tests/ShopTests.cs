@@ -44,6 +44,9 @@ public class ShopTests : UiTest
         Info().ResetUpgrades();
         Assert.Equal(2000, SaveManager.Instance.GetCoins());
         Assert.Equal(0, SaveManager.Instance.GetUpgradeForUnit(0, 3));
+        Assert.Equal("002000", TextAt("Canvas/UICoins/Coins"));
+        Assert.Equal("50", TextAt(Slots + "3/BuyUpgrade/Text"));
+        Assert.True(GameObject.Find(Slots + "0/BuyUpgrade").GetComponent<Button>().interactable);
         // Another alien's upgrade list starts at the top.
         ScrollRect scroll = GameObject.Find("Character Info/Scroll View").GetComponent<ScrollRect>();
         scroll.GetComponent<ScrollFilmLayer>().snapNext(4);
@@ -63,6 +66,18 @@ public class ShopTests : UiTest
         Assert.Equal(1000, SaveManager.Instance.GetAlienPrice());
         Assert.NotNull(GameObject.Find("Character Info/Image/PlayButton"));
         Assert.Null(Box(2).Find("?"));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    /// <summary>The scroller's Start, selecting the remembered alien, runs before the upgrade list's.</summary>
+    [Fact]
+    public void TheUpgradeListFillsForARememberedAlienWhenTheScrollerStartsFirst()
+    {
+        InScene("UpgradeScreen");
+        CharacterScreen(true, 2);
+        foreach (SaveManager.UpgradeData u in SaveManager.Instance.CharData[2].upgrades)
+            Assert.Equal(u.name, TextAt(Slots + u.index + "/Name"));
+        Assert.Equal("UNLOCK?", TextAt(Slots + "3/BuyUpgrade/Max"));
         Assert.Empty(EngineHost.Exceptions);
     }
 
