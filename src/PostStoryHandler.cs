@@ -103,9 +103,6 @@ public class PostStoryHandler : MonoBehaviour
 
         sData.levels[GameManager.Instance.CurrentLevel - 1] = data;
         SagaMapManager.Instance.Sectors[GameManager.Instance.CurrentSector - 1] = sData;
-        // The save runs before UpdateStars, so stars from this call are stored only by a later
-        // save.
-        SagaMapManager.Instance.SaveSectors();
 
         // All stars are reset to empty first, because the popup is reused between opens.
         _popup.transform.Find("PostStoryPopup").Find("1").gameObject.GetComponent<Image>().sprite = AssetManager.Instance.LoadSprite("UI/Version4/icon_star_empty");
@@ -120,6 +117,8 @@ public class PostStoryHandler : MonoBehaviour
             _popup.transform.Find("PostStoryPopup").Find("Restart").gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -280);
             _popup.transform.Find("PostStoryPopup").Find("Next").gameObject.SetActive(true);
         }
+        // Saved after UpdateStars, so a finished level's stars are stored with it.
+        SagaMapManager.Instance.SaveSectors();
 
         _pauseHandler.PauseGameTime(true);
         _popup.SetActive(true);

@@ -247,6 +247,19 @@ public class CampaignTests : UiTest
     }
 
     [Fact]
+    public void AFinishedLevelsStarsAreSavedWithItWhenThePlayerQuits()
+    {
+        Reached(2, 2, 3);
+        InScene("MapScreen");
+        Play(2, 2);
+        ToTheExit();
+        QuitToMap();
+        PlayerPrefs.Save();
+        Restart();
+        Assert.Equal(3, SagaMapManager.Instance.Sectors[1].levels[1].stars);
+    }
+
+    [Fact]
     public void TheLastLevelOfSector5EndsTheCampaignAtTheMenu()
     {
         Reached(5, 10, 2);
