@@ -7,9 +7,9 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The start: does Unity's part and no more. It builds each scene's root objects when the scene
-/// loads, presses the character screen's Play for an endless run with character 0, and advances
-/// the game for a fixed span of game time with scripted keys (walk, jump), then prints a summary
-/// read from the game's objects. Usage: dotnet run --project Player [seconds]
+/// loads, presses the character screen's Play for an endless run with character 0, closes the
+/// achievements shown before the run, and advances the game for a fixed span of game time with
+/// scripted keys (walk, jump), then prints a summary read from the game's objects. Usage: dotnet run --project Player [seconds]
 /// </summary>
 public static class Program
 {
@@ -28,8 +28,16 @@ public static class Program
         // quarter second every two seconds, from the ground (so a drop through a floor door is
         // not undone by a jump in the air).
         float direction = 1, lastX = 0, checkAt = 1;
+        bool achievementsClosed = false;
         for (float t = 0; t < seconds; t += Step)
         {
+            // The achievements shown before the run are closed once they open.
+            GameObject popup = GameObject.Find("CanvasTransition");
+            if (!achievementsClosed && popup != null && popup.transform.Find("Popup/PreAchievements").gameObject.activeInHierarchy)
+            {
+                GameObject.Find("CanvasUI").GetComponent<PreAchievementsHandler>().ClosePopup();
+                achievementsClosed = true;
+            }
             GameObject walker = GameObject.FindGameObjectWithTag("Player");
             if (walker != null && t >= checkAt)
             {
@@ -58,6 +66,7 @@ public static class Program
         Console.WriteLine("player:  " + (leader != null ? leader.name + " at " + leader.transform.position : "none active"));
         Console.WriteLine("health:  " + (entity != null ? entity.GetHealth() + "/" + entity.health : "-"));
         Console.WriteLine("coins:   " + game.CurrentScore);
+        Console.WriteLine("achievements shown before the run: " + GameObject.Find("CanvasTransition").transform.Find("Popup/PreAchievements/Viewport/Content").childCount);
         GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
         Console.WriteLine("enemies: " + enemies.Length + " about, " + enemies.Count(e => e.GetComponent<Entity>().GetHealth() < e.GetComponent<Entity>().health)
             + " hurt, " + AchievementManager.Instance.GetAchievements()["Eliminate"].progress + " killed");

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -98,6 +99,28 @@ public class AchievementTests : EngineTest
         GameManager.Instance.OnGameOver();
         Assert.Equal(100 + 250, SaveManager.Instance.GetCoins());
         Assert.Equal(170, SaveManager.Instance.LoadAchievementProgress("CollectCivs"));
+    }
+
+    [Fact]
+    public void AnEndlessRunOpensOnThreeUnfinishedAchievementsAndClosingThemResumesPlay()
+    {
+        SaveManager.Instance.SaveAchievementProgress("Eliminate", 300);
+        SceneManager.sceneLoaded += (scene, mode) => Scenes.Build(scene.name);
+        GameManager.Instance.StartNewEndlessGame();
+        EngineHost.Run(3f);
+        Transform popup = GameObject.Find("CanvasTransition").transform.Find("Popup/PreAchievements");
+        Assert.True(popup.gameObject.activeInHierarchy);
+        string[] shown = popup.Find("Viewport/Content").Cast<Transform>().Select(s => Text(s, "Name")).ToArray();
+        Assert.Equal(3, shown.Length);
+        Assert.DoesNotContain("Eliminate Enemies", shown);
+        GameObject leader = GameObject.FindGameObjectWithTag("Player");
+        Assert.False(leader.GetComponent<CharControl>().enabled);
+
+        GameObject.Find("CanvasUI").GetComponent<PreAchievementsHandler>().ClosePopup();
+        EngineHost.Run(0.2f);
+        Assert.False(popup.gameObject.activeInHierarchy);
+        Assert.True(leader.GetComponent<CharControl>().enabled);
+        Assert.Empty(EngineHost.Exceptions);
     }
 
     [Fact]

@@ -77,7 +77,8 @@ public class CampaignTests : UiTest
     static GameObject WaitForStart()
     {
         for (int i = 0; i < 600 && GameObject.FindGameObjectWithTag("Player") == null; i++) EngineHost.Step(1f / 60f);
-        EngineHost.Run(1.5f);
+        CloseAchievements();
+        EngineHost.Run(0.3f);
         return GameObject.FindGameObjectWithTag("Player");
     }
 

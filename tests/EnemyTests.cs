@@ -48,7 +48,6 @@ public class EnemyTests : CombatTest
         leader.GetComponent<ShootBase>().enabled = false;
         leader.GetComponent<Entity>().health = 1000;
         leader.GetComponent<Entity>().ResetEntity();
-        EngineHost.Run(1);
         GameObject soldier = GameObject.FindGameObjectsWithTag("Enemy").First(e => e.GetComponent<EnemyAIWalk>() != null);
         Assert.Equal(-1f, soldier.GetComponent<Entity>().timeOut);
         CollisionControl2D body = soldier.GetComponent<CollisionControl2D>();

@@ -43,7 +43,19 @@ public abstract class EngineTest : IDisposable
         {
             EngineHost.Step(1f / 60f);
         }
+        CloseAchievements();
         return GameObject.FindGameObjectWithTag("Player");
+    }
+
+    /// <summary>The achievements shown before a run open, and the player closes them.</summary>
+    protected static void CloseAchievements()
+    {
+        GameObject popup = GameObject.Find("CanvasTransition").transform.Find("Popup/PreAchievements").gameObject;
+        for (int i = 0; i < 600 && !popup.activeInHierarchy; i++)
+        {
+            EngineHost.Step(1f / 60f);
+        }
+        GameObject.Find("CanvasUI").GetComponent<PreAchievementsHandler>().ClosePopup();
     }
 
     static void ForgetSingletons()

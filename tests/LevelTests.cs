@@ -15,7 +15,7 @@ public class LevelTests : EngineTest
 
         Assert.Equal("RandomMission", SceneManager.GetActiveScene().name);
         Assert.Equal(SaveManager.Instance.CharData[2].name, leader.name);
-        Assert.Equal(rooms.EntrancePos, leader.transform.position);
+        Assert.Equal(rooms.EntrancePos.x, leader.transform.position.x); // and has dropped to the floor below it
         Assert.Same(GameObject.Find("GameStage").transform, leader.transform.parent);
         Assert.Same(leader, GameObject.Find("Main Camera").GetComponent<CameraTarget>().targetObject);
         Transform hud = GameObject.Find("CanvasUI").transform;
