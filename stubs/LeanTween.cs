@@ -44,7 +44,6 @@ public class LTDescr
     internal Color[] fromColors;
     internal Material[] materials;
     internal Action onComplete;
-    internal Action<object> onCompleteObject;
 
     public int id { get { return _id; } }
 
@@ -54,7 +53,7 @@ public class LTDescr
 
     public LTDescr setEase(LeanTweenType easeType) { ease = easeType; return this; }
 
-    public LTDescr setOnComplete(Action onComplete) { this.onComplete = onComplete; onCompleteObject = null; return this; }
+    public LTDescr setOnComplete(Action onComplete) { this.onComplete = onComplete; return this; }
 
     // Reads the start values; runs when the delay is over.
     internal void Begin()
@@ -158,7 +157,6 @@ public class LTDescr
     internal void Complete()
     {
         if (onComplete != null) onComplete();
-        else if (onCompleteObject != null) onCompleteObject(null);
     }
 
     static float Lerp(float a, float b, float t) { return a + (b - a) * t; }
@@ -266,13 +264,6 @@ public static class LeanTween
     {
         LTDescr d = Add(LTDescr.Kind.Call, null, delayTime);
         d.onComplete = callback;
-        return d;
-    }
-
-    public static LTDescr delayedCall(float delayTime, Action<object> callback)
-    {
-        LTDescr d = Add(LTDescr.Kind.Call, null, delayTime);
-        d.onCompleteObject = callback;
         return d;
     }
 

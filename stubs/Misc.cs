@@ -33,20 +33,6 @@ public class ListPositionCtrl : MonoBehaviour
 
     private int[] _slots;
 
-    // The box now in the centre slot (null with no boxes).
-    public ListBox centeredBox
-    {
-        get
-        {
-            Layout();
-            for (int i = 0; i < _slots.Length; i++)
-            {
-                if (_slots[i] == 0) return listBoxes[i];
-            }
-            return null;
-        }
-    }
-
     void Start()
     {
         Layout();

@@ -48,13 +48,10 @@ namespace UnityEngine
     }
     public class MeshRenderer : Renderer { }
     public class ParticleSystemRenderer : Renderer { }
-    public class LineRenderer : Renderer { }
-    public class TrailRenderer : Renderer { public float time; }
 
     public class MeshFilter : Component
     {
         public Mesh mesh = new Mesh();
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public class Mesh : Object
@@ -101,7 +98,6 @@ namespace UnityEngine
         // Playing the current state again goes on with it; another state (or a given start time)
         // is entered afresh.
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
         public void Play(string stateName, int layer, float normalizedTime)
         {
             bool same = Played.Count > 0 && Played[Played.Count - 1] == stateName;
@@ -155,24 +151,18 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public float volume = 1f;
-        public float pitch = 1f;
-        public bool mute;
-        public bool playOnAwake = true;
         [NonSerialized] bool _playing;
         /// <summary>Every clip played, one-shots included, in order.</summary>
         [NonSerialized] public List<AudioClip> Played = new List<AudioClip>();
         public bool isPlaying { get { return _playing; } }
         public void Play() { _playing = clip != null; if (clip != null) Played.Add(clip); }
         public void Stop() { _playing = false; }
-        public void Pause() { _playing = false; }
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
         public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) Played.Add(clip); }
     }
 
     public class AudioListener : Behaviour
     {
         public static float volume = 1f;
-        public static bool pause;
     }
 
     public class ParticleSystem : Component
@@ -195,7 +185,7 @@ namespace UnityEngine
             public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(gradient); }
         }
         [Serializable] public class EmissionData { public bool enabled = true; public MinMaxCurve rate = 10f; public Burst[] bursts = new Burst[0]; }
-        [Serializable] public class ColorData { public bool enabled; public MinMaxGradient color; }
+        [Serializable] public class ColorData { public MinMaxGradient color; }
         [Serializable] public class SheetData { public bool enabled; public int numTilesX = 1, numTilesY = 1; }
 
         public struct EmissionModule
@@ -208,7 +198,6 @@ namespace UnityEngine
         public struct ColorOverLifetimeModule
         {
             internal ColorData d;
-            public bool enabled { get { return d.enabled; } set { d.enabled = value; } }
             public MinMaxGradient color { get { return d.color; } set { d.color = value; } }
         }
         public struct TextureSheetAnimationModule
@@ -223,7 +212,6 @@ namespace UnityEngine
         public float startSize = 1f;
         public float startLifetime = 1f;
         public float startRotation;
-        public float startSpeed = 5f;
         public float duration = 1f;
         public bool loop;
         public bool playOnAwake = true;
@@ -238,8 +226,6 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime { get { return new ColorOverLifetimeModule { d = colorData }; } }
         public TextureSheetAnimationModule textureSheetAnimation { get { return new TextureSheetAnimationModule { d = sheetData }; } }
 
-        public bool isPlaying { get { return _playing && !_paused && (loop || Time.time < _startedAt + duration); } }
-        public bool isPaused { get { return _paused; } }
         public void Play() { Play(true); }
         public void Play(bool withChildren)
         {
@@ -248,7 +234,6 @@ namespace UnityEngine
             _paused = false;
             if (withChildren) foreach (ParticleSystem p in Children()) p.Play(false);
         }
-        public void Pause() { Pause(true); }
         public void Pause(bool withChildren)
         {
             _paused = true;
@@ -320,11 +305,11 @@ namespace UnityEngine
         }
     }
 
-    public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
-    public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
+    public enum CollisionDetectionMode2D { Discrete = 0 }
+    public enum RigidbodyInterpolation2D { None }
     public enum RigidbodySleepMode2D { NeverSleep, StartAwake, StartAsleep }
     [Flags]
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
+    public enum RigidbodyConstraints2D { FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4 }
 
     /// <summary>A kinematic body as the game uses it: MovePosition moves its object at the physics step.</summary>
     public class Rigidbody2D : Component
@@ -336,7 +321,6 @@ namespace UnityEngine
         public RigidbodyConstraints2D constraints;
         public RigidbodyInterpolation2D interpolation;
         public RigidbodySleepMode2D sleepMode = RigidbodySleepMode2D.StartAwake;
-        public Vector2 velocity;
         [NonSerialized] bool _asleep;
 
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
@@ -356,23 +340,16 @@ namespace UnityEngine
         public void WakeUp() { _asleep = false; }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
     public class Canvas : Behaviour
     {
         public RenderMode renderMode;
-        public Camera worldCamera;
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
     }
 
-    public class Light : Behaviour { public Color color = Color.white; public float intensity = 1f; public float range = 10f; }
-
-    /// <summary>An orthographic camera: plain arithmetic between world, screen and viewport.</summary>
+    /// <summary>An orthographic camera: plain arithmetic from world to viewport.</summary>
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
-        public Color backgroundColor = Color.black;
 
         static Camera _main;
 
@@ -394,20 +371,6 @@ namespace UnityEngine
         {
             Vector3 c = transform.position;
             return new Vector3((p.x - c.x) / (2 * orthographicSize * Aspect) + 0.5f, (p.y - c.y) / (2 * orthographicSize) + 0.5f, p.z - c.z);
-        }
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            Vector3 c = transform.position;
-            return new Vector3(c.x + (v.x - 0.5f) * 2 * orthographicSize * Aspect, c.y + (v.y - 0.5f) * 2 * orthographicSize, c.z + v.z);
-        }
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            Vector3 v = WorldToViewportPoint(p);
-            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 s)
-        {
-            return ViewportToWorldPoint(new Vector3(s.x / Screen.width, s.y / Screen.height, s.z));
         }
 
         internal static bool InView(Vector3 p)
@@ -435,6 +398,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum ShadowCastingMode { Off }
+    public enum ReflectionProbeUsage { Off }
 }

@@ -80,7 +80,6 @@ namespace UnityEngine
             RunStarts();
             Broadcast("Update");
             ResumeWaiting(w => w == null || (w is WaitForSeconds && Time.time >= ((WaitForSeconds)w).seconds) || (w is Coroutine && ((Coroutine)w).done));
-            RunInvokes();
             Animator.Advance(Time.deltaTime);
             Broadcast("LateUpdate");
             LeanTween.update();
@@ -216,20 +215,6 @@ namespace UnityEngine
             return mb.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
 
-        static void RunInvokes()
-        {
-            foreach (MonoBehaviour mb in _behaviours.ToList())
-            {
-                if (mb.destroyed || !mb.gameObject.activeInHierarchy) continue;
-                foreach (MonoBehaviour.Invocation i in mb.invokes.ToList())
-                {
-                    if (Time.time < i.at || !mb.invokes.Contains(i)) continue;
-                    if (i.rate > 0) i.at += i.rate; else mb.invokes.Remove(i);
-                    Call(mb, i.method);
-                }
-            }
-        }
-
         /// <summary>Runs a coroutine until its next yield and records what it waits for.</summary>
         internal static void Resume(Coroutine c)
         {
@@ -330,7 +315,6 @@ namespace UnityEngine
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
             mb.StopAllCoroutines();
-            mb.invokes.Clear();
             _behaviours.Remove(mb);
         }
     }

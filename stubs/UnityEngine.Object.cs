@@ -41,14 +41,6 @@ namespace UnityEngine
             GameObject go = target is Component ? ((Component)target).gameObject : target as GameObject;
             if (go != null) go.transform.root.gameObject.keepOnLoad = true;
         }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (GameObject go in EngineHost.AllObjects())
-                if (go.activeInHierarchy)
-                    foreach (Component c in go.components) if (c is T) return (T)(object)c;
-            return null;
-        }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -89,8 +81,6 @@ namespace UnityEngine
         }
         /// <summary>Live in a scene: not a prefab template and not destroyed.</summary>
         internal bool alive { get { return !isTemplate && !destroyed; } }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -205,13 +195,6 @@ namespace UnityEngine
             for (Transform t = transform; t != null; t = t.parent) chain.Add(t.gameObject);
             Deliver(chain, methodName, value, options);
         }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, NoValue, options); }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-        {
-            Deliver(transform.Walk(false).Select(t => t.gameObject).ToList(), methodName, value, options);
-        }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, NoValue, options); }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, NoValue, SendMessageOptions.RequireReceiver); }
 
         static void Deliver(IEnumerable<GameObject> targets, string methodName, object value, SendMessageOptions options)
         {
@@ -238,21 +221,13 @@ namespace UnityEngine
         public Transform transform { get { return _gameObject.transform; } }
         public override string name { get { return _gameObject.name; } set { _gameObject.name = value; } }
         public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
-        public bool CompareTag(string t) { return _gameObject.tag == t; }
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
         public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { _gameObject.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessageUpwards(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { _gameObject.BroadcastMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -297,9 +272,6 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool awoken, started;
         [NonSerialized] internal List<Coroutine> coroutines = new List<Coroutine>();
-        [NonSerialized] internal List<Invocation> invokes = new List<Invocation>();
-
-        internal class Invocation { public string method; public float at; public float rate; }
 
         static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
 
@@ -350,29 +322,11 @@ namespace UnityEngine
             EngineHost.Resume(c);
             return c;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine((IEnumerator)FindMessage(GetType(), methodName).Invoke(this, null));
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.stack.Contains(routine)).ToList()) StopCoroutine(c);
-        }
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines) c.done = true;
             coroutines.Clear();
         }
-
-        public void Invoke(string methodName, float time) { invokes.Add(new Invocation { method = methodName, at = Time.time + time, rate = -1 }); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            invokes.Add(new Invocation { method = methodName, at = Time.time + time, rate = repeatRate });
-        }
-        public void CancelInvoke() { invokes.Clear(); }
-        public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.method == methodName); }
-        public bool IsInvoking(string methodName) { return invokes.Any(i => i.method == methodName); }
 
         public static void print(object message) { Debug.Log(message); }
     }
@@ -402,9 +356,7 @@ namespace UnityEngine
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount { get { return _children.Count; } }
-        public Transform GetChild(int index) { return _children[index]; }
         public IEnumerator GetEnumerator() { return _children.ToList().GetEnumerator(); }
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
         public void SetAsFirstSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Insert(0, this); } }
         public void SetAsLastSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Add(this); } }
 
@@ -457,7 +409,6 @@ namespace UnityEngine
             return t;
         }
         public Transform FindChild(string n) { return Find(n); }
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
 
         public Vector3 lossyScale
         {
@@ -475,9 +426,6 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -493,19 +441,10 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
         public void Translate(Vector3 translation, Space relativeTo)
         {
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
         }
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
@@ -554,5 +493,4 @@ namespace UnityEngine
     public sealed class ExecuteInEditMode : Attribute { }
     public sealed class MultilineAttribute : Attribute { }
     public sealed class SerializeField : Attribute { }
-    public sealed class HideInInspector : Attribute { }
 }

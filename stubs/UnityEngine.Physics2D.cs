@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public static class Physics2D

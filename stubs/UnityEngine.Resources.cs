@@ -13,16 +13,15 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public class Texture : Object { public int width, height; }
+    public class Texture : Object { }
     public class Texture2D : Texture { }
     public class RenderTexture : Texture { }
     public class Sprite : Object
     {
         public Texture2D texture;
         public Bounds bounds = new Bounds(Vector3.zero, Vector3.one);
-        public Rect rect = new Rect(0, 0, 1, 1);
     }
-    public class AudioClip : Object { public float length; }
+    public class AudioClip : Object { }
     public class RuntimeAnimatorController : Object
     {
         internal readonly Dictionary<string, AnimatorStateData> states = new Dictionary<string, AnimatorStateData>();
@@ -104,7 +103,6 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
-        static readonly string[] Art = { ".png", ".jpg", ".psd", ".wav", ".ogg", ".mp3", ".controller", ".mat", ".shader", ".anim" };
 
         static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 

@@ -22,7 +22,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float timeSinceLevelLoad { get { return frameTime; } }
 
         internal static void Reset()
         {
@@ -51,11 +50,9 @@ namespace UnityEngine
             if (Echo) Console.WriteLine(line);
         }
         public static void Log(object message) { Write("", message); }
-        public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
@@ -98,17 +95,11 @@ namespace UnityEngine
             return Values.TryGetValue(prefix + key, out v) ? (T)v : defaultValue;
         }
         public static int GetInt(string key, int defaultValue) { return Get("i:", key, defaultValue); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static float GetFloat(string key, float defaultValue) { return Get("f:", key, defaultValue); }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static string GetString(string key, string defaultValue) { return Get("s:", key, defaultValue); }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static void SetInt(string key, int value) { Values["i:" + key] = value; }
         public static void SetFloat(string key, float value) { Values["f:" + key] = value; }
         public static void SetString(string key, string value) { Values["s:" + key] = value; }
-        public static bool HasKey(string key) { return Values.ContainsKey("i:" + key) || Values.ContainsKey("f:" + key) || Values.ContainsKey("s:" + key); }
-        public static void DeleteKey(string key) { foreach (string p in new[] { "i:", "f:", "s:" }) Values.Remove(p + key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
@@ -117,18 +108,14 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer, WebGLPlayer }
-
     public static class Application
     {
         public static bool isEditor { get { return false; } }
         public static bool isMobilePlatform { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static int targetFrameRate { get; set; }
         /// <summary>The URLs the game asked to open; nothing is opened.</summary>
         public static readonly List<string> OpenedURLs = new List<string>();
         public static void OpenURL(string url) { OpenedURLs.Add(url); }
-        public static void Quit() { Debug.Log("Application.Quit"); }
         internal static void Reset() { OpenedURLs.Clear(); targetFrameRate = -1; }
     }
 
@@ -143,16 +130,14 @@ namespace UnityEngine
             Screen.height = height;
             fullScreen = fullscreen;
         }
-        public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
         static Screen() { width = 1280; height = 720; }
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        None = 0, Return = 13, Escape = 27, Space = 32,
         A = 97, D = 100, S = 115, W = 119,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -161,7 +146,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
         public TouchPhase phase { get; set; }
     }
@@ -201,7 +185,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return _keys.Contains(key) && !_prevKeys.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !_keys.Contains(key) && _prevKeys.Contains(key); }
         public static bool GetKey(string name) { return GetKey(Code(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(Code(name)); }
         public static bool GetKeyUp(string name) { return GetKeyUp(Code(name)); }
         public static bool GetMouseButton(int button) { return _mouse[button]; }
         public static bool GetMouseButtonDown(int button) { return _mouse[button] && !_prevMouse[button]; }
@@ -246,8 +229,6 @@ namespace UnityEngine
             Calls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")");
             return typeof(ReturnType) == typeof(AndroidJavaObject) ? (ReturnType)(object)new AndroidJavaObject(className + "." + methodName) : default(ReturnType);
         }
-        public void CallStatic(string methodName, params object[] args) { Call<object>(methodName, args); }
-        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Call<ReturnType>(methodName, args); }
         public void Dispose() { }
     }
 

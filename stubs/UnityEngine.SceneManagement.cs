@@ -6,12 +6,11 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded { get { return true; } }
         public GameObject[] GetRootGameObjects() { return EngineHost.Roots().Where(r => !r.keepOnLoad).ToArray(); }
     }
 

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> _calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { _calls.Add(call); }
         public void RemoveListener(UnityAction call) { _calls.Remove(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in _calls.ToArray()) a(); }
     }
 
@@ -23,8 +22,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { _calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { _calls.Remove(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in _calls.ToArray()) a(arg0); }
     }
 }
@@ -32,9 +29,9 @@ namespace UnityEngine.Events
 namespace UnityEngine.EventSystems
 {
     public class BaseEventData { }
-    public class PointerEventData : BaseEventData { public Vector2 position; }
+    public class PointerEventData : BaseEventData { }
 
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, Select, Deselect }
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick }
 
     public class EventTrigger : MonoBehaviour
     {
@@ -53,8 +50,6 @@ namespace UnityEngine.EventSystems
             foreach (Entry e in triggers.ToArray()) if (e.eventID == id) e.callback.Invoke(data);
         }
     }
-
-    public class EventSystem : MonoBehaviour { }
 }
 
 namespace UnityEngine.UI
@@ -68,7 +63,6 @@ namespace UnityEngine.UI
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public virtual Material material { get { return m_Material; } set { m_Material = value; } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
         public virtual void SetNativeSize() { }
     }
 
@@ -76,14 +70,11 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced, Tiled }
         public Sprite sprite;
         public Type type;
-        public float fillAmount = 1f;
         public override void SetNativeSize() { }
     }
-
-    public class RawImage : MaskableGraphic { public Texture texture; }
 
     public class Text : MaskableGraphic
     {
@@ -91,7 +82,6 @@ namespace UnityEngine.UI
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public bool resizeTextForBestFit;
         public int resizeTextMinSize = 10, resizeTextMaxSize = 40;
-        public int fontSize = 14;
     }
 
     public class Selectable : MonoBehaviour
@@ -99,7 +89,6 @@ namespace UnityEngine.UI
         public bool m_Interactable = true;
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public virtual void OnDeselect(BaseEventData eventData) { }
-        public virtual void OnSelect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable
@@ -112,22 +101,11 @@ namespace UnityEngine.UI
     public class Scrollbar : Selectable
     {
         public float size = 0.2f;
-        public float value;
     }
 
     public class ScrollRect : MonoBehaviour
     {
-        public RectTransform content;
         public float elasticity = 0.1f;
         public float horizontalNormalizedPosition, verticalNormalizedPosition;
-        public bool horizontal = true, vertical = true;
-        public Vector2 velocity;
     }
-
-    public class LayoutGroup : MonoBehaviour { }
-    public class HorizontalLayoutGroup : LayoutGroup { public float spacing; }
-    public class VerticalLayoutGroup : LayoutGroup { public float spacing; }
-    public class GridLayoutGroup : LayoutGroup { public Vector2 cellSize, spacing; }
-    public class CanvasScaler : MonoBehaviour { }
-    public class Mask : MonoBehaviour { }
 }
