@@ -27,6 +27,7 @@ public class EnemyAIFloat : EnemyAIBase {
   protected override void resetOutRange() {
     _walkSpeed = DefaultWalk * -1;
     _control2D.setVelocityY(_walkSpeed);
+    _currentTarget = null;
   }
 
   private void reverseFloat() {

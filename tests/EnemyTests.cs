@@ -143,6 +143,13 @@ public class EnemyTests : CombatTest
         enemy.GetComponent<Entity>().TakeDamage(1, null, null);
         EngineHost.Step(1f / 60f);
         Assert.Equal(headingWhenHit, (int)Mathf.Sign(speed()));
+
+        // Back in range ahead of it, the target stops it again; a chaser keeps after the target it
+        // still holds.
+        EngineHost.Run(1);
+        target.transform.position = enemy.transform.position + new Vector3(kind == "Float" ? 3 : 3 * Mathf.Sign(speed()), 0, 0);
+        EngineHost.Run(0.3f);
+        Assert.Equal(kind == "SoldierHunter", speed() != 0);
         Assert.Empty(EngineHost.Exceptions);
     }
 
