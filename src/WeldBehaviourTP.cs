@@ -7,9 +7,8 @@ public class WeldBehaviourTP : MonoBehaviour
 	{
 		// The decal fades in after 0.6 seconds, stays, then fades out over 5 seconds; the whole
 		// effect is destroyed afterward.
-		LeanTween.delayedCall(.6f, () => {
-			// The preloader destroys its copy sooner; Unity's == reports a destroyed one as null.
-			if (this == null) return;
+		// Both calls are tied to this object, since the preloader destroys its copy sooner.
+		LeanTween.delayedCall(gameObject, .6f, () => {
 			GameObject decal = transform.Find("decal").gameObject;
 			// The decal starts fully transparent so the fade-in starts from nothing.
 			GOMacros.SetColor(decal, 255, 255, 255, 0);
@@ -21,8 +20,7 @@ public class WeldBehaviourTP : MonoBehaviour
 			});
 		});
 		// Follows the decal shortly after.
-		LeanTween.delayedCall(.68f, () => {
-			if (this == null) return;
+		LeanTween.delayedCall(gameObject, .68f, () => {
 			transform.Find("TorriNex").gameObject.SetActive(true);
 	    });
 	}

@@ -25,12 +25,12 @@ public class LTDescr
         Scale, ScaleX, ScaleY, AlphaSprite, AlphaGraphic, ColorGraphic
     }
 
-    // The transform of the tweened object (null for a delayedCall).
+    // The transform of the tweened object (null for a delayedCall without one).
     public Transform trans;
 
     internal int _id;
     internal Kind kind;
-    internal GameObject target;   // null for a delayedCall
+    internal GameObject target;   // null for a delayedCall without one
     internal RectTransform rect;
     internal float duration, passed, applied;
     public float delay;
@@ -247,9 +247,9 @@ public static class LeanTween
         d._id = ++_lastId;
         d.kind = kind;
         d.duration = time;
+        d.target = gameObject;
         if (kind != LTDescr.Kind.Call)
         {
-            d.target = gameObject;
             d.trans = gameObject.transform;
         }
         _tweens.Add(d);
@@ -262,7 +262,13 @@ public static class LeanTween
 
     public static LTDescr delayedCall(float delayTime, Action callback)
     {
-        LTDescr d = Add(LTDescr.Kind.Call, null, delayTime);
+        return delayedCall(null, delayTime, callback);
+    }
+
+    // With a GameObject, the call is dropped when that object is destroyed first.
+    public static LTDescr delayedCall(GameObject gameObject, float delayTime, Action callback)
+    {
+        LTDescr d = Add(LTDescr.Kind.Call, gameObject, delayTime);
         d.onComplete = callback;
         return d;
     }

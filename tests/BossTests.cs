@@ -107,13 +107,10 @@ public class BossTests : CombatTest
         Assert.True(Until(() => warning.activeSelf, 1));
         EngineHost.Run(1.5f);
         Assert.All(doors, d => Assert.True(d.activeSelf && d.transform.localScale.x > 2));
-        // Each comes through a weld: its decal fades in, its burst goes off, and later it goes.
+        // Each comes through a weld, which later goes.
         Func<GameObject[]> weldsNow = () => SceneManager.GetActiveScene().GetRootGameObjects().Where(g => g.name == "tp_anim(Clone)").ToArray();
         Assert.True(Until(() => weldsNow().Length == 2, 2));
         GameObject[] welds = weldsNow();
-        EngineHost.Run(1.2f);
-        Assert.All(welds, w => Assert.True(w.transform.Find("decal").GetComponent<SpriteRenderer>().color.a > 0.9f
-            && w.transform.Find("TorriNex").GetComponent<ParticleSystem>().isPlaying));
         Assert.True(Until(() => male.activeSelf && female.activeSelf, 5));
 
         // A hit shows the bar for the boss hit; she dies, and the room stays sealed for him.

@@ -117,15 +117,8 @@ public class EffectTests : EngineTest
     public void ATeleportWeldBurnsItsDecalThenBurstsIntoShrinkingTrailsAndGoes()
     {
         Stage();
-        // The weld as its effect holds it: a hidden decal and a hidden TorriNex burst.
-        GameObject weld = new GameObject("tp_anim"), decal = new GameObject("decal", typeof(SpriteRenderer)), burst = new GameObject("TorriNex");
-        foreach (GameObject part in new[] { decal, burst })
-        {
-            part.SetActive(false);
-            part.transform.SetParent(weld.transform);
-        }
-        burst.AddComponent<TorriNexExp>()._trailPrefab = Resources.Load<GameObject>("Particles/TorriNex/TorriNexTrail");
-        weld.AddComponent<WeldBehaviourTP>();
+        GameObject weld = (GameObject)Object.Instantiate(Resources.Load("Particles/teleport_weld/tp_anim"));
+        GameObject decal = weld.transform.Find("decal").gameObject, burst = weld.transform.Find("TorriNex").gameObject;
         EngineHost.Run(0.55f);
         Assert.False(decal.activeSelf || burst.activeSelf);
         EngineHost.Run(0.35f);
