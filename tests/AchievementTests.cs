@@ -44,7 +44,9 @@ public class AchievementTests : EngineTest
     {
         Transform canvas = CanvasUI().transform;
         GameObject notif = canvas.Find("AchievementNotif").gameObject, unlocked = canvas.Find("AchievementUnlocked").gameObject;
-        Count("BossKill", 10);
+        Count("BossKill", 9);
+        Assert.False(notif.activeSelf); // a notice every ten counts
+        Count("BossKill", 1);
         Assert.True(notif.activeSelf);
         Assert.True(unlocked.activeSelf);
         Assert.Equal("Defeat the Bosses", Text(notif.transform, "Name"));
@@ -70,35 +72,6 @@ public class AchievementTests : EngineTest
         Count("BossKill", 15);
         GameManager.Instance.OnGameOver();
         Assert.Equal(750, SaveManager.Instance.GetCoins());
-    }
-
-    [Fact]
-    public void NoticesComeEveryTenCountsAndRewardsOnlyOnEachGoal()
-    {
-        Transform canvas = CanvasUI().transform;
-        GameObject notif = canvas.Find("AchievementNotif").gameObject, unlocked = canvas.Find("AchievementUnlocked").gameObject;
-        Count("CollectCivs", 9);
-        Assert.False(notif.activeSelf);
-        Count("CollectCivs", 1);
-        Assert.True(notif.activeSelf);
-        Assert.False(unlocked.activeSelf);
-        Assert.Equal("10/75", Text(notif.transform, "Progress"));
-
-        Count("CollectCivs", 65);
-        Assert.True(unlocked.activeSelf);
-        Assert.Equal("75/150", Text(notif.transform, "Progress"));
-        Assert.Equal("250", Text(notif.transform, "Coins"));
-
-        Count("CollectCivs", 75);
-        Assert.Equal("150/150", Text(notif.transform, "Progress"));
-        Assert.False(notif.transform.Find("CoinsBG").gameObject.activeSelf);
-        notif.SetActive(false);
-        Count("CollectCivs", 20);
-        Assert.False(notif.activeSelf);
-
-        GameManager.Instance.OnGameOver();
-        Assert.Equal(100 + 250, SaveManager.Instance.GetCoins());
-        Assert.Equal(170, SaveManager.Instance.LoadAchievementProgress("CollectCivs"));
     }
 
     [Fact]

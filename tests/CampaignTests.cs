@@ -131,6 +131,7 @@ public class CampaignTests : UiTest
         Assert.Equal(new[] { "icon_star_full", "icon_star_full", "icon_star_full" }, new[] { "1", "2", "3" }.Select(n => Sprite(StoryPopup().transform, n)));
 
         Story().OnNextLevel();
+        Assert.Contains(GameObject.Find("GAv4").GetComponent<GoogleAnalyticsV4>().LoggedEvents, e => e.GetEventCategory() == "CampaignUnlocks" && e.GetEventAction() == "SectorUnlock_1" && e.GetEventLabel() == "LevelUnlock_2");
         Assert.Same(leader, WaitForStart());
         Assert.Equal("Sectors/Sector1/S1L2", SceneManager.GetActiveScene().name);
         QuitToMap();

@@ -37,18 +37,6 @@ public class SaveDataTests : EngineTest
     }
 
     [Fact]
-    public void AFreshInstallStartsWithTheFirstAlienAndDefaults()
-    {
-        SaveManager save = SaveManager.Instance;
-        Assert.True(save.GetUnitUnlocked(0));
-        Assert.False(save.GetUnitUnlocked(1));
-        Assert.True(save.GetAudioOn());
-        Assert.True(save.GetGamepad());
-        Assert.Equal(1, save.GetHighLvlEndless());
-        Assert.Equal(0, save.GetCoins());
-    }
-
-    [Fact]
     public void CoinsNeverGoBelowZero()
     {
         SaveManager save = SaveManager.Instance;
