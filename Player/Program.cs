@@ -9,7 +9,8 @@ using UnityEngine.SceneManagement;
 /// The start: does Unity's part and no more. It builds each scene's root objects when the scene
 /// loads, presses the character screen's Play for an endless run with character 0, closes the
 /// achievements shown before the run, and advances the game for a fixed span of game time with
-/// scripted keys (walk, jump), then prints a summary read from the game's objects. Usage: dotnet run --project Player [seconds]
+/// scripted keys (walk, jump), then prints a summary read from the game's objects.
+/// Usage: dotnet run --project Player [seconds]
 /// </summary>
 public static class Program
 {
@@ -32,8 +33,8 @@ public static class Program
         for (float t = 0; t < seconds; t += Step)
         {
             // The achievements shown before the run are closed once they open.
-            GameObject popup = GameObject.Find("CanvasTransition");
-            if (!achievementsClosed && popup != null && popup.transform.Find("Popup/PreAchievements").gameObject.activeInHierarchy)
+            GameObject popup = achievementsClosed ? null : GameObject.Find("CanvasTransition");
+            if (popup != null && popup.transform.Find("Popup/PreAchievements").gameObject.activeInHierarchy)
             {
                 GameObject.Find("CanvasUI").GetComponent<PreAchievementsHandler>().ClosePopup();
                 achievementsClosed = true;

@@ -83,7 +83,7 @@ public class AchievementTests : EngineTest
         EngineHost.Run(3f);
         Transform popup = GameObject.Find("CanvasTransition").transform.Find("Popup/PreAchievements");
         Assert.True(popup.gameObject.activeInHierarchy);
-        string[] shown = popup.Find("Viewport/Content").Cast<Transform>().Select(s => Text(s, "Name")).ToArray();
+        string[] shown = Slots(popup.GetComponent<AchievementLoader>()).Select(s => Text(s, "Name")).ToArray();
         Assert.Equal(3, shown.Length);
         Assert.DoesNotContain("Eliminate Enemies", shown);
         GameObject leader = GameObject.FindGameObjectWithTag("Player");
