@@ -145,8 +145,8 @@ public class GunshipBossHMissiles : ShootBase {
         bullet.GetComponent<Animator>().enabled = true;
         bullet.GetComponent<Animator>().runtimeAnimatorController = _bulletAnimator;
         // Homing is dropped 2 s after firing, so a missile flies straight for the rest of its 5 s
-        // life; the closure keeps the bullet and runs even if the bullet is already destroyed.
-        LeanTween.delayedCall(2f, () => {
+        // life; the call goes with the missile, so it is dropped if the missile is destroyed first.
+        LeanTween.delayedCall(bullet, 2f, () => {
             bullet.GetComponent<Bullet>().CancelHoming();
         });
         GOMacros.SetScale(bullet, 0.9f, 1f, 1f);

@@ -185,6 +185,24 @@ public class BossTests : CombatTest
     }
 
     [Fact]
+    public void AGunshipMissileStopsHomingAfterTwoSecondsAndOneDestroyedSoonerLeavesNoFault()
+    {
+        GameObject room = BossRoom("GunshipBossEndless");
+        GameObject boss = Unit(room, 0);
+        Player(room, 1);
+        Assert.True(Revealed(boss));
+        HitTo(boss, 260);
+        Func<Bullet[]> missiles = () => Bullets().Where(b => b.Source == boss && b.Homing > 0).ToArray();
+        Assert.True(Until(() => missiles().Length > 1, 8));
+        Bullet[] fired = missiles();
+        // One destroyed at once, one still flying when its 2 s are up.
+        UnityEngine.Object.Destroy(fired[0].gameObject);
+        EngineHost.Run(2.1f);
+        Assert.True(fired[1] != null && fired[1].Homing == 0);
+        AssertNoFaults();
+    }
+
+    [Fact]
     public void TheDronesSummonsComeAtTheBossLevelsWhichAreThenRestored()
     {
         GameObject room = BossRoom("DroneBossEndless");
