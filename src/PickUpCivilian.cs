@@ -56,7 +56,7 @@ public class PickUpCivilian : PickUpBase {
             GameObject particleGO = (GameObject)Instantiate(_particle, gameObject.transform.position + new Vector3(0, 1.0f, 0), new Quaternion());
             particleGO.transform.SetParent(GameObject.Find("GameStage").transform);
 
-            LeanTween.delayedCall(0.5f, () => {
+            LeanTween.delayedCall(particleGO, 0.5f, () => {
                 particleGO.GetComponent<ParticleSystemRenderer>().sortingLayerName = "Animations";
 
                 particleGO.GetComponent<ParticleSystemRenderer>().sortingOrder = 0;

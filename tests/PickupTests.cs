@@ -77,6 +77,21 @@ public class PickupTests : EngineTest
         Assert.Empty(EngineHost.Exceptions);
     }
 
+    [Fact]
+    public void ACivilianEffectDestroyedBeforeHalfASecondLeavesNoFaultWhileOneLeftAloneGetsItsSortingLayer()
+    {
+        GameObject leader = QuietRun();
+        Spawn("Civilian", leader.transform.position);
+        Spawn("Civilian", leader.transform.position);
+        EngineHost.Run(0.4f);
+        ParticleSystemRenderer[] effects = GameObject.Find("GameStage").GetComponentsInChildren<ParticleSystemRenderer>().Where(r => r.name == "abduct_anim(Clone)").ToArray();
+        Assert.Equal(2, effects.Length);
+        Object.Destroy(effects[0].gameObject);
+        EngineHost.Run(0.6f);
+        Assert.Equal("Animations", effects[1].sortingLayerName);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
     [Theory]
     [InlineData("REGEN")]
     [InlineData("RAPID FIRE")]
