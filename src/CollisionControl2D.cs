@@ -182,9 +182,8 @@ public class CollisionControl2D : MonoBehaviour
 		if(_didBounceY && bounce > 0)
 		{
 			_didBounceY = false;
-			// The bounce flip uses the stored velocity. After a floor hit that velocity is already
-			// clamped to at most 0, so a floor bounce turns the remaining downward speed into
-			// upward speed scaled by bounce.
+			// The bounce flip uses the stored velocity. A floor hit leaves a bouncing body's impact
+			// speed stored, so a floor bounce turns it into upward speed scaled by bounce.
 			_velocity.y = _velocity.y * -1 * bounce;
 			gameObject.SendMessage("CCBounceCheck", null, SendMessageOptions.DontRequireReceiver);
 		}
@@ -264,7 +263,8 @@ public class CollisionControl2D : MonoBehaviour
 
 	void VerticalCollisions(ref Vector3 velocity)
 	{
-		_dirY = Mathf.Sign(velocity.y);
+		// A gravity body at zero speed casts down, to find the floor it rests on.
+		_dirY = (velocity.y == 0 && UseGravity) ? -1 : Mathf.Sign(velocity.y);
 		// The skin width is added because the rays start inside the collider by that amount.
 		_rayLength = Mathf.Abs(velocity.y) + _skinWidth;
 		_didCollide = false;
@@ -279,7 +279,7 @@ public class CollisionControl2D : MonoBehaviour
 			// The origin is shifted by this step's horizontal move so the rays test where the body
 			// will be after HorizontalCollisions trimmed it.
 			Vector2 rayOrigin = (_dirY == -1)?_raycastOrigins.botLeft:_raycastOrigins.topLeft;
-			rayOrigin += Vector2.right * (_vRaySpacing * i + velocity.x);
+			rayOrigin += Vector2.right * (_vRaySpacing * (VRayCount == 1 ? 1 : i) + velocity.x);
 			RaycastHit2D hit = Physics2D.Raycast(rayOrigin, Vector2.up * _dirY, _rayLength, CollisionMask);
 			Debug.DrawRay(rayOrigin, Vector2.up * _rayLength * _dirY, Color.red);
 
@@ -337,8 +337,12 @@ public class CollisionControl2D : MonoBehaviour
 			{
 				FrameCollisions.below = true;
 				// Stored velocity is turned back into units per second and kept at 0 or below so
-				// landing never adds upward speed.
-				_velocity.y = Mathf.Min(0, velocity.y/Time.fixedDeltaTime);
+				// landing never adds upward speed. A bouncing body keeps its impact speed for the
+				// bounce flip.
+				if(bounce <= 0)
+				{
+					_velocity.y = Mathf.Min(0, velocity.y/Time.fixedDeltaTime);
+				}
 				
 				if(velocity.y > 0)
 				{
@@ -389,7 +393,7 @@ public class CollisionControl2D : MonoBehaviour
 		for(int i=0; i<HRayCount; i++)
 		{
 			Vector2 rayOrigin = (_dirX == -1) ? _raycastOrigins.botLeft : _raycastOrigins.botRight;
-			rayOrigin += Vector2.up * (_hRaySpacing * i);
+			rayOrigin += Vector2.up * (_hRaySpacing * (HRayCount == 1 ? 1 : i));
 			RaycastHit2D hit = Physics2D.Raycast(rayOrigin, Vector2.right * _dirX, _rayLength, CollisionMask);
 			Debug.DrawRay(rayOrigin, Vector2.right * _rayLength * _dirX, Color.red);
 
@@ -489,7 +493,7 @@ public class CollisionControl2D : MonoBehaviour
 		for(int i=0; i<VRayCount; i++)
 		{
 			Vector2 rayOrigin = _raycastOrigins.botLeft;
-			rayOrigin += Vector2.right * (_vRaySpacing * i);
+			rayOrigin += Vector2.right * (_vRaySpacing * (VRayCount == 1 ? 1 : i));
 			// These rays run straight down for a fixed 1 unit with no velocity offset, so the
 			// platform reference holds even when this step's move was small.
 			RaycastHit2D hit = Physics2D.Raycast(rayOrigin, Vector2.up * -1, 1f, CollisionMask);
@@ -520,13 +524,15 @@ public class CollisionControl2D : MonoBehaviour
 		MovingPlatforms(ref velocity);
 
 		// Bodies without gravity always cast in both axes. Mathf.Sign(0) is 1, so a zero axis
-		// casts right or up.
+		// casts right or up. A gravity body always casts vertically, so one resting on the floor
+		// stays grounded, except at zero speed on a vertical platform, which MovingPlatformRecheck
+		// keeps.
 		if(velocity.x != 0 || !UseGravity)
 		{
 			HorizontalCollisions(ref velocity);
 		}
 
-      if (velocity.y != 0 || !UseGravity)
+      if (velocity.y != 0 || !UseGravity || !_onPlatformVertical)
 		{
 			VerticalCollisions(ref velocity);
 		}

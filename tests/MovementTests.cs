@@ -210,6 +210,33 @@ public class MovementTests : EngineTest
         Assert.Equal(0f, box.transform.position.y, 3);
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    [Fact]
+    public void ABodyRestingOnTheFloorStaysGroundedAndABouncyOneReboundsOffIt()
+    {
+        for (int i = 0; i < 6; i++)
+        {
+            EngineHost.Step(Time.fixedDeltaTime);
+            Assert.True(_body.FrameCollisions.below);
+        }
+
+        // Dropped 3 units, it leaves the floor at half the speed it hit it with.
+        GameObject box = new GameObject("Ball");
+        box.transform.position = new Vector3(10, 3, 0);
+        box.AddComponent<BoxCollider2D>();
+        CollisionControl2D ball = box.AddComponent<CollisionControl2D>();
+        ball.CollisionMask = 1 << LayerMask.NameToLayer("Obstacles");
+        ball.UseGravity = true;
+        ball.bounce = 0.5f;
+        float impact = 0;
+        for (int i = 0; i < 60 && !ball.FrameCollisions.below; i++)
+        {
+            impact = ball.GetVelocity().y;
+            EngineHost.Step(Time.fixedDeltaTime);
+        }
+        Assert.True(impact < -15);
+        Assert.Equal(-impact / 2, ball.GetVelocity().y, 3);
+    }
 }
 
 /// <summary>
