@@ -39,16 +39,16 @@ public class RoomSpawnRuntime : MonoBehaviour
 	{
 		string enemyPath = "";
 		// Picks the first entry whose running total of chances exceeds the roll; with chances 0.5
-		// and 0.3, a roll of 0.6 picks the second. If the chances sum below 1 and the roll lands
-		// past them, enemyPath stays empty.
+		// and 0.3, a roll of 0.6 picks the second. If the roll lands past them all (a roll of 1,
+		// or chances summing below 1), the last entry is taken.
 		float rand = Random.Range(0f, 1f);
 		float currenttotal = 0;
 		foreach(RoomManager.EnemySpawn es in _behaviour.Manager.EnemyList)
 		{
 			currenttotal += es.chance;
+			enemyPath = es.path;
 			if(rand < currenttotal)
 			{
-				enemyPath = es.path;
 				break;
 			}
 
@@ -168,7 +168,7 @@ public class RoomSpawnRuntime : MonoBehaviour
 
 		LeanTween.delayedCall(0.016f, () => 
 		{
-			if(gameObject != null)
+			if(this != null)
 			{
 				GameObject particle = (GameObject)GameObject.Instantiate(_spawnParticle, spawnPos+ gameObject.transform.position, new Quaternion());
 				particle.transform.SetParent(GameObject.Find("GameStage").transform);
@@ -177,10 +177,10 @@ public class RoomSpawnRuntime : MonoBehaviour
 
 		
 		// Enemy appears after the 0.6 s teleport effect; the null check covers the room being
-		// destroyed meanwhile.
+		// destroyed meanwhile (this, not gameObject, which throws on a destroyed component).
 		LeanTween.delayedCall(0.6f, ()=> 
 		{
-			if(gameObject == null)
+			if(this == null)
 				return;
 			rollEnemy();
 			_enemy.SetActive(true);

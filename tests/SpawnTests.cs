@@ -58,6 +58,23 @@ public class SpawnTests : EngineTest
     }
 
     [Fact]
+    public void ARollPastTheChancesOfTheSpawnTableStillBringsAnEnemy()
+    {
+        GameObject leader = StartEndlessRun(0);
+        RoomBehaviour room = QuietRoom();
+        room.Manager.SpawnMin = room.Manager.SpawnMax = 3;
+        room.Manager.EnemyList = new List<RoomManager.EnemySpawn> { new RoomManager.EnemySpawn(0.3f, "Enemies/Soldier") };
+        room.gameObject.AddComponent<RoomSpawnRuntime>().SpawnOnEnter = true;
+        EngineHost.Run(1f);
+        int before = Enemies(room).Count;
+
+        leader.transform.position = room.transform.position;
+        EngineHost.Run(1f);
+        Assert.Equal(before + 3, Enemies(room).Count);
+        Assert.DoesNotContain(EngineHost.Exceptions, e => e.StackTrace.Contains("RoomSpawnRuntime"));
+    }
+
+    [Fact]
     public void AnExitWaveComesOnceThePlayerLeavesTheMiddleOfTheRoom()
     {
         GameObject leader = StartEndlessRun(0);
