@@ -13,7 +13,9 @@ public class DestructibleLife : MonoBehaviour {
 	// Use this for initialization
 	void Awake ()
     {
-        Sprites = new List<Sprite>();
+        // Sprites set in the inspector are kept; only a missing list is made.
+        if (Sprites == null)
+            Sprites = new List<Sprite>();
 	}
 	void Start () {
         

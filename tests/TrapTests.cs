@@ -159,4 +159,16 @@ public class TrapTests : EngineTest
         EngineHost.Run(0.2f);
         Assert.True(crate == null);
     }
+
+    [Fact]
+    public void APropMadeWithItsSpritesSetShowsThemAndBurnsWhenHit()
+    {
+        StartEndlessRun(0);
+        DestructibleLife prop = GameObject.Find("GameStage").GetComponentsInChildren<DestructibleLife>().First(d => d.name.StartsWith("Destructible_"));
+        DestructibleLife copy = Object.Instantiate(prop);
+        Assert.Equal(prop.Sprites, copy.Sprites);
+        copy.OnHit();
+        Assert.Same(prop.Sprites[0], copy.GetComponent<SpriteRenderer>().sprite);
+        Assert.Single(copy.GetComponentsInChildren<ParticleSystem>());
+    }
 }
