@@ -74,8 +74,9 @@ public class UnityTaskScheduler : TaskScheduler {
       }
       if(next != null) {
         bool success = this.TryExecuteTask(next);
-        // A task that could not run is treated as an error and stops the drain.
-        if(!success)
+        // A task that could not run is treated as an error and stops the drain; one cancelled
+        // while it waited in the queue is passed over.
+        if(!success && !next.IsCanceled)
           throw new InvalidOperationException();
       }
     }
