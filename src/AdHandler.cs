@@ -190,8 +190,8 @@ public class AdHandlerUnityAds : AdHandler
             gameId = AppAdsSettings.AndroidIDUnity;
             if (!UnityEngine.Advertisements.Advertisement.isInitialized)
             {
-                // The second argument turns on test mode.
-                UnityEngine.Advertisements.Advertisement.Initialize(gameId, true);
+                // The second argument, test mode, is off, so real ads are served.
+                UnityEngine.Advertisements.Advertisement.Initialize(gameId, false);
                 UnityEngine.Debug.Log("[AdHandler] UNITY ADS INITIALIZED");
             }
             else
