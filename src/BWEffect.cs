@@ -13,6 +13,12 @@ public class BWEffect : MonoBehaviour
         material = new Material( Shader.Find("Hidden/BWDiffuse") );
     }
 
+    // The private material goes with the component.
+    void OnDestroy ()
+    {
+        DestroyImmediate( material );
+    }
+
 
     // Postprocess the image
     void OnRenderImage (RenderTexture source, RenderTexture destination)

@@ -93,7 +93,8 @@ public class CameraTarget : MonoBehaviour {
         if(_zoomTime < _zoomDuration) {
             _zoomTime += Time.deltaTime;
 
-            float t = _zoomTime;
+            // Clamped so a long last frame ends the ease on the target.
+            float t = Mathf.Min(_zoomTime, _zoomDuration);
             float b = _zoomDuration;
             float c = _targetZoom - _prevZoom;
             float d = _prevZoom;

@@ -68,10 +68,10 @@ public class GamePauseHandler : MonoBehaviour {
 				        g.enabled = false;
 				    }
                 }
-                // Particles are paused without any enabled check, so every particle system under
-                // the stage is resumed on unpause.
+                // Only particle systems still alive are paused, so finished ones are not restarted
+                // on unpause.
                 ParticleSystem p = f.GetComponent<ParticleSystem>();
-                if (p != null) {
+                if (p != null && p.IsAlive(false)) {
 					p.Pause(true);
 					_pausedParticles.Add (p);
                 }

@@ -50,6 +50,7 @@ public class ObstacleMove : MonoBehaviour {
 
         _prevPos = _startPos;
         _targetPos = _endPos;
+        _preDeltaPos = _startPos;
 
         _curDelay = 0;
         _currentTime = 0;

@@ -1421,9 +1421,8 @@ public class RoomBehaviour : MonoBehaviour
             _RoomErrors++;
             if (_RoomErrors >= 14)
                 Manager.RegenFlag = true;
-            // The left-side test uses -Size.x/2 - 0.5, but wall cells sit at -Size.x/2 + 0.5. Only
-            // the right edge column can return false here.
-            if (pos.x == Size.x / 2 - 0.5f || pos.x == -Size.x / 2 - 0.5f)
+            // The edge columns (wall cells at -Size.x/2 + 0.5 and Size.x/2 - 0.5) return false.
+            if (pos.x == Size.x / 2 - 0.5f || pos.x == -Size.x / 2 + 0.5f)
                 return false;
 
             return true;

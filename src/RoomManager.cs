@@ -301,7 +301,7 @@ public class RoomManager : MonoBehaviour {
 		} while(objloc == Vector3.zero && tries < 5);
 		
 		// If five picks all fail, the stage has no rescue.
-		if (tries < 5) {
+		if (objloc != Vector3.zero) {
 			RoomList[ri].GetComponent<RoomBehaviour>().SpawnRescue(objloc);
 		}
 	}
