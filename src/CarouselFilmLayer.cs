@@ -159,9 +159,10 @@ public class CarouselFilmLayer : MonoBehaviour
 	{	
 		resetContentPos();
 
-		RectTransform[] objs = _contentLayer.GetComponentsInChildren<RectTransform>();
+		RectTransform[] objs = _contentLayer.GetComponentsInChildren<RectTransform>(true);
 
 		_itemSize = 0;
+		_items.Clear();
 
 		foreach (RectTransform o in objs)
 		{
@@ -364,6 +365,7 @@ public class CarouselFilmLayer : MonoBehaviour
 	public void OnTouchBegan()
 	{
 		_contentStartPos = _contentTransform.anchoredPosition;
+		_contentEndPos = _contentStartPos;
 		_isScrolling = true;
 	}
 
@@ -386,7 +388,7 @@ public class CarouselFilmLayer : MonoBehaviour
 		}
 
 
-		if (dist >= 10)
+		if (Mathf.Abs(dist) >= 10)
 		{
 			setButtonsEnabled(false);
 		}

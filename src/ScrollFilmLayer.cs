@@ -121,15 +121,15 @@ public class ScrollFilmLayer : MonoBehaviour {
 
     private void onAutoSelect(){	
         for (int i=0; i < _itemSize; i++) {	
-            // Gives the normalized position at which item i sits at the left edge. With a 300-wide
-            // viewport, PageSize 3 and 900-wide content, item 2 gives 200 / 600 = 0.33.
-            float _width = _viewTransform.rect.width / PageSize;	
+            // Gives the normalized position at which item i sits at the left (or top) edge. With a
+            // 300-wide viewport, PageSize 3 and 900-wide content, item 2 gives 200 / 600 = 0.33.
+            float _width = (IsHorizontal ? _viewTransform.rect.width : _viewTransform.rect.height) / PageSize;	
             float x = i * _width;	
-            x /= (_contentTransform.rect.width - _viewTransform.rect.width);	
+            x /= IsHorizontal ? (_contentTransform.rect.width - _viewTransform.rect.width) : (_contentTransform.rect.height - _viewTransform.rect.height);	
 
             // The message is sent only when the nearest item changes, not on every frame spent
             // near it.
-            if (Mathf.Abs(_scrollRect.horizontalNormalizedPosition - x) < 0.05f) {	
+            if (Mathf.Abs((IsHorizontal ? _scrollRect.horizontalNormalizedPosition : 1 - _scrollRect.verticalNormalizedPosition) - x) < 0.05f) {	
                 if(i != _autoIndex){	
                     _autoIndex = i;	
                     gameObject.SendMessage("OnAutoSelect", this, SendMessageOptions.DontRequireReceiver);	
@@ -158,6 +158,7 @@ public class ScrollFilmLayer : MonoBehaviour {
 
         RectTransform[] _childrens = _contentLayer.GetComponentsInChildren<RectTransform>();
         _itemSize = 0;
+        _items.Clear();
 
 		foreach (RectTransform child in _childrens) {
             // Only direct children count, so nested RectTransforms inside an item are neither
@@ -268,7 +269,7 @@ public class ScrollFilmLayer : MonoBehaviour {
 				_currentIndex = _prev;
 			}
 		} else if(isFirstItem() && IsInfinite){
-            _currentIndex = lastIndex();
+            _currentIndex = Mathf.Max(0, lastIndex());
             _snapInf = true;
         }
 
@@ -287,18 +288,20 @@ public class ScrollFilmLayer : MonoBehaviour {
 		if (IsHorizontal) {
             _snapH = true;
 			float _width = _viewTransform.rect.width / PageSize;
-			pos.x = _currentIndex * _width;
+			// The content moves left as the list scrolls on, so its anchored x is negative.
+			pos.x = -_currentIndex * _width;
             
 			// The normalized position is the pixel offset divided by how far the content can
-			// scroll. If the content is no larger than the viewport, this divides by zero or a
-			// negative.
-			_snapTarget.x = pos.x / (_contentTransform.rect.width - _viewTransform.rect.width);
+			// scroll. Content no larger than the viewport cannot scroll and stays at 0.
+			float _range = _contentTransform.rect.width - _viewTransform.rect.width;
+			_snapTarget.x = _range > 0 ? -pos.x / _range : 0;
 		} else {
             _snapV = true;
 			float _height = _viewTransform.rect.height / PageSize;
 			pos.y = _currentIndex * _height;
 						
-			_snapTarget.y = pos.y / (_contentTransform.rect.height - _viewTransform.rect.height);
+			float _range = _contentTransform.rect.height - _viewTransform.rect.height;
+			_snapTarget.y = _range > 0 ? pos.y / _range : 0;
             // A vertical normalized position of 1 is the top, so it is inverted to make index 0
             // the top.
             _snapTarget.y = 1 - _snapTarget.y;
@@ -354,7 +357,7 @@ public class ScrollFilmLayer : MonoBehaviour {
 
 		// Deselects the item buttons once the drag passes Threshold, so a swipe does not leave a
 		// button in its selected state.
-		if (diff >= Threshold) {
+		if (Mathf.Abs(diff) >= Threshold) {
 			setButtonsEnabled(false);
 		}
 

@@ -23,14 +23,14 @@ public class ShopScrollerHandler : MonoBehaviour {
 	public void OnScrollSnap(ScrollFilmLayer pSender) {
 		if (_scrollFilm == null) {
 			_scrollFilm = pSender;
-			selectItem(_scrollFilm.GetCurrentItem (), 0);
+			selectItem(_scrollFilm.GetCurrentItem (), _scrollFilm.GetItems().IndexOf (_scrollFilm.GetCurrentItem ()));
 		}
 	}
 
     public void OnAutoSelect(ScrollFilmLayer pSender){
         if (_scrollFilm == null) {
             _scrollFilm = pSender;
-            selectItem(_scrollFilm.GetCurrentItem (), 0);
+            selectItem(_scrollFilm.GetCurrentItem (), _scrollFilm.GetItems().IndexOf (_scrollFilm.GetCurrentItem ()));
         }
     }
 
@@ -47,8 +47,7 @@ public class ShopScrollerHandler : MonoBehaviour {
 			_shopInfo = GameObject.Find ("Item Info");
 		}
 
-        // The info panel (CharInfoHandler) takes the item's position. The index passed is always
-        // 0, which is the current item at the first snap, the only one that selects.
+        // The info panel (CharInfoHandler) takes the item's position in the scroller.
         _shopInfo.SendMessage ("SetInfo", index);
         _shopInfo.SendMessage ("SetUpgrades", index);
 		

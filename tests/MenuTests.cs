@@ -221,4 +221,100 @@ public class MenuTests : UiTest
         Assert.Equal("C0 C1 C2", string.Join(" ", film.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    /// <summary>With the list's Start before its handler's, a snap to another item shows that item in the info panel.</summary>
+    [Fact]
+    public void AnItemSnappedToShowsItsOwnInfo()
+    {
+        Make("Canvas/UICoins/Coins", typeof(Text));
+        InfoPanel("Item Info");
+        Make("Item Info", typeof(CharInfoHandler));
+        for (int i = 0; i < 3; i++) Make("Item Scroller/Scroll View/Viewport/Content/Item" + i, typeof(Image), typeof(Button), typeof(ShopButtonHandler));
+        ScrollFilmLayer list = Make("Item Scroller/Scroll View", typeof(ScrollRect), typeof(ScrollFilmLayer), typeof(ShopScrollerHandler)).GetComponent<ScrollFilmLayer>();
+        Wake();
+        list.snapNext(2);
+        Assert.Equal(SaveManager.Instance.CharData[2].name, TextAt("Item Info/NameBg/Name"));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    /// <summary>A paged list keeps its page on a tap, deselects its buttons on a drag back and turns back, and lists each item once when redrawn.</summary>
+    [Fact]
+    public void TheItemListTurnsOnDragsAndListsEachItemOnce()
+    {
+        for (int i = 0; i < 5; i++) Make("List/Viewport/Content/Item" + i, typeof(Button));
+        ScrollFilmLayer list = Make("List", typeof(ScrollRect), typeof(ScrollFilmLayer)).GetComponent<ScrollFilmLayer>();
+        Wake();
+        ScrollRect scroll = list.GetComponent<ScrollRect>();
+        RectTransform content = (RectTransform)list.transform.Find("Viewport/Content");
+        list.snapNext(2);
+        EngineHost.Run(1f);
+        Assert.Equal(0.5f, scroll.horizontalNormalizedPosition, 2);
+        // The ScrollRect holds the content two item widths (100 / 3 each) to the left.
+        content.anchoredPosition = new Vector2(-200f / 3, content.anchoredPosition.y);
+        list.OnTouchBegan();
+        list.OnTouchEnded();
+        EngineHost.Run(1f);
+        Assert.Equal(0.5f, scroll.horizontalNormalizedPosition, 2);
+
+        UnityEngine.Debug.Lines.Clear();
+        list.OnTouchBegan();
+        content.anchoredPosition += new Vector2(15, 0);
+        list.OnTouchMoved();
+        Assert.Contains("BUTTONS False", UnityEngine.Debug.Lines);
+        list.OnTouchEnded();
+        EngineHost.Run(1f);
+        Assert.Equal(0.25f, scroll.horizontalNormalizedPosition, 2);
+
+        Make("List/Viewport/Content/Item5", typeof(Button));
+        list.DrawItems();
+        Assert.Equal(content.Cast<Transform>().Select(t => t.gameObject), list.GetItems());
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    /// <summary>A list no longer than its page stays at its start, also when it wraps back; a vertical list reports the item it shows.</summary>
+    [Fact]
+    public void ShortAndVerticalListsSnapToTheirItems()
+    {
+        Make("One/Viewport/Content/Item0");
+        for (int i = 0; i < 2; i++) Make("Two/Viewport/Content/Item" + i);
+        for (int i = 0; i < 5; i++) Make("Column/Viewport/Content/Item" + i);
+        ScrollFilmLayer one = Add<ScrollFilmLayer>("One"), two = Add<ScrollFilmLayer>("Two"), column = Add<ScrollFilmLayer>("Column");
+        foreach (ScrollFilmLayer l in new[] { one, two, column }) l.gameObject.AddComponent<ScrollRect>();
+        two.MainIndex = -1;
+        two.IsInfinite = true;
+        column.IsHorizontal = false;
+        column.IsAutoSelect = true;
+        Wake();
+        EngineHost.Run(0.1f);
+        Assert.Equal(0f, one.GetComponent<ScrollRect>().horizontalNormalizedPosition);
+        two.snapPrev(1);
+        Assert.Equal("Item0", two.GetCurrentItem().name);
+        column.snapNext(2);
+        EngineHost.Run(1f);
+        Assert.Equal("Item2", column.GetAutoItem().name);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    /// <summary>A carousel keeps its item on a tap, and a redraw with a new item shows that item in its turn.</summary>
+    [Fact]
+    public void TheCarouselKeepsItsItemOnATapAndRedrawsItsItems()
+    {
+        for (int i = 0; i < 4; i++) Make("Film/Viewport/Content/C" + i, typeof(Image));
+        CarouselFilmLayer film = Make("Film", typeof(ScrollRect), typeof(EventTrigger), typeof(CarouselFilmLayer)).GetComponent<CarouselFilmLayer>();
+        Wake();
+        Transform content = film.transform.Find("Viewport/Content");
+        film.snapNext(1);
+        EngineHost.Run(0.5f);
+        film.OnTouchBegan();
+        film.OnTouchEnded();
+        EngineHost.Run(0.5f);
+        Assert.Equal("C0 C1 C2", string.Join(" ", content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
+
+        Make("Film/Viewport/Content/C4", typeof(Image));
+        film.DrawItems();
+        film.SnapToIndex(4);
+        EngineHost.Run(0.5f);
+        Assert.Equal("C0 C3 C4", string.Join(" ", content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
+        Assert.Empty(EngineHost.Exceptions);
+    }
 }
