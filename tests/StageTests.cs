@@ -145,6 +145,19 @@ public class StageTests : EngineTest
     }
 
     [Fact]
+    public void AClickWhileTheChoiceClosesGrantsNoSecondPower()
+    {
+        GameObject leader = PickupTests.QuietRun();
+        string[] offered = Offered(leader);
+        Pick(offered[0]);
+        Pick(offered[0]);
+        Pick(offered[1]);
+        EngineHost.Run(0.3f);
+        Assert.Single(leader.GetComponent<BuffList>()._list);
+        Assert.Equal("Lv.1", leader.GetComponent<BuffList>().GetBuffWithGenericName(offered[0]).DisplayText);
+    }
+
+    [Fact]
     public void TheDemoEndsTheEndlessRunWhenLevelFiveIsCleared()
     {
         GameObject leader = PickupTests.QuietRun();
