@@ -230,10 +230,14 @@ public class AchievementManager
 		pref.transform.Find("Icon").GetComponent<Image>().sprite = AssetManager.Instance.LoadSprite(achievementData.icon);
 		for (int i = 0; i < achievementData.tiers.Count; i++)
 		{
-			// Shows the first tier not yet reached. At 75/150 the bar is half full.
+			// Shows the first tier not yet reached. At 75/150 the bar is half full. The shared notice
+			// may last have shown a finished achievement, so its coin background and bar colour
+			// come back.
 			if (achievementData.progress < achievementData.tiers[i])
 			{
 				pref.transform.Find("Coins").GetComponent<Text>().text = "" + achievementData.rewards[i];
+				pref.transform.Find("CoinsBG").gameObject.SetActive(value: true);
+				GOMacros.SetColor(pref.transform.Find("Bar").gameObject, 255, 255, 255, 255);
 				pref.transform.Find("Progress").GetComponent<Text>().text = "" + achievementData.progress + "/" + achievementData.tiers[i];
 				GOMacros.SetScale(pref.transform.Find("Bar").gameObject, (float)achievementData.progress / (float)achievementData.tiers[i], 1f, 1f);
 				break;

@@ -8,6 +8,8 @@ public class PopupContinueHandler : MonoBehaviour
 
 	private System.Action _confirmCallback;
 	private System.Action _cancelCallback;
+	// Set once the continue is paid, so a second tap while the popup shrinks pays nothing more.
+	private bool _paid;
 
 	private void Awake()
 	{
@@ -120,8 +122,13 @@ public class PopupContinueHandler : MonoBehaviour
 
 	public void OnPay()
 	{
+		if (_paid)
+		{
+			return;
+		}
 		if (SaveManager.Instance.GetCoins() >= 100) 
 		{
+			_paid = true;
 			SaveManager.Instance.AddCoins(-100);
 
 			AnalyticsManager.Instance.LogContinue(100, (int)GameManager.Instance.Mode, GameManager.Instance.GetGameModeLevel());

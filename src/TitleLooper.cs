@@ -52,10 +52,10 @@ public class TitleLooper : MonoBehaviour {
 			Vector3 pos = _room.transform.localPosition;
 			pos.x -= 5f * Time.deltaTime;
 			
-			// A room past -25 jumps to 32, which is 57 units, or three 19-unit spacings. This
-			// keeps the three rooms evenly spaced in a loop.
+			// A room past -25 jumps forward 57 units, or three 19-unit spacings, to about 32. The
+			// overshoot is kept, so the three rooms stay evenly spaced in a loop.
 			if (pos.x <= -25) {
-				pos.x = 32;
+				pos.x += 57;
 			}
 			
 			_room.transform.localPosition = pos;
