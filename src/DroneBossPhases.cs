@@ -56,10 +56,10 @@ public class DroneBossPhases : MonoBehaviour {
             _forcefield.Activate(true);
             _laser.Activate(false);
             summonDrones();
-            // The all-direction gun starts 1.5 s after the shield goes up; the call is not
-            // cancelled if the boss dies meanwhile.
+            // The all-direction gun starts 1.5 s after the shield goes up, if the boss is still in
+            // this stage then (a later stage, or death, has moved Phase on).
             LeanTween.delayedCall(1.5f, () => {
-                _allDir.Activate(true);
+                if (Phase == 4) _allDir.Activate(true);
             });
             Phase++;
         }
@@ -69,7 +69,10 @@ public class DroneBossPhases : MonoBehaviour {
             _forcefield.Activate(true);
             _laser.Cooldown = 1.5f;
             _laser.Burst = 4f;
+            // The beam comes 2 s later, if the boss is still in this stage then; death, which
+            // destroys the beam, moves Phase on too.
             LeanTween.delayedCall(2f, () => {
+                if (Phase != 5) return;
                 _beam.SetActive(true);
                 _laser.Activate(true);
             });

@@ -43,7 +43,7 @@ public class GunshipBossPhases : MonoBehaviour {
         if (Phase == 1 && _entity.GetPercHealth() <= 26f/30f) {
             _guns.Activate(false);
             LeanTween.delayedCall(3f, () => {
-                _missiles.Activate(true);
+                if (Phase == 2) _missiles.Activate(true);
             });
             Phase++;
             _forcefield.Activate(true);
@@ -51,10 +51,10 @@ public class GunshipBossPhases : MonoBehaviour {
         if (Phase == 2 && _entity.GetPercHealth() <= 22f/30f) {
             _movement.SetHighGround(true);
             LeanTween.delayedCall(3f, () => {
-                _guns.Activate(true);
-                // Delayed summons fire only if the boss is still in that stage when the call runs,
-                // so a quick stage skip cancels them.
+                // Delayed weapons and summons come only if the boss is still in that stage when the
+                // call runs, so a quick stage skip cancels them.
                 if (Phase == 3) {
+                    _guns.Activate(true);
                     summonSoldiers();
                     summonSoldiers();
                 }
@@ -81,6 +81,7 @@ public class GunshipBossPhases : MonoBehaviour {
             summonSoldiers();
             summonSoldiers();
             LeanTween.delayedCall(3f, () => {
+                if (Phase != 4) return;
                 _laserC.SetActive(true);
                 _laserL.SetActive(true);
                 _laserR.SetActive(true);
@@ -95,8 +96,8 @@ public class GunshipBossPhases : MonoBehaviour {
             _laserR.SetActive(false);
             _movement.SetHighGround(true);
             LeanTween.delayedCall(3f, () => {
-                _guns.Activate(true);
                 if (Phase == 5) {
+                    _guns.Activate(true);
                     summonSoldiers();
                     summonSoldiers();
                 }
@@ -126,7 +127,9 @@ public class GunshipBossPhases : MonoBehaviour {
             summonSoldiers();
             summonSoldiers();
             _guns.Activate(false);
-            LeanTween.delayedCall(3f, () => {
+            // The call goes with the centre laser, so a death before it, which destroys the
+            // lasers, drops it.
+            LeanTween.delayedCall(_laserC, 3f, () => {
                 _laserC.SetActive(true);
                 _laserL.SetActive(true);
                 _laserR.SetActive(true);

@@ -49,6 +49,7 @@ public class HunterBossPhases : MonoBehaviour {
 		}
 		if(Phase == 2 && _entity.GetPercHealth() <= 0.73333335f) {
 			_guns.Activate(false);
+			_missiles.Activate(true);
 			summonHunter();
 			_forcefield.Activate(true);
 			Phase++;

@@ -63,9 +63,11 @@ public class XFemaleBossPhases : MonoBehaviour
 			this._movement.WillFollow = true;
 			this._movement.WillRun = false;
 
-			// The 2s delay gives a pause, with the force field up, before the next attack starts.
-			LeanTween.delayedCall (2f, delegate () {
-				this._slash.Activate (true);
+			// The 2s delay gives a pause, with the force field up, before the next attack starts,
+			// if the boss is still in that phase then. The calls go with the boss, so its death
+			// cancels them.
+			LeanTween.delayedCall (this.gameObject, 2f, delegate () {
+				if (this.Phase == 2) this._slash.Activate (true);
 			});
 		}
 		if (this.Phase == 2 && this._entity.GetPercHealth () <= 0.6f) {
@@ -79,8 +81,8 @@ public class XFemaleBossPhases : MonoBehaviour
 			this._movement.RangeToTarget = 6f;
 			this._slash.Activate (false);
 
-			LeanTween.delayedCall (2f, delegate () {
-				this._boomerang.Activate (true);
+			LeanTween.delayedCall (this.gameObject, 2f, delegate () {
+				if (this.Phase == 3) this._boomerang.Activate (true);
 			});
 
 		}
@@ -96,7 +98,7 @@ public class XFemaleBossPhases : MonoBehaviour
 			this._boomerang.Activate (false);
 
 
-			LeanTween.delayedCall (2f, delegate () {
+			LeanTween.delayedCall (this.gameObject, 2f, delegate () {
 				this._slash.Activate (true);
 				this._kunai.Activate (true);
 			});
@@ -107,8 +109,8 @@ public class XFemaleBossPhases : MonoBehaviour
 	{
 		LeanTween.moveLocalY (this.gameObject.transform.Find ("Armature").gameObject, -0.5f, 0.125f);
 		LeanTween.rotateLocal (this.gameObject.transform.Find ("Armature").gameObject, new Vector3 (0, 0, -90), 0.125f);
-		// This cancels only tweens on this object, not the Armature tweens just started or the
-		// pending delayedCalls.
+		// This cancels the tweens and pending delayedCalls on this object, not the Armature tweens
+		// just started.
 		LeanTween.cancel (this.gameObject);
 		this.enabled = false;
 	}

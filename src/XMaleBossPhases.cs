@@ -61,10 +61,11 @@ public class XMaleBossPhases : MonoBehaviour
             _movement.WillFollow = true;
             _movement.WillRun = false;
             // The new weapon starts two seconds after the switch, leaving a gap with no active gun
-            // while the force field is up.
-            LeanTween.delayedCall(2f, delegate ()
+            // while the force field is up, if the boss is still in that phase then. The calls go
+            // with the boss, so its death cancels them.
+            LeanTween.delayedCall(gameObject, 2f, delegate ()
             {
-                _shots.Activate(true);
+                if (Phase == 2) _shots.Activate(true);
             });
         }
         if (Phase == 2 && _entity.GetPercHealth() <= 0.6f)
@@ -73,9 +74,9 @@ public class XMaleBossPhases : MonoBehaviour
             _forcefield.Activate(true);
             _movement.WillPlatform = true;
             _shots.Activate(false);
-            LeanTween.delayedCall(2f, delegate ()
+            LeanTween.delayedCall(gameObject, 2f, delegate ()
             {
-                _guns.Activate(true);
+                if (Phase == 3) _guns.Activate(true);
             });
         }
         if (Phase == 3 && _entity.GetPercHealth() <= 0.33333334f)
@@ -86,7 +87,7 @@ public class XMaleBossPhases : MonoBehaviour
             _movement.WillRun = true;
             _movement.WillFollow = false;
             _guns.Activate(false);
-            LeanTween.delayedCall(2f, delegate ()
+            LeanTween.delayedCall(gameObject, 2f, delegate ()
             {
                 _missiles.Activate(true);
             });

@@ -202,6 +202,34 @@ public class BossTests : CombatTest
         AssertNoFaults();
     }
 
+    /// <summary>
+    /// One hit past thresholds: the phase it takes the boss to fires its own weapon, and none that
+    /// a phase passed on the way would switch on two seconds later.
+    /// </summary>
+    [Theory]
+    [InlineData("XenoBossEndless", 0, 50, "LaunchHold", new[] { "ShotHold", "SMGHold" })]
+    [InlineData("XenoBossEndless", 1, 50, "KunaiAttack", new[] { "BoomerangAttack" })]
+    [InlineData("DroneBossEndless", 0, 50, "Attack1", new[] { "Attack2" })]
+    [InlineData("DroneBossEndless", 0, 30, "Attack2", new[] { "Attack1" })]
+    [InlineData("HunterBossEndless", 0, 110, "Missiles", new[] { "Guns" })]
+    [InlineData("GunshipBossEndless", 0, 220, "GunR", new[] { "MissileR", "MissileL" })]
+    public void ABossFiresOnlyThePhaseOneHitTakesItTo(string name, int unit, int health, string fires, string[] never)
+    {
+        GameObject room = BossRoom(name);
+        GameObject boss = Unit(room, unit);
+        Player(room, 1);
+        Assert.True(Revealed(boss));
+        List<string> played = boss.GetComponent<Animator>().Played;
+        HitTo(boss, health);
+        // A shot already under way when hit may still go.
+        EngineHost.Run(0.5f);
+        int from = played.Count;
+        EngineHost.Run(8);
+        Assert.Contains(fires, played.Skip(from));
+        Assert.Empty(played.Skip(from).Intersect(never));
+        AssertNoFaults();
+    }
+
     [Fact]
     public void TheDronesSummonsComeAtTheBossLevelsWhichAreThenRestored()
     {
