@@ -45,7 +45,7 @@ public class EnemyAIChase : EnemyAIBase {
       GOMacros.drawRayTo(gameObject, _currentTarget, Color.blue);
       _walkSpeed = 0;
       _control2D.setVelocityX(_walkSpeed);
-      playAnimation("Walk");
+      playAnimation("Idle");
       _hasTarget = true;
       _lastTarget = _currentTarget;
     }
@@ -133,15 +133,15 @@ public class EnemyAIChase : EnemyAIBase {
     if (_lastTarget == null) { 
       return;
     }
-    _resetTime = 0.2f;
     float walkDir = Mathf.Sign(_walkSpeed);
     float dir = Mathf.Sign(Mathf.Cos(GOMacros.getAngleTo(gameObject, _lastTarget) * Mathf.Deg2Rad));
     
     // The enemy turns to face the target before jumping. reverseWalk is blocked while the cooldown
-    // runs, so this turn depends on it starting at 0.
+    // runs, so the cooldown is set only after this turn.
     if (walkDir != dir) {
       reverseWalk();
     }
+    _resetTime = 0.2f;
       
     if (!IsFlying) {
       _control2D.setVelocityY(JumpVel);

@@ -153,6 +153,27 @@ public class EnemyTests : CombatTest
     }
 
     [Fact]
+    public void AChaserAtAWallWithItsTargetBehindItTurnsAsItJumpsBack()
+    {
+        Arena();
+        GameObject wall = new GameObject("Wall", typeof(BoxCollider2D));
+        wall.layer = LayerMask.NameToLayer("Obstacles");
+        wall.GetComponent<BoxCollider2D>().size = new Vector2(1, 20);
+        wall.transform.position = new Vector3(3.5f, 0, 0);
+        GameObject chaser = Spawn("SoldierHunter", 0, 0);
+        chaser.GetComponent<ShootBase>().enabled = false;
+        GameObject target = Target(2, 0);
+        EngineHost.Run(0.3f);
+        // Off up to the right, the target draws the chaser on toward the wall, then drops behind it.
+        target.transform.position = new Vector3(2, 6, 0);
+        EngineHost.Run(0.2f);
+        target.transform.position = chaser.transform.position - new Vector3(2, 0, 0);
+        Assert.True(Until(() => chaser.GetComponent<CollisionControl2D>().GetVelocity().x < 0, 2));
+        Assert.True(chaser.GetComponent<SpriteRenderer>().flipX);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
     public void AScoutHitUnseenTurnsRoundAndCountsDownFiveSecondsToCallItsSummons()
     {
         Arena();
