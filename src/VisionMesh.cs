@@ -99,8 +99,8 @@ public class VisionMesh : MonoBehaviour
 		float rayStep = Mathf.Ceil(A / 5);
 		for (int i = 0; i <= rayStep; i++) 
 		{
-			// Offsets run from i-2, so the rays are not centred on the arc for every step count.
-			float angle = A * 2 / rayStep * (i - 2);
+			// Offsets run evenly over the arc, so the rays span A/2 either side of the facing.
+			float angle = A / rayStep * i;
 			
 			Vector2 raydir = new Vector2(Mathf.Cos((_facing + angle - A/2) * Mathf.Deg2Rad) * D, Mathf.Sin((_facing + angle - A/2) * Mathf.Deg2Rad) * D);
 			

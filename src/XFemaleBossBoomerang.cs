@@ -187,6 +187,10 @@ public class XFemaleBossBoomerang : ShootBase
 
 	private void doReturn (Bullet bullet)
 	{
+		// A projectile already on its way back keeps its course, and ends at its next hit or
+		// timeout.
+		if (this._returning.ContainsKey (bullet))
+			return;
 		// The extra HP keeps the projectile alive for the return trip. The 10s timeout gives it
 		// time to reach the boss.
 		bullet.HP += 1;
