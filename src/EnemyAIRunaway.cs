@@ -32,7 +32,7 @@ public class EnemyAIRunaway : EnemyAIBase {
       GOMacros.drawRayTo(gameObject, _currentTarget, Color.blue);
       _walkSpeed = 0;
       _control2D.setVelocityX(_walkSpeed);
-      playAnimation("Walk");
+      playAnimation("Idle");
       flipSprite();
       _hasTarget = true;
       _lastTarget = _currentTarget;

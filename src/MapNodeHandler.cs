@@ -209,7 +209,11 @@ public class MapNodeHandler : MonoBehaviour
                 if (dots[i].gameObject != NextDots)
                 {
                     // AnimateDots' blink loops go, or they would switch the dot on again.
-                    foreach (MapDotHandler h in dots[i].gameObject.GetComponents<MapDotHandler>()) { h.StopAllCoroutines(); Destroy(h); }
+                    foreach (MapDotHandler h in dots[i].gameObject.GetComponents<MapDotHandler>())
+                    {
+                        h.StopAllCoroutines();
+                        Destroy(h);
+                    }
                     dots[i].gameObject.GetComponent<Image>().sprite = _inactiveDot;
                 }
             }
