@@ -212,7 +212,7 @@ public class BuzzShoot : ShootBase {
 		}
 		if(SaveManager.Instance.GetUpgradeForUnit(7,2) > 0) {
 			//if upgrade, shoot back to gunner
-			if(tryBounce >= 5) {
+			if(bounceTarget == null) {
 				//couldnt find a valid target
 				_returning[bullet] = true;
 				bounceTarget = gameObject;
@@ -222,8 +222,8 @@ public class BuzzShoot : ShootBase {
 
 
 		// The new heading is applied 0.1 seconds later from the bolt's position at that moment;
-		// with no target the bolt keeps its course.
-		LeanTween.delayedCall(0.1f, () => {
+		// with no target the bolt keeps its course, and a bolt gone by then is left alone.
+		LeanTween.delayedCall(bullet.gameObject, 0.1f, () => {
 		if(bounceTarget != null) {
 			Vector3 start = bullet.gameObject.transform.position + (Vector3) TargetFunctions.getSpriteOffset(bullet.gameObject);
 

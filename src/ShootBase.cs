@@ -148,8 +148,8 @@ public class ShootBase : MonoBehaviour, IPreloadable
 		
 		_charControl = gameObject.GetComponent<CharControl>();
 	
-		// Only one bar is ever created, even when Start runs on an object that already has a
-		// CooldownBar child.
+		// Only one bar is ever created; when Start runs on an object that already has a
+		// CooldownBar child, that child is used.
 		if (gameObject.transform.Find("CooldownBar") == null)
 		{
 			_cooldownBar = (GameObject)Instantiate(_bar);
@@ -157,6 +157,11 @@ public class ShootBase : MonoBehaviour, IPreloadable
 			_cooldownBar.transform.SetParent(gameObject.transform);
 			_cooldownBarScript = _cooldownBar.GetComponent<LifebarScript>();
 			initCooldownBar();
+		}
+		else
+		{
+			_cooldownBar = gameObject.transform.Find("CooldownBar").gameObject;
+			_cooldownBarScript = _cooldownBar.GetComponent<LifebarScript>();
 		}
 		
 		// Player bullets use the alien impact effect, and everyone else's bullets use the enemy
@@ -365,7 +370,7 @@ public class ShootBase : MonoBehaviour, IPreloadable
 	private void loopColliders(float sourceX, float sourceY, Collider2D[] collides)
 	{
 		// The loop never breaks, so when several colliders qualify, the last one in the array
-		// becomes the target. Only BoxCollider2D hits count.
+		// becomes the target, and only it gets a reticle. Only BoxCollider2D hits count.
 		foreach(Collider2D collide in collides)
 		{
 			if (!(collide as BoxCollider2D))
@@ -410,9 +415,9 @@ public class ShootBase : MonoBehaviour, IPreloadable
 				{
 					_currentRate = TotalFireRate();
 				}
-				addReticle();
 			}
 		}
+		addReticle();
 	}
 	
 	private void checkRange()

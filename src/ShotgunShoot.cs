@@ -240,7 +240,7 @@ public class ShotgunShoot : ShootBase
 		}
 		
 		// The target position is captured now, so the delayed shot aims at where the target was
-		// when the shot was queued.
+		// when the shot was queued; a shot whose target is gone by then is not fired.
 		var targetLoc = _currentTarget.transform.position;
 
 		var tmpDelay = _shotDelay;
@@ -248,13 +248,17 @@ public class ShotgunShoot : ShootBase
 		if (Multishots.Count == 0)
 		{
 			OnBeforeShoot(ShotOrigin[0]);
-			LeanTween.delayedCall(tmpDelay, () => { singleShot(0.0f, ShotOrigin[0], targetLoc); });
+			LeanTween.delayedCall(tmpDelay, () => { if (_currentTarget != null) singleShot(0.0f, ShotOrigin[0], targetLoc); });
 		}
 		else
 		{
 			OnBeforeShoot(ShotOrigin[0]);
 			LeanTween.delayedCall(tmpDelay, () =>
 			{
+				if (_currentTarget == null)
+				{
+					return;
+				}
 				// Multishots and ShotOrigin are indexed together, so ShotOrigin needs at least as
 				// many entries as Multishots.
 				for (var i = 0; i < Multishots.Count; i++)
@@ -295,7 +299,7 @@ public class ShotgunShoot : ShootBase
 
 		// Degrees are snapped to 5 degree steps, rounding toward the horizontal on each side: 37
 		// deg becomes 35, and -37 deg becomes -35.
-		if (originSign > 0)
+		if (originSign * Mathf.Sign(tmpAngle) > 0)
 		{
 			_clampedAngle = Mathf.Floor(Mathf.Rad2Deg * tmpAngle / 5.0f);
 		}

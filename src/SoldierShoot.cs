@@ -144,9 +144,9 @@ public class SoldierShoot : ShootBase
         angleVal = Mathf.Atan2(targetY - sourceY, targetX - sourceX);
         float dir = Mathf.Sign(Mathf.Cos(angleVal));
 
-        // Floor to the right and Ceil to the left round toward horizontal: 60 degrees to the right
-        // gives 45, and -100 degrees gives -90, which becomes 270 and is then clamped to 225.
-        _clampedAngle = dir > 0 ? Mathf.Floor((Mathf.Rad2Deg * angleVal) / 45) : Mathf.Ceil((Mathf.Rad2Deg * angleVal) / 45);
+        // Rounds toward horizontal on either side: 60 degrees gives 45, -10 degrees gives 0, -170
+        // degrees gives -180, which becomes 180, and -100 degrees gives -135, which becomes 225.
+        _clampedAngle = dir * Mathf.Sign(angleVal) > 0 ? Mathf.Floor((Mathf.Rad2Deg * angleVal) / 45) : Mathf.Ceil((Mathf.Rad2Deg * angleVal) / 45);
         _clampedAngle *= 45;
 
         if (dir > 0)

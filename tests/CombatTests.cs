@@ -256,4 +256,52 @@ public class CombatTests : CombatTest
         });
         AssertNoExceptionsFrom("Bullet", "ShotgunShoot");
     }
+
+    [Fact]
+    public void ABouncingBoltTakesTheFifthPickAndEndsQuietlyOnItsLastHit()
+    {
+        Arena();
+        SaveManager.Instance.AddUpgradeForUnit(7, 2);
+        Entity near = Enemy(3, 0, 1000);
+        Entity hit = Enemy(3, 3, 1000);
+        Alien(7);
+        // Seeded with 0, the picks after the hit fall four times on the unit just hit, then on
+        // the other one.
+        Assert.True(Until(() => { UnityEngine.Random.InitState(0); return hit.GetHealth() < 1000; }, 2));
+        Bullet bolt = Bullets()[0];
+        Assert.True(Until(() => bolt.Target == near.gameObject, 0.2f));
+        // Still on the unit it hit, the bolt hits it again, its last hit, and is gone before the
+        // turn that hit asked for.
+        Assert.True(Until(() => bolt == null, 0.2f));
+        EngineHost.Run(0.2f);
+        AssertNoExceptionsFrom("BuzzShoot");
+    }
+
+    [Fact]
+    public void OfTwoUnitsInRangeOnlyTheTargetGetsAReticleAndACopiedAlienKeepsItsCooldownBar()
+    {
+        Arena();
+        Entity[] pair = { Enemy(3, 0, 1000), Enemy(4, 1, 1000) };
+        GameObject alien = Alien(1);
+        Assert.True(Until(() => alien.GetComponent<ShootBase>().GetCurrentTarget() != null, 1));
+        GameObject target = alien.GetComponent<ShootBase>().GetCurrentTarget();
+        Assert.Equal(pair.Select(e => e.gameObject == target), pair.Select(e => e.GetComponentInChildren<ReticleAnimations>() != null));
+
+        alien.SetActive(false);
+        GameObject copy = (GameObject)UnityEngine.Object.Instantiate(alien);
+        copy.transform.SetParent(GameObject.Find("GameStage").transform);
+        copy.SetActive(true);
+        Assert.True(Until(() => Bullets().Any(b => b.Source == copy), 2));
+        AssertNoExceptionsFrom("ShootBase");
+    }
+
+    [Fact]
+    public void AShotgunShootsLevelAtAnEnemyJustBelowItsLine()
+    {
+        Arena();
+        GameObject lucy = Alien(3);
+        Enemy(2.5f, TargetFunctions.getSpriteOffset(lucy).y - 0.15f, 1000);
+        Assert.True(Until(() => Bullets().Length > 0, 2));
+        Assert.Equal(0f, Bullets()[0].GetComponent<CollisionControl2D>().GetVelocity().y, 3);
+    }
 }

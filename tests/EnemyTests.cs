@@ -293,4 +293,20 @@ public class EnemyTests : CombatTest
             Assert.Equal(cooldown, weapon.TotalCooldown());
         }
     }
+
+    /// <summary>A target a little below the soldier's line, on either side, is shot straight at.</summary>
+    [Theory]
+    [InlineData(1)]
+    [InlineData(-1)]
+    public void ASoldierShootsLevelAtATargetJustBelowItsLine(int side)
+    {
+        Arena();
+        GameObject soldier = Spawn("Soldier", 0, 0);
+        soldier.GetComponent<SpriteRenderer>().flipX = side < 0;
+        Target(3 * side, -0.3f);
+        Assert.True(Until(() => Bullets().Any(b => b.Source == soldier), 3), "no shot");
+        Vector3 velocity = Bullets().First(b => b.Source == soldier).GetComponent<CollisionControl2D>().GetVelocity();
+        Assert.Equal(side * 4f, velocity.x, 3);
+        Assert.Equal(0f, velocity.y, 3);
+    }
 }
