@@ -89,8 +89,8 @@ public class BuffList : MonoBehaviour
             if (b != null)
             {
                 // Health and shield are divided by Duration, giving an amount per second; a
-                // Duration of zero makes this divide by zero.
-                ret += (b.Health() / b.Duration);
+                // permanent buff (Duration zero or less) adds none.
+                ret += (b.Duration > 0 ? b.Health() / b.Duration : 0);
             }
             else
             {
@@ -107,7 +107,7 @@ public class BuffList : MonoBehaviour
         {
             if (b != null)
             {
-                ret += (b.Shield() / b.Duration);
+                ret += (b.Duration > 0 ? b.Shield() / b.Duration : 0);
             }
             else
             {

@@ -117,4 +117,22 @@ public class DamageTests : CombatTest
         Assert.Same(GameObject.Find("CanvasTransition").transform, GameObject.Find("PopupContinue(Clone)").transform.parent);
         Assert.False(leader.GetComponent<CharControl>().enabled);
     }
+
+    [Fact]
+    public void APermanentBuffCarryingHealthAndShieldLeavesTheTotalsWhole()
+    {
+        Arena();
+        Entity buffed = Enemy(3, 0, 10);
+        buffed.shield = 4;
+        buffed.gameObject.AddComponent<BuffList>();
+        EngineHost.Step(1f / 60f);
+        buffed.TakeDamage(6, null, buffed.gameObject);
+        BuffBase permanent = new BuffBase();
+        permanent.AddHealth(2);
+        permanent.AddShield(2);
+        permanent.Apply(null, buffed.gameObject, 0);
+        EngineHost.Run(0.5f);
+        Assert.Equal(new[] { 8, 0 }, new[] { buffed.GetHealth(), buffed.GetShield() });
+        Assert.False(buffed.IsDead());
+    }
 }
