@@ -15,7 +15,8 @@ public class CharControl : MonoBehaviour, IPreloadable
 	private Vector3 _touchMoving;
 	private Vector3 _touchEnd;
 	private bool _didRelease;
-	private int _moveId;
+	// The finger steering the walk, or -1 for none (finger ids start at 0).
+	private int _moveId = -1;
 
 	// Values
 	private float _touchTime;
@@ -603,19 +604,20 @@ public class CharControl : MonoBehaviour, IPreloadable
 							{
 								_didRelease = true;
 								_touchEnd = touch.position;
-								_touchTime = -1.0f;
 								_moveId = -1;
 
 								// A short vertical flick (over 50 px, under 50 px sideways, under
-								// 0.3 s) swaps the leader: up swaps forward, down swaps backward.
-								if (_touchEnd.y - _touchStart.y > 50 && Mathf.Abs(_touchEnd.x - _touchStart.x) < 50 && touch.deltaTime < 0.3f)
+								// 0.3 s since the touch began) swaps the leader: up swaps forward,
+								// down swaps backward.
+								if (_touchEnd.y - _touchStart.y > 50 && Mathf.Abs(_touchEnd.x - _touchStart.x) < 50 && _touchTime < 0.3f)
 								{
 									cloneSwap(true);
 								}
-								else if (_touchEnd.y - _touchStart.y < -50 && Mathf.Abs(_touchEnd.x - _touchStart.x) < 50 && touch.deltaTime < 0.3f)
+								else if (_touchEnd.y - _touchStart.y < -50 && Mathf.Abs(_touchEnd.x - _touchStart.x) < 50 && _touchTime < 0.3f)
 								{
 									cloneSwap(false);
 								}
+								_touchTime = -1.0f;
 							}
 							else if (!_didRelease)
 							{

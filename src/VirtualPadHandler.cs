@@ -67,8 +67,8 @@ public class VirtualPadHandler : MonoBehaviour {
         // Supports keyboard input too.
         bool state_l = (Input.GetKey("a") || Input.GetKey(KeyCode.LeftArrow));
         bool state_r = (Input.GetKey("d") || Input.GetKey(KeyCode.RightArrow));
-        bool state_u = (Input.GetKey("w") || Input.GetKey(KeyCode.UpArrow));
-        bool state_d = (Input.GetKey("s") || Input.GetKey(KeyCode.DownArrow));
+        bool state_u = (Input.GetKeyDown(KeyCode.W) || Input.GetKeyDown(KeyCode.UpArrow));
+        bool state_d = (Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.DownArrow));
 
         if (state_l)
         {
@@ -83,7 +83,7 @@ public class VirtualPadHandler : MonoBehaviour {
             _sign = 1f;
         }
 
-        // Holding up or down calls a switch every frame the key is held.
+        // Pressing up or down calls one switch, however long the key is held.
         if (state_u)
         {
             DoSwitchUp();
@@ -152,8 +152,8 @@ public class VirtualPadHandler : MonoBehaviour {
 
             foreach (GameObject o in list)
             {
-                // FirstAlien stays unchanged, possibly null, when no Player qualifies, and the
-                // callers below that dereference it would then throw.
+                // FirstAlien stays unchanged, possibly null, when no Player qualifies; the jump and
+                // switch calls below then leave it alone.
                 if (o.GetComponent<CharControl>() != null && o.GetComponent<Entity>().IsDead() == false && o.GetComponent<CharControl>().CloneNumber == -1)
                 {
                     FirstAlien = o;
@@ -236,14 +236,16 @@ public class VirtualPadHandler : MonoBehaviour {
     public void DoJump()
     {
         findAlien();
-        FirstAlien.GetComponent<CharControl>().doJump(false);
+        if (FirstAlien)
+            FirstAlien.GetComponent<CharControl>().doJump(false);
     }
 
     // Library function to swap Alien control to below.
     public void DoSwitchUp()
     {
         findAlien();
-        FirstAlien.GetComponent<CharControl>().cloneSwap(true);
+        if (FirstAlien)
+            FirstAlien.GetComponent<CharControl>().cloneSwap(true);
         // Searches again after the swap, because control may have passed to a different character.
         findAlien();
     }
@@ -252,7 +254,8 @@ public class VirtualPadHandler : MonoBehaviour {
     public void DoSwitchDown()
     {
         findAlien();
-        FirstAlien.GetComponent<CharControl>().cloneSwap(false);
+        if (FirstAlien)
+            FirstAlien.GetComponent<CharControl>().cloneSwap(false);
         findAlien();
     }
 }

@@ -210,6 +210,26 @@ public class MovementTests : EngineTest
         Assert.Equal(0f, box.transform.position.y, 3);
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    [Fact]
+    public void TheFirstFingerOfARunTappingTheRightSideJumpsWithoutWalking()
+    {
+        Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(Screen.width * 0.9f, Screen.height * 0.5f), phase = TouchPhase.Began });
+        EngineHost.Step(AlienStage.Frame);
+        Assert.Equal(new Vector3(0, 22.4f, 0), _body.GetVelocity());
+    }
+
+    [Fact]
+    public void WithNoLivingAlienThePadsJumpAndSwitchesDoNothing()
+    {
+        _alien.GetComponent<Entity>().TakeDamage(1000, null, new GameObject("Soldier"));
+        VirtualPadHandler pad = AlienStage.Pad();
+        EngineHost.Step(AlienStage.Frame);
+        pad.DoJump();
+        pad.DoSwitchUp();
+        AlienStage.Press(KeyCode.S);
+        Assert.Empty(EngineHost.Exceptions);
+    }
 }
 
 /// <summary>

@@ -139,4 +139,14 @@ public class SquadTests : EngineTest
         Assert.True(Control(_second).AlienSprite.GetComponent<SpriteRenderer>().flipX);
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    [Fact]
+    public void AnUpKeyHeldForAWhileSwapsOnce()
+    {
+        AlienStage.Pad();
+        Input.SetKey(KeyCode.W, true);
+        EngineHost.Run(0.4f);
+        Input.SetKey(KeyCode.W, false);
+        Assert.Same(_first, CameraTarget());
+    }
 }
