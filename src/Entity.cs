@@ -159,14 +159,14 @@ public class Entity : MonoBehaviour, IPreloadable {
             }
         }
 
-        // Far outside the ±250 bounds and not overlapping a room collider, the entity gets lethal
-        // damage and dies through the normal kill path.
+        // Far outside the ±250 bounds and not overlapping a room collider, a living entity gets
+        // lethal damage and dies through the normal kill path.
         if (gameObject.transform.position.x < -250.0f || gameObject.transform.position.x > 250.0f || gameObject.transform.position.y > 250.0f || gameObject.transform.position.y < -250.0f) {
             int mask = 1 << LayerMask.NameToLayer("Rooms");
             mask |= 1 << LayerMask.NameToLayer("Default");
             bool isOutsideRoom = Physics2D.OverlapPoint(gameObject.transform.position, mask) == null;
 
-            if (isOutsideRoom) {
+            if (isOutsideRoom && _isDead == false) {
                 TakeDamage(10000, null, gameObject);
             }
         }

@@ -44,8 +44,8 @@ public class PickUpBase : MonoBehaviour {
             text.GetComponent<FloatingTextScript>().Initialize(gameObject, "SEEKER");
         }
         // Uncollected pickups flash for one second and vanish after seven, except in the Tutorial
-        // scene.
-        LeanTween.delayedCall(7.0f, () => {
+        // scene; the call goes with a pickup collected before then.
+        LeanTween.delayedCall(gameObject, 7.0f, () => {
             if (gameObject != null) {
                 if (SceneManager.GetActiveScene().name != "Tutorial") {
                     gameObject.AddComponent<FlashSprite>().SetDuration(1.0f);

@@ -56,11 +56,11 @@ public class PickUpCoin : PickUpBase {
             _cc.setVelocityY(_cc.GetVelocity().y * 0.9f);
 
             // The zero start position marks that hovering has not begun; the hover base is taken
-            // 0.33 seconds later, once the coin has slowed.
+            // 0.33 seconds later, once the coin has slowed, unless it was collected by then.
             if (_startPos == Vector3.zero) {
                 _startPos = gameObject.transform.position;
 
-                LeanTween.delayedCall(0.33f, () => {
+                LeanTween.delayedCall(gameObject, 0.33f, () => {
                     _startPos = gameObject.transform.position;
 
                     addHover();
