@@ -185,6 +185,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return _keys.Contains(key) && !_prevKeys.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !_keys.Contains(key) && _prevKeys.Contains(key); }
         public static bool GetKey(string name) { return GetKey(Code(name)); }
+        public static bool GetKeyDown(string name) { return GetKeyDown(Code(name)); }
         public static bool GetKeyUp(string name) { return GetKeyUp(Code(name)); }
         public static bool GetMouseButton(int button) { return _mouse[button]; }
         public static bool GetMouseButtonDown(int button) { return _mouse[button] && !_prevMouse[button]; }

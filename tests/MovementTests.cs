@@ -237,6 +237,26 @@ public class MovementTests : EngineTest
         Assert.True(impact < -15);
         Assert.Equal(-impact / 2, ball.GetVelocity().y, 3);
     }
+
+    [Fact]
+    public void TheFirstFingerOfARunTappingTheRightSideJumpsWithoutWalking()
+    {
+        Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(Screen.width * 0.9f, Screen.height * 0.5f), phase = TouchPhase.Began });
+        EngineHost.Step(AlienStage.Frame);
+        Assert.Equal(new Vector3(0, 22.4f, 0), _body.GetVelocity());
+    }
+
+    [Fact]
+    public void WithNoLivingAlienThePadsJumpAndSwitchesDoNothing()
+    {
+        _alien.GetComponent<Entity>().TakeDamage(1000, null, new GameObject("Soldier"));
+        VirtualPadHandler pad = AlienStage.Pad();
+        EngineHost.Step(AlienStage.Frame);
+        pad.DoJump();
+        pad.DoSwitchUp();
+        AlienStage.Press(KeyCode.S);
+        Assert.Empty(EngineHost.Exceptions);
+    }
 }
 
 /// <summary>
