@@ -432,7 +432,10 @@ public class PowerUpScreenHandler : MonoBehaviour
     {
         // The choice is made: the buttons' listeners go, so a click while the popup shrinks grants
         // nothing more.
-        foreach (EventTrigger t in _selectScreen.transform.Find("PowerUpPopup").GetComponentsInChildren<EventTrigger>()) t.triggers.Clear();
+        foreach (EventTrigger t in _selectScreen.transform.Find("PowerUpPopup").GetComponentsInChildren<EventTrigger>())
+        {
+            t.triggers.Clear();
+        }
         LeanTween.scale(_selectScreen.transform.Find("PowerUpPopup").gameObject, new Vector3(0f, 0f, 0f), 0.15f).setOnComplete(()=>
         {
             _pauseHandler.PauseGameTime(false);

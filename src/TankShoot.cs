@@ -113,9 +113,9 @@ public class TankShoot : ShootBase
 		}
 
         float dir = Mathf.Sign(Mathf.Cos(angleVal));
-        // Rounds toward horizontal: 17 degrees gives 15, and to the left the result is kept within
-        // 150..210.
-        _clampedAngle = dir > 0 ? Mathf.Floor((Mathf.Rad2Deg * angleVal) / 5) : Mathf.Ceil((Mathf.Rad2Deg * angleVal) / 5);
+        // Rounds toward horizontal on either side: 17 degrees gives 15, -3 gives 0, and to the left
+        // the result is kept within 150..210.
+        _clampedAngle = dir * Mathf.Sign(angleVal) > 0 ? Mathf.Floor((Mathf.Rad2Deg * angleVal) / 5) : Mathf.Ceil((Mathf.Rad2Deg * angleVal) / 5);
         _clampedAngle *= 5;
 
         if (dir > 0)

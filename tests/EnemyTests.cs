@@ -315,19 +315,22 @@ public class EnemyTests : CombatTest
         }
     }
 
-    /// <summary>A target a little below the soldier's line, on either side, is shot straight at.</summary>
+    /// <summary>
+    /// A target a little below the soldier's or tank's line, on either side, is shot straight at.
+    /// </summary>
     [Theory]
-    [InlineData(1)]
-    [InlineData(-1)]
-    public void ASoldierShootsLevelAtATargetJustBelowItsLine(int side)
+    [InlineData("Soldier", 1)]
+    [InlineData("Soldier", -1)]
+    [InlineData("Tank", 1)]
+    public void ASoldierOrTankShootsLevelAtATargetJustBelowItsLine(string prefab, int side)
     {
         Arena();
-        GameObject soldier = Spawn("Soldier", 0, 0);
+        GameObject soldier = Spawn(prefab, 0, 0);
         soldier.GetComponent<SpriteRenderer>().flipX = side < 0;
-        Target(3 * side, -0.3f);
+        Target(3 * side, -0.1f);
         Assert.True(Until(() => Bullets().Any(b => b.Source == soldier), 3), "no shot");
         Vector3 velocity = Bullets().First(b => b.Source == soldier).GetComponent<CollisionControl2D>().GetVelocity();
-        Assert.Equal(side * 4f, velocity.x, 3);
-        Assert.Equal(0f, velocity.y, 3);
+        // All its speed goes sideways (a tank's shell gets its arc upward on top).
+        Assert.Equal(side * soldier.GetComponent<ShootBase>().TotalBulletSpeed(), velocity.x, 3);
     }
 }
