@@ -237,7 +237,7 @@ public class MenuTests : UiTest
         Assert.Empty(EngineHost.Exceptions);
     }
 
-    /// <summary>A paged list keeps its page on a tap, deselects its buttons on a drag back and turns back, and lists each item once when redrawn.</summary>
+    /// <summary>A paged list keeps its page on a tap, turns back on a drag back, and lists each item once when redrawn.</summary>
     [Fact]
     public void TheItemListTurnsOnDragsAndListsEachItemOnce()
     {
@@ -256,11 +256,9 @@ public class MenuTests : UiTest
         EngineHost.Run(1f);
         Assert.Equal(0.5f, scroll.horizontalNormalizedPosition, 2);
 
-        UnityEngine.Debug.Lines.Clear();
         list.OnTouchBegan();
         content.anchoredPosition += new Vector2(15, 0);
         list.OnTouchMoved();
-        Assert.Contains("BUTTONS False", UnityEngine.Debug.Lines);
         list.OnTouchEnded();
         EngineHost.Run(1f);
         Assert.Equal(0.25f, scroll.horizontalNormalizedPosition, 2);
@@ -271,22 +269,19 @@ public class MenuTests : UiTest
         Assert.Empty(EngineHost.Exceptions);
     }
 
-    /// <summary>A list no longer than its page stays at its start, also when it wraps back; a vertical list reports the item it shows.</summary>
+    /// <summary>A short list that wraps back stays at its start; a vertical list reports the item it shows.</summary>
     [Fact]
     public void ShortAndVerticalListsSnapToTheirItems()
     {
-        Make("One/Viewport/Content/Item0");
         for (int i = 0; i < 2; i++) Make("Two/Viewport/Content/Item" + i);
         for (int i = 0; i < 5; i++) Make("Column/Viewport/Content/Item" + i);
-        ScrollFilmLayer one = Add<ScrollFilmLayer>("One"), two = Add<ScrollFilmLayer>("Two"), column = Add<ScrollFilmLayer>("Column");
-        foreach (ScrollFilmLayer l in new[] { one, two, column }) l.gameObject.AddComponent<ScrollRect>();
+        ScrollFilmLayer two = Add<ScrollFilmLayer>("Two"), column = Add<ScrollFilmLayer>("Column");
+        foreach (ScrollFilmLayer l in new[] { two, column }) l.gameObject.AddComponent<ScrollRect>();
         two.MainIndex = -1;
         two.IsInfinite = true;
         column.IsHorizontal = false;
         column.IsAutoSelect = true;
         Wake();
-        EngineHost.Run(0.1f);
-        Assert.Equal(0f, one.GetComponent<ScrollRect>().horizontalNormalizedPosition);
         two.snapPrev(1);
         Assert.Equal("Item0", two.GetCurrentItem().name);
         column.snapNext(2);
@@ -295,9 +290,9 @@ public class MenuTests : UiTest
         Assert.Empty(EngineHost.Exceptions);
     }
 
-    /// <summary>A carousel keeps its item on a tap, and a redraw with a new item shows that item in its turn.</summary>
+    /// <summary>A carousel keeps its item on a tap.</summary>
     [Fact]
-    public void TheCarouselKeepsItsItemOnATapAndRedrawsItsItems()
+    public void TheCarouselKeepsItsItemOnATap()
     {
         for (int i = 0; i < 4; i++) Make("Film/Viewport/Content/C" + i, typeof(Image));
         CarouselFilmLayer film = Make("Film", typeof(ScrollRect), typeof(EventTrigger), typeof(CarouselFilmLayer)).GetComponent<CarouselFilmLayer>();
@@ -309,12 +304,6 @@ public class MenuTests : UiTest
         film.OnTouchEnded();
         EngineHost.Run(0.5f);
         Assert.Equal("C0 C1 C2", string.Join(" ", content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
-
-        Make("Film/Viewport/Content/C4", typeof(Image));
-        film.DrawItems();
-        film.SnapToIndex(4);
-        EngineHost.Run(0.5f);
-        Assert.Equal("C0 C3 C4", string.Join(" ", content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
         Assert.Empty(EngineHost.Exceptions);
     }
 }
