@@ -177,17 +177,25 @@ public class MovementTests : EngineTest
         void CCRightWallCheck(GameObject wall) { Heard.Add("right " + wall.name); }
     }
 
+    // A unit box with gravity that collides with obstacles.
+    static CollisionControl2D Body(string name, Vector3 at)
+    {
+        GameObject box = new GameObject(name);
+        box.transform.position = at;
+        box.AddComponent<BoxCollider2D>();
+        CollisionControl2D body = box.AddComponent<CollisionControl2D>();
+        body.CollisionMask = 1 << LayerMask.NameToLayer("Obstacles");
+        body.UseGravity = true;
+        return body;
+    }
+
     [Fact]
     public void CollisionControlStopsABodyAtSurfacesAndTellsItWhatItTouched()
     {
         AlienStage.Block("Ceiling", 0, 4, 4, 1);
         AlienStage.Block("Wall", 5, 1, 1, 2);
-        GameObject box = new GameObject("Box");
-        box.transform.position = new Vector3(0, 2, 0);
-        box.AddComponent<BoxCollider2D>();
-        CollisionControl2D body = box.AddComponent<CollisionControl2D>();
-        body.CollisionMask = 1 << LayerMask.NameToLayer("Obstacles");
-        body.UseGravity = true;
+        CollisionControl2D body = Body("Box", new Vector3(0, 2, 0));
+        GameObject box = body.gameObject;
         Probe probe = box.AddComponent<Probe>();
 
         // Pressed to the ceiling until gravity turns the climb, then down onto the floor.
@@ -221,12 +229,7 @@ public class MovementTests : EngineTest
         }
 
         // Dropped 3 units, it leaves the floor at half the speed it hit it with.
-        GameObject box = new GameObject("Ball");
-        box.transform.position = new Vector3(10, 3, 0);
-        box.AddComponent<BoxCollider2D>();
-        CollisionControl2D ball = box.AddComponent<CollisionControl2D>();
-        ball.CollisionMask = 1 << LayerMask.NameToLayer("Obstacles");
-        ball.UseGravity = true;
+        CollisionControl2D ball = Body("Ball", new Vector3(10, 3, 0));
         ball.bounce = 0.5f;
         float impact = 0;
         for (int i = 0; i < 60 && !ball.FrameCollisions.below; i++)
