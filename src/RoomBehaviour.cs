@@ -500,7 +500,7 @@ public class RoomBehaviour : MonoBehaviour
         RaycastHit2D c1;
         RaycastHit2D c2;
         RaycastHit2D c3;
-        bool flag = false;
+        bool onRoomFloor = false;
 
         int attempts = 0; 
         do
@@ -521,11 +521,11 @@ public class RoomBehaviour : MonoBehaviour
             GameObject c1Go = c1.collider.gameObject;
             GameObject c2Go = c2.collider.gameObject;
             GameObject c3Go = c3.collider.gameObject;
-            flag = c1Go != null && c2Go != null && c3Go != null;
-            flag = flag && c1Go.GetComponent<WallProperties>() != null && c2Go.GetComponent<WallProperties>() != null && c3Go.GetComponent<WallProperties>() != null;
-            flag = flag && c1Go.GetComponent<WallProperties>().Parent.gameObject.name.Contains("ROOM_") && c2Go.GetComponent<WallProperties>().Parent.gameObject.name.Contains("ROOM_") && c3Go.GetComponent<WallProperties>().Parent.gameObject.name.Contains("ROOM_");
+            onRoomFloor = c1Go != null && c2Go != null && c3Go != null;
+            onRoomFloor = onRoomFloor && c1Go.GetComponent<WallProperties>() != null && c2Go.GetComponent<WallProperties>() != null && c3Go.GetComponent<WallProperties>() != null;
+            onRoomFloor = onRoomFloor && c1Go.GetComponent<WallProperties>().Parent.gameObject.name.Contains("ROOM_") && c2Go.GetComponent<WallProperties>().Parent.gameObject.name.Contains("ROOM_") && c3Go.GetComponent<WallProperties>().Parent.gameObject.name.Contains("ROOM_");
         }
-        while (flag == false && attempts < 15);
+        while (onRoomFloor == false && attempts < 15);
 
         // After 15 tries Vector3.zero is returned as the failure value. Callers must treat zero as
         // no spot found.
@@ -678,18 +678,18 @@ public class RoomBehaviour : MonoBehaviour
             // The ray runs from the centre toward the door. Any hit on a room collider other than
             // this one blocks that door choice.
             RaycastHit2D[] hits = Physics2D.RaycastAll(origin, new Vector2(op.x, op.y), 60, 1 << LayerMask.NameToLayer("Rooms"));
-            bool flag = false;
+            bool blocked = false;
             foreach (RaycastHit2D h in hits)
             {
                 if (h.collider.gameObject != gameObject)
                 {
-                    flag = true;
+                    blocked = true;
                 }
             }
 
             // A zero vector is also what getDoorBiased returns when the chosen side has no
             // candidates. Because of that, a door at exactly the room center can never be picked.
-            if (op != Vector3.zero && !DoorPositions.Contains(op) && !flag)
+            if (op != Vector3.zero && !DoorPositions.Contains(op) && !blocked)
             {
                 DoorPositions.Add(op);
                 DoorCount++;
@@ -1005,11 +1005,11 @@ public class RoomBehaviour : MonoBehaviour
                 RaycastHit2D c1 = Physics2D.Raycast(new Vector2(loc.x - 1.5f, loc.y + 1) + basePos, Vector2.down, 1.0f, 1 << LayerMask.NameToLayer("Obstacles"));
                 RaycastHit2D c2 = Physics2D.Raycast(new Vector2(loc.x, loc.y + 1) + basePos, Vector2.down, 1.0f, 1 << LayerMask.NameToLayer("Obstacles"));
                 RaycastHit2D c3 = Physics2D.Raycast(new Vector2(loc.x + 1.5f, loc.y + 1) + basePos, Vector2.down, 1.0f, 1 << LayerMask.NameToLayer("Obstacles"));
-                bool flag = c1.collider != null && c2.collider != null && c3.collider != null;
+                bool allHit = c1.collider != null && c2.collider != null && c3.collider != null;
 
                 // In title mode the floor check is skipped. Otherwise all three rays must hit
                 // something, and the middle one must be this room's own wall.
-                if (title || (flag && _walls.Contains(c2.collider.gameObject)))
+                if (title || (allHit && _walls.Contains(c2.collider.gameObject)))
                 {
                     int rand = Random.Range(1, 6);
                     // 1 in 5 spots becomes a civilian. Values 1 to 4 choose a destructible whose
@@ -1161,7 +1161,7 @@ public class RoomBehaviour : MonoBehaviour
             randomShuffle[i] = Mathf.Min(randomShuffle[i], randomShuffle[i + 1]);
 
         bool size = Random.Range(0f, 1f) < 0.35f;
-        bool flag = false;
+        bool placed = false;
         // Only columns 3 to 6 are tried, so vertical spikes stay near the left side of the room.
         for (int x = 3; x < randomShuffle.Count - 3 && x < 7; x++)
         {
@@ -1187,11 +1187,11 @@ public class RoomBehaviour : MonoBehaviour
                     trap.transform.localEulerAngles = new Vector3(0, 0, 180);
                 }
 
-                flag = true;
+                placed = true;
             }
         }
 
-        return flag;
+        return placed;
     }
 
     private bool makeSpikesHorizontal()
@@ -1214,7 +1214,7 @@ public class RoomBehaviour : MonoBehaviour
             randomShuffle[i] = Mathf.Min(randomShuffle[i], randomShuffle[i + 1]);
 
         bool size = Random.Range(0f, 1f) < 0.50f;
-        bool flag = false;
+        bool placed = false;
         // The rows run from 2 up to Count-3 of the side wall, and all spikes go on a single side
         // chosen by size.
         for (int y = 2; y < randomShuffle.Count - 2; y++)
@@ -1242,11 +1242,11 @@ public class RoomBehaviour : MonoBehaviour
                     trap.transform.localEulerAngles = new Vector3(0, 0, -90);
                 }
 
-                flag = true;
+                placed = true;
             }
         }
 
-        return flag;
+        return placed;
     }
 
     private void makeSaws()
@@ -1324,7 +1324,7 @@ public class RoomBehaviour : MonoBehaviour
 
         bool size = Random.Range(0f, 1f) < 0.5f;
         int delay = Random.Range(3, 7);
-        bool flag = false;
+        bool placed = false;
 
         // Lasers are tried only in columns 3 to 5, and they share a single random delay from 3 to
         // 6.
@@ -1358,11 +1358,11 @@ public class RoomBehaviour : MonoBehaviour
                 trap.GetComponentInChildren<ObstacleDamage>().Damage = 10;
 
 
-                flag = true;
+                placed = true;
             }
         }
 
-        return flag;
+        return placed;
     }
 
     /// <summary>
@@ -1466,14 +1466,14 @@ public class RoomBehaviour : MonoBehaviour
             {
                 clearing++;
 
-                bool flag = false;
+                bool keepWall = false;
                 foreach (Collider2D room in roomCols)
                 {
                     // A wall shared with a room that has the same center x is kept, and no further
                     // ghost doors are made for it.
                     if (CenterPosition.x == room.gameObject.GetComponent<RoomBehaviour>().CenterPosition.x)
                     {
-                        flag = true;
+                        keepWall = true;
                         clearing--;
                         break;
                     }
@@ -1490,7 +1490,7 @@ public class RoomBehaviour : MonoBehaviour
                     room.gameObject.GetComponent<RoomBehaviour>().addDoor(ghost);
                     ghost.GetComponent<WallProperties>().Parent = room.gameObject.GetComponent<RoomBehaviour>();
                 }
-                if (!flag)
+                if (!keepWall)
                     DestroyImmediate(col.gameObject);
             }
         }
