@@ -1160,17 +1160,17 @@ public class RoomBehaviour : MonoBehaviour
         for (int i = 0; i < randomShuffle.Count - 1; i++)
             randomShuffle[i] = Mathf.Min(randomShuffle[i], randomShuffle[i + 1]);
 
-        bool size = Random.Range(0f, 1f) < 0.35f;
+        bool onFloor = Random.Range(0f, 1f) < 0.35f;
         bool placed = false;
         // Only columns 3 to 6 are tried, so vertical spikes stay near the left side of the room.
         for (int x = 3; x < randomShuffle.Count - 3 && x < 7; x++)
         {
             if (randomShuffle[x] == 0) continue;
-            // When size is true the trap sits on the floor. When it is false it hangs from the
+            // When onFloor is true the trap sits on the floor. When it is false it hangs from the
             // ceiling and is turned 180 degrees.
-            Vector3 loc = new Vector3(x - halfSize.x + 0.5f, size ? -halfSize.y + 1.4f : halfSize.y - 1.4f);
+            Vector3 loc = new Vector3(x - halfSize.x + 0.5f, onFloor ? -halfSize.y + 1.4f : halfSize.y - 1.4f);
             Vector2 basePos = new Vector2(gameObject.transform.position.x, gameObject.transform.position.y);
-            RaycastHit2D c1 = Physics2D.Raycast(new Vector2(loc.x, loc.y) + basePos, size ? Vector2.down : Vector2.up, 1.0f, (1 << LayerMask.NameToLayer("Obstacles")) | (1 << LayerMask.NameToLayer("Cover")));
+            RaycastHit2D c1 = Physics2D.Raycast(new Vector2(loc.x, loc.y) + basePos, onFloor ? Vector2.down : Vector2.up, 1.0f, (1 << LayerMask.NameToLayer("Obstacles")) | (1 << LayerMask.NameToLayer("Cover")));
             Debug.DrawRay(loc, Vector2.up);
             
             if (c1.collider != null && _walls.Contains(c1.collider.gameObject))
@@ -1182,7 +1182,7 @@ public class RoomBehaviour : MonoBehaviour
                 trap.transform.localPosition = loc;
                 trap.GetComponentInChildren<ObstacleDamage>().Damage = 10;
 
-                if (!size)
+                if (!onFloor)
                 {
                     trap.transform.localEulerAngles = new Vector3(0, 0, 180);
                 }
@@ -1213,16 +1213,16 @@ public class RoomBehaviour : MonoBehaviour
         for (int i = 0; i < randomShuffle.Count - 1; i++)
             randomShuffle[i] = Mathf.Min(randomShuffle[i], randomShuffle[i + 1]);
 
-        bool size = Random.Range(0f, 1f) < 0.50f;
+        bool onLeft = Random.Range(0f, 1f) < 0.50f;
         bool placed = false;
         // The rows run from 2 up to Count-3 of the side wall, and all spikes go on a single side
-        // chosen by size.
+        // chosen by onLeft.
         for (int y = 2; y < randomShuffle.Count - 2; y++)
         {
             if (randomShuffle[y] == 0) continue;
-            Vector3 loc = new Vector3(size ? -halfSize.x + 1.5f : halfSize.x - 1.5f, y  - halfSize.y + 1.5f);
+            Vector3 loc = new Vector3(onLeft ? -halfSize.x + 1.5f : halfSize.x - 1.5f, y  - halfSize.y + 1.5f);
             Vector2 basePos = new Vector2(gameObject.transform.position.x, gameObject.transform.position.y);
-            RaycastHit2D c1 = Physics2D.Raycast(new Vector2(loc.x, loc.y) + basePos, size ? Vector2.left : Vector2.right, 1.0f, 1 << LayerMask.NameToLayer("Obstacles"));
+            RaycastHit2D c1 = Physics2D.Raycast(new Vector2(loc.x, loc.y) + basePos, onLeft ? Vector2.left : Vector2.right, 1.0f, 1 << LayerMask.NameToLayer("Obstacles"));
 
             if (c1.collider != null && _walls.Contains(c1.collider.gameObject))
             {
@@ -1233,7 +1233,7 @@ public class RoomBehaviour : MonoBehaviour
                 trap.transform.localPosition = loc;
                 trap.GetComponentInChildren<ObstacleDamage>().Damage = 10;
 
-                if (!size)
+                if (!onLeft)
                 {
                     trap.transform.localEulerAngles = new Vector3(0, 0, 90);
                 }
@@ -1255,13 +1255,14 @@ public class RoomBehaviour : MonoBehaviour
         halfSize.x--;
         halfSize.y--;
 
-        bool size = Random.Range(0f, 1f) < 0.50f;
-        bool size2 = Random.Range(0f, 1f) < 0.66f;
+        bool startLeft = Random.Range(0f, 1f) < 0.50f;
+        bool mayRunHorizontal = Random.Range(0f, 1f) < 0.66f;
         GameObject trap = (GameObject)Instantiate(AssetManager.Instance.Load("Traps/Blade"));
         trap.name = "Saw Trap";
         trap.transform.SetParent(gameObject.transform);
-        // size2 has no effect on the position here, so the saw always starts in a top corner.
-        trap.transform.localPosition = new Vector3(size ? -halfSize.x : halfSize.x, size2 ? halfSize.y : halfSize.y);
+        // mayRunHorizontal has no effect on the position here, so the saw always starts in a top
+        // corner.
+        trap.transform.localPosition = new Vector3(startLeft ? -halfSize.x : halfSize.x, mayRunHorizontal ? halfSize.y : halfSize.y);
         trap.GetComponent<DragonBonesSprite>().DragonBonesPath = "Sprites/Stages/Stage" + GameManager.Instance.TileSet + "/Traps/saw";
         // The prefab is kept inactive so that the armature is built from this path on activation.
         trap.SetActive(true);
@@ -1269,11 +1270,11 @@ public class RoomBehaviour : MonoBehaviour
         move.Period = Random.Range(0f, 1f) < 0.50f ? 1 : 2;
         trap.GetComponentInChildren<ObstacleDamage>().Damage = 10;
 
-        if (size2)
+        if (mayRunHorizontal)
         {
             if (Random.Range(0f, 1f) < 0.50f)
             {
-                if (size)
+                if (startLeft)
                     move.EndPoint = new Vector3(Size.x - 2, 0, 0);
                 else
                     move.EndPoint = new Vector3(-Size.x + 2, 0, 0);
@@ -1285,8 +1286,9 @@ public class RoomBehaviour : MonoBehaviour
         }
         else
         {
-            // A horizontal run is possible only when size2 is true and a further coin flip lands
-            // on it. In all other cases the saw drops down through the room height minus 2.
+            // A horizontal run is possible only when mayRunHorizontal is true and a further coin
+            // flip lands on it. In all other cases the saw drops down through the room height
+            // minus 2.
             move.EndPoint = new Vector3(0, -(Size.y - 2));
         }
     }
@@ -1322,7 +1324,7 @@ public class RoomBehaviour : MonoBehaviour
         for (int i = 0; i < randomShuffle.Count - 1; i++)
             randomShuffle[i] = Mathf.Min(randomShuffle[i], randomShuffle[i + 1]);
 
-        bool size = Random.Range(0f, 1f) < 0.5f;
+        bool onFloor = Random.Range(0f, 1f) < 0.5f;
         int delay = Random.Range(3, 7);
         bool placed = false;
 
@@ -1331,9 +1333,9 @@ public class RoomBehaviour : MonoBehaviour
         for (int x = 3; x < randomShuffle.Count - 3 && x < 6; x++)
         {
             if (randomShuffle[x] == 0) continue;
-            Vector3 loc = new Vector3(x - halfSize.x + 0.5f, size ? -halfSize.y + 1.4f : halfSize.y - 1.4f);
+            Vector3 loc = new Vector3(x - halfSize.x + 0.5f, onFloor ? -halfSize.y + 1.4f : halfSize.y - 1.4f);
             Vector2 basePos = new Vector2(gameObject.transform.position.x, gameObject.transform.position.y);
-            RaycastHit2D c1 = Physics2D.Raycast(new Vector2(loc.x, loc.y) + basePos, size ? Vector2.down : Vector2.up, 1.0f, (1 << LayerMask.NameToLayer("Obstacles")) | (1 << LayerMask.NameToLayer("Cover")));
+            RaycastHit2D c1 = Physics2D.Raycast(new Vector2(loc.x, loc.y) + basePos, onFloor ? Vector2.down : Vector2.up, 1.0f, (1 << LayerMask.NameToLayer("Obstacles")) | (1 << LayerMask.NameToLayer("Cover")));
             Debug.DrawRay(loc, Vector2.up);
 
             if (c1.collider != null && _walls.Contains(c1.collider.gameObject))
@@ -1341,7 +1343,7 @@ public class RoomBehaviour : MonoBehaviour
                 GameObject trap = (GameObject)Instantiate(AssetManager.Instance.Load("Traps/LaserVariable"));
                 trap.name = "Laser Trap";
                 trap.transform.SetParent(gameObject.transform);
-                if (!size)
+                if (!onFloor)
                 {
                     trap.transform.localEulerAngles = new Vector3(0, 0, -90);
                     trap.transform.localPosition = loc + new Vector3(0, 0.1f, 0);
