@@ -1436,9 +1436,9 @@ public class RoomBehaviour : MonoBehaviour
     public void CleanUpHangingWalls()
     {
         Vector2 halfSize = Size / 2;
-        Vector2 range = new Vector2(gameObject.transform.position.x - halfSize.x, gameObject.transform.position.y - halfSize.y);
-        Vector2 range2 = new Vector2(gameObject.transform.position.x + halfSize.x, gameObject.transform.position.y + halfSize.y);
-        Collider2D[] hitColliders = Physics2D.OverlapAreaAll(range, range2, 1 << LayerMask.NameToLayer("Obstacles"));
+        Vector2 areaMin = new Vector2(gameObject.transform.position.x - halfSize.x, gameObject.transform.position.y - halfSize.y);
+        Vector2 areaMax = new Vector2(gameObject.transform.position.x + halfSize.x, gameObject.transform.position.y + halfSize.y);
+        Collider2D[] hitColliders = Physics2D.OverlapAreaAll(areaMin, areaMax, 1 << LayerMask.NameToLayer("Obstacles"));
         bool isLeft = Exit.x < 0;
 
         int cleared = 0;
