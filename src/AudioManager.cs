@@ -42,9 +42,7 @@ public class AudioManager : MonoBehaviour
 	private void Start()
 	{
 		// Removes all existing sources, then builds one music source and six effect sources.
-		AudioSource[] componentsInChildren = base.gameObject.GetComponentsInChildren<AudioSource>();
-		AudioSource[] array = componentsInChildren;
-		foreach (AudioSource audioSource in array)
+		foreach (AudioSource audioSource in base.gameObject.GetComponentsInChildren<AudioSource>())
 		{
 			if (audioSource != _bgm)
 			{
