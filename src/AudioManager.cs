@@ -112,20 +112,20 @@ public class AudioManager : MonoBehaviour
 	/// </summary>
 	private AudioSource findFree()
 	{
-		AudioSource audioSource = null;
-		foreach (AudioSource audioSource2 in _audioSources)
+		AudioSource free = null;
+		foreach (AudioSource source in _audioSources)
 		{
-			if (!audioSource2.isPlaying)
+			if (!source.isPlaying)
 			{
-				audioSource = audioSource2;
+				free = source;
 				break;
 			}
 		}
-		if (audioSource == null)
+		if (free == null)
 		{
-			audioSource = base.gameObject.AddComponent<AudioSource>();
-			_audioSources.Add(audioSource);
+			free = base.gameObject.AddComponent<AudioSource>();
+			_audioSources.Add(free);
 		}
-		return audioSource;
+		return free;
 	}
 }
