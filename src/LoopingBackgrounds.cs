@@ -30,27 +30,27 @@ public class LoopingBackgrounds : MonoBehaviour
 
 	private void Update()
 	{
-		Vector3 vector = base.gameObject.transform.position;
-		float num = _camera.transform.position.x - base.gameObject.transform.position.x;
+		Vector3 position = base.gameObject.transform.position;
+		float offsetX = _camera.transform.position.x - base.gameObject.transform.position.x;
 		// With scale 1, a camera 64 units to the right moves the tile 128 units right, past its
 		// neighbour.
-		if (num >= 64f * _scaleX)
+		if (offsetX >= 64f * _scaleX)
 		{
-			vector.x += 128f * _scaleX;
+			position.x += 128f * _scaleX;
 		}
-		else if (num <= -64f * _scaleX)
+		else if (offsetX <= -64f * _scaleX)
 		{
-			vector.x -= 128f * _scaleX;
+			position.x -= 128f * _scaleX;
 		}
-		float num2 = _camera.transform.position.y - base.gameObject.transform.position.y;
-		if (num2 >= 36f * _scaleY)
+		float offsetY = _camera.transform.position.y - base.gameObject.transform.position.y;
+		if (offsetY >= 36f * _scaleY)
 		{
-			vector.y += 72f * _scaleY;
+			position.y += 72f * _scaleY;
 		}
-		else if (num2 <= -36f * _scaleY)
+		else if (offsetY <= -36f * _scaleY)
 		{
-			vector.y -= 72f * _scaleY;
+			position.y -= 72f * _scaleY;
 		}
-		base.gameObject.transform.position = vector;
+		base.gameObject.transform.position = position;
 	}
 }
