@@ -48,12 +48,12 @@ public class DragonBonesFactory {
 			DragonBonesData dragonBonesData = ObjectDataParser.ParseSkeletonData(dictAsset);
 			// The texture image and the atlas JSON both sit under path/texture and are loaded as
 			// different asset types.
-			Texture textureAsset = (AssetManager.Instance.LoadTexture (path + "/texture")) as Texture;
+			Texture textureAsset = AssetManager.Instance.LoadTexture (path + "/texture");
 			ta = Resources.Load (path+"/texture", typeof(TextAsset)) as TextAsset;
 			textAsset = new System.IO.StringReader(ta.text );
 			Dictionary<string,object> atlasAsset = Json.Deserialize(textAsset) as Dictionary<string,object>;
 			DragonBones.TextureAtlasData textureAtlasData = AtlasDataParser.ParseAtlasData(atlasAsset);
-			TextureAtlas textureAtlas = new TextureAtlas(textureAsset as UnityEngine.Texture, textureAtlasData);
+			TextureAtlas textureAtlas = new TextureAtlas(textureAsset, textureAtlasData);
 			_factory.addDragonBonesData(dragonBonesData, path);
 			_factory.addTextureAtlas(textureAtlas, path); 
 			rDragonBonesData = dragonBonesData;

@@ -11,7 +11,7 @@ public class TorriNexExp : MonoBehaviour
 		// The upper bound is rerolled every pass and excluded, so the count varies and stays below
 		// MaxTrail.
 		for(int i=0; i < Random.Range(MinTrail, MaxTrail); i++) {
-			GameObject t = (GameObject)GameObject.Instantiate(_trailPrefab);
+			GameObject t = GameObject.Instantiate(_trailPrefab);
 			t.transform.SetParent(gameObject.transform);
 			t.transform.localPosition = Vector3.zero;
 			t.transform.localScale = gameObject.transform.localScale;
