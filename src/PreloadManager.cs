@@ -23,7 +23,7 @@ public class PreloadManager : MonoBehaviour
 	/// </summary>
 	IEnumerator loadRoutine ()
 	{
-		List<string> ftr = new List<string> ();
+		List<string> builtPaths = new List<string> ();
 		yield return new WaitForEndOfFrame ();
 
 		{
@@ -34,18 +34,18 @@ public class PreloadManager : MonoBehaviour
 				
 				foreach (DragonBonesSprite db in go.GetComponentsInChildren<DragonBonesSprite>())
 				{
-					// The ftr list dedupes by DragonBonesPath across all objects, so a shared armature
-					// is built only once.
-					if (!ftr.Contains (db.DragonBonesPath))
+					// The builtPaths list dedupes by DragonBonesPath across all objects, so a shared
+					// armature is built only once.
+					if (!builtPaths.Contains (db.DragonBonesPath))
 					{
-						ftr.Add (db.DragonBonesPath);
+						builtPaths.Add (db.DragonBonesPath);
 						
-						GameObject r = (DragonBonesFactory.Instance.CreateArmature (db.DragonBonesPath).getDisplay () as DragonBones.UnityArmatureDisplay).Display as GameObject;
-						r.gameObject.name = r.gameObject.name.Replace ("(Clone)", "");
-						r.gameObject.transform.SetParent (SpriteManager.Instance.LoadingScreenHolder.transform);
+						GameObject armatureObject = (DragonBonesFactory.Instance.CreateArmature (db.DragonBonesPath).getDisplay () as DragonBones.UnityArmatureDisplay).Display as GameObject;
+						armatureObject.gameObject.name = armatureObject.gameObject.name.Replace ("(Clone)", "");
+						armatureObject.gameObject.transform.SetParent (SpriteManager.Instance.LoadingScreenHolder.transform);
 						// Moves the armature far to the side so it is built but stays out of view.
-						GOMacros.SetPosition (r.gameObject, -1000, 0, 0);
-						dbLoad += r.gameObject.name + "_";
+						GOMacros.SetPosition (armatureObject.gameObject, -1000, 0, 0);
+						dbLoad += armatureObject.gameObject.name + "_";
 					}
 				}
 				// Two frames per object spread the build cost so the loading screen does not
