@@ -1259,12 +1259,11 @@ public class SaveManager
     }
 
     /// <summary>
-    /// This increments the character's level by one with no cap and no explicit Save. The local is
-    /// named for coins but holds the level.
+    /// This increments the character's level by one with no cap and no explicit Save.
     /// </summary>
     public void AddUpgradeForUnit(int index) {
-        var currentCoins = PlayerPrefs.GetInt(UPGRADE_LEVEL[index], 0);
-        PlayerPrefs.SetInt(UPGRADE_LEVEL[index], currentCoins + 1);
+        var currentLevel = PlayerPrefs.GetInt(UPGRADE_LEVEL[index], 0);
+        PlayerPrefs.SetInt(UPGRADE_LEVEL[index], currentLevel + 1);
     }
 	
 	public int GetLastScore() {
