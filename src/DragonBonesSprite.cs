@@ -18,7 +18,7 @@ public class DragonBonesSprite : MonoBehaviour {
 	private Animator _animator = null;
 	private RuntimeAnimatorController _controller = null;
 	private Renderer _armatureRenderer;
-	private float _isFlipped;
+	private float _flipSign;
 	private Vector3 _flipScale;
 
 	//======================================
@@ -136,11 +136,11 @@ public class DragonBonesSprite : MonoBehaviour {
 		if (_parentSprite == null || _armatureObject == null || _armatureRenderer == null) {
 			return;
 		}
-		_isFlipped = _parentSprite.flipX ? -1:1;
+		_flipSign = _parentSprite.flipX ? -1:1;
 
 		// Scale.x is negated when the parent sprite is flipped, so flipX mirrors the armature; for
 		// example Scale.x 0.5 flipped gives -0.5.
-		_flipScale.x = Scale.x * _isFlipped;
+		_flipScale.x = Scale.x * _flipSign;
 		_flipScale.y = Scale.y;
 		_flipScale.z = 1;
 
