@@ -30,7 +30,7 @@ public class UnityTaskScheduler : TaskScheduler {
     // TryExecuteTaskInline.
     SynchronizationContext.SetSynchronizationContext(this.Context);
     this.Context.Activate();
-    this.ExecutedPendingTasks();
+    this.ExecutePendingTasks();
     this.Context.ExecutePendingContinuations();
   }
 
@@ -61,7 +61,7 @@ public class UnityTaskScheduler : TaskScheduler {
     return this.TryExecuteTask(task);
   }
 
-  private void ExecutedPendingTasks() {
+  private void ExecutePendingTasks() {
     while(true) {
       Task next;
       // The lock covers only the dequeue, so tasks may queue more work while running, and this
