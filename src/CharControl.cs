@@ -818,8 +818,8 @@ public class CharControl : MonoBehaviour, IPreloadable
 		float dist = Mathf.Sqrt(Mathf.Pow(CloneParent.transform.position.y - gameObject.transform.position.y, 2) + 
 			Mathf.Pow(CloneParent.transform.position.x - gameObject.transform.position.x, 2));
 
-		float xMod = (float)Mathf.Cos(dir);
-		float yMod = (float)Mathf.Sin(dir);
+		float xMod = Mathf.Cos(dir);
+		float yMod = Mathf.Sin(dir);
 
 		CollisionControl2D coll = CloneParent.GetComponent<CollisionControl2D>();
 
@@ -1193,19 +1193,19 @@ public class CharControl : MonoBehaviour, IPreloadable
 		jumpParticle.transform.Find("Direction").eulerAngles = rotMod;
 		if (_collider2d.FrameCollisions.left)
 		{
-			jumpParticle.transform.Find("SpriteBot").gameObject.GetComponent<ParticleSystem>().startRotation = (float)(Mathf.PI / 2);
+			jumpParticle.transform.Find("SpriteBot").gameObject.GetComponent<ParticleSystem>().startRotation = Mathf.PI / 2;
 			jumpParticle.transform.Find("SpriteBot").gameObject.GetComponent<ParticleSystem>().startSize = 3.0f;
 			GOMacros.SetScale(jumpParticle.transform.Find("SpriteBot").gameObject, 0.5f, 1, 1);
-			jumpParticle.transform.Find("SpriteDirection").gameObject.GetComponent<ParticleSystem>().startRotation = (float)(Mathf.PI / 2);
+			jumpParticle.transform.Find("SpriteDirection").gameObject.GetComponent<ParticleSystem>().startRotation = Mathf.PI / 2;
 			GOMacros.SetScale(jumpParticle.transform.Find("SpriteDirection").gameObject, -1, 1, 1);
 			jumpParticle.transform.Find("SpriteDirection").gameObject.transform.localPosition = new Vector3(0, -1.4f, 0);
 		}
 		else
 		{
-			jumpParticle.transform.Find("SpriteBot").gameObject.GetComponent<ParticleSystem>().startRotation = (float)(Mathf.PI / 2);
+			jumpParticle.transform.Find("SpriteBot").gameObject.GetComponent<ParticleSystem>().startRotation = Mathf.PI / 2;
 			jumpParticle.transform.Find("SpriteBot").gameObject.GetComponent<ParticleSystem>().startSize = 3.0f;
 			GOMacros.SetScale(jumpParticle.transform.Find("SpriteBot").gameObject, -0.5f, 1, 1);
-			jumpParticle.transform.Find("SpriteDirection").gameObject.GetComponent<ParticleSystem>().startRotation = (float)(Mathf.PI / 2);
+			jumpParticle.transform.Find("SpriteDirection").gameObject.GetComponent<ParticleSystem>().startRotation = Mathf.PI / 2;
 			GOMacros.SetScale(jumpParticle.transform.Find("SpriteDirection").gameObject, 1, 1, 1);
 			jumpParticle.transform.Find("SpriteDirection").gameObject.transform.localPosition = new Vector3(0, 1.4f, 0);
 		}

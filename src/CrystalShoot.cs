@@ -237,7 +237,7 @@ public class CrystalShoot : ShootBase
                 particleObject.transform.SetParent(nearbyObject.transform);
                 // The hit effect is parented to the target and placed at its sprite offset, so it
                 // follows the target as it moves.
-                particleObject.transform.localPosition = (Vector3)TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
+                particleObject.transform.localPosition = TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
                 particleObject.name = "BulletDestroyParticle"; //we need this so we can clean it up later
                 ParticleSystem particle = particleObject.GetComponent<ParticleSystem>();
                 ModifyImpact(particle);

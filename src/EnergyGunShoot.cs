@@ -225,7 +225,7 @@ public class EnergyGunShoot : ShootBase
                 //particle effect
                 GameObject particleObject = (GameObject)Instantiate(_particleHit, gameObject.transform.position, gameObject.transform.rotation);
                 particleObject.transform.SetParent(nearbyObject.transform);
-                particleObject.transform.localPosition = (Vector3)TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
+                particleObject.transform.localPosition = TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
                 particleObject.name = "BulletDestroyParticle"; //we need this so we can clean it up later
                 ParticleSystem particle = particleObject.GetComponent<ParticleSystem>();
                 ModifyImpact(particle);

@@ -293,8 +293,8 @@ public class Entity : MonoBehaviour, IPreloadable {
 
             // The buff totals are per-second rates scaled by frame time. Whole points are added
             // and the fractions carried to the next frame, so small rates still add up.
-            _curHealth = (int)Mathf.Min(_curHealth + (int)_regenHealth, GetMaxHealth());
-            _curShield = (int)Mathf.Min(_curShield + (int)_regenShield, GetMaxShield());
+            _curHealth = Mathf.Min(_curHealth + (int)_regenHealth, GetMaxHealth());
+            _curShield = Mathf.Min(_curShield + (int)_regenShield, GetMaxShield());
             _regenHealth -= (int)_regenHealth;
             _regenShield -= (int)_regenShield;
         }

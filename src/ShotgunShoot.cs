@@ -379,8 +379,8 @@ public class ShotgunShoot : ShootBase
 		}
 
 		var bulletController = bullet.GetComponent<CollisionControl2D>();
-		bulletController.setVelocityX(Mathf.Cos((float)(Mathf.PI / 180.0f) * _clampedAngle) * TotalBulletSpeed());
-		bulletController.setVelocityY(Mathf.Sin((float)(Mathf.PI / 180.0f) * _clampedAngle) * TotalBulletSpeed());
+		bulletController.setVelocityX(Mathf.Cos(Mathf.PI / 180.0f * _clampedAngle) * TotalBulletSpeed());
+		bulletController.setVelocityY(Mathf.Sin(Mathf.PI / 180.0f * _clampedAngle) * TotalBulletSpeed());
 	}
 
 	private void deflectBullet(GameObject target)

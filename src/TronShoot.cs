@@ -70,8 +70,8 @@ public class TronShoot : ShootBase
 		base.gameObject.GetComponent<Entity>().health += 3 * SaveManager.Instance.GetUpgradeForUnit(11, 5);
 		// Upgrade 6 raises both range and life. At level 3, range is 8 + 3 = 11 and life grows by
 		// 0.3 s.
-		TargetRange += 1f * (float)SaveManager.Instance.GetUpgradeForUnit(11, 6);
-		BulletLife += 0.1f * (float)SaveManager.Instance.GetUpgradeForUnit(11, 6);
+		TargetRange += 1f * SaveManager.Instance.GetUpgradeForUnit(11, 6);
+		BulletLife += 0.1f * SaveManager.Instance.GetUpgradeForUnit(11, 6);
 		// Called after shield and health are raised so the entity picks up the new values.
 		base.gameObject.GetComponent<Entity>().ResetEntity();
 	}
@@ -100,7 +100,7 @@ public class TronShoot : ShootBase
 		bullet.GetComponent<Bullet>().SpriteAngle = -90f;
 		base.gameObject.GetComponent<CharControl>().AnimateSpriteState("Shoot");
 		bullet.GetComponent<SpriteRenderer>().sprite = js;
-		Vector2 vector = (Vector2)bullet.GetComponent<SpriteRenderer>().sprite.bounds.size;
+		Vector2 vector = bullet.GetComponent<SpriteRenderer>().sprite.bounds.size;
 		bullet.GetComponent<BoxCollider2D>().size = new Vector2(1f, 0.25f);
 		GameObject gameObject = bullet.transform.Find("Glow").gameObject;
 		GOMacros.SetColor(gameObject, 255, 0, 0, 128);
