@@ -25,9 +25,9 @@ public class TronShoot : ShootBase
 		// happens.
 		if (!GameManager.Instance.GameStarted)
 		{
-			GameObject gameObject = (GameObject)Instantiate(_particleHit);
-			Destroy(gameObject.GetComponent<AudioSource>());
-			Destroy(gameObject, 0.016f);
+			GameObject particle = (GameObject)Instantiate(_particleHit);
+			Destroy(particle.GetComponent<AudioSource>());
+			Destroy(particle, 0.016f);
 		}
 	}
 
@@ -66,14 +66,14 @@ public class TronShoot : ShootBase
 		// Per-level upgrades are read in Start, after base.Start. With level 2 on upgrade 3,
 		// damage becomes 4 + 2*2 = 8.
 		Damage += 2 * SaveManager.Instance.GetUpgradeForUnit(11, 3);
-		base.gameObject.GetComponent<Entity>().shield += 3 * SaveManager.Instance.GetUpgradeForUnit(11, 4);
-		base.gameObject.GetComponent<Entity>().health += 3 * SaveManager.Instance.GetUpgradeForUnit(11, 5);
+		gameObject.GetComponent<Entity>().shield += 3 * SaveManager.Instance.GetUpgradeForUnit(11, 4);
+		gameObject.GetComponent<Entity>().health += 3 * SaveManager.Instance.GetUpgradeForUnit(11, 5);
 		// Upgrade 6 raises both range and life. At level 3, range is 8 + 3 = 11 and life grows by
 		// 0.3 s.
 		TargetRange += 1f * SaveManager.Instance.GetUpgradeForUnit(11, 6);
 		BulletLife += 0.1f * SaveManager.Instance.GetUpgradeForUnit(11, 6);
 		// Called after shield and health are raised so the entity picks up the new values.
-		base.gameObject.GetComponent<Entity>().ResetEntity();
+		gameObject.GetComponent<Entity>().ResetEntity();
 	}
 
 	private void Update()
@@ -87,32 +87,32 @@ public class TronShoot : ShootBase
 
 	protected override void modifyBullet(GameObject bullet)
 	{
-		ParticleSystem componentInChildren = bullet.GetComponentInChildren<ParticleSystem>();
-		ParticleSystem.EmissionModule emission = componentInChildren.emission;
+		ParticleSystem particleSys = bullet.GetComponentInChildren<ParticleSystem>();
+		ParticleSystem.EmissionModule emission = particleSys.emission;
 		emission.rate = new ParticleSystem.MinMaxCurve(18f);
-		componentInChildren.startColor = new Color(1f, 0f, 0f, 1f);
-		componentInChildren.startLifetime = 2f;
-		componentInChildren.startSize = 1.25f;
+		particleSys.startColor = new Color(1f, 0f, 0f, 1f);
+		particleSys.startLifetime = 2f;
+		particleSys.startSize = 1.25f;
 		AudioManager.Instance.PlayOneShot(_fireAudio, 0.5f);
 		// A quarter-turn so the sprite lines up with its travel direction; SpriteAngle below holds
 		// the same -90 degrees.
 		bullet.transform.RotateAroundLocal(Vector3.forward, -Mathf.PI/2f);
 		bullet.GetComponent<Bullet>().SpriteAngle = -90f;
-		base.gameObject.GetComponent<CharControl>().AnimateSpriteState("Shoot");
+		gameObject.GetComponent<CharControl>().AnimateSpriteState("Shoot");
 		bullet.GetComponent<SpriteRenderer>().sprite = js;
-		Vector2 vector = bullet.GetComponent<SpriteRenderer>().sprite.bounds.size;
+		Vector2 spriteSize = bullet.GetComponent<SpriteRenderer>().sprite.bounds.size;
 		bullet.GetComponent<BoxCollider2D>().size = new Vector2(1f, 0.25f);
-		GameObject gameObject = bullet.transform.Find("Glow").gameObject;
-		GOMacros.SetColor(gameObject, 255, 0, 0, 128);
-		GOMacros.SetScale(gameObject, 1f, 1f, 1f);
+		GameObject glow = bullet.transform.Find("Glow").gameObject;
+		GOMacros.SetColor(glow, 255, 0, 0, 128);
+		GOMacros.SetScale(glow, 1f, 1f, 1f);
 		GOMacros.SetScale(bullet, 1.33f, 1.33f, 1.33f);
 		CollisionControl2D cc = bullet.GetComponent<CollisionControl2D>();
 		// For 0.08 s after firing, the bolt keeps the base collision mask, so it doesn't bounce
 		// off an obstacle it spawned inside. After that it collides only with obstacles and
 		// bounces with no energy lost.
 		LeanTween.delayedCall(0.08f, () => {
-			int value = 1 << LayerMask.NameToLayer("Obstacles");
-			cc.CollisionMask = value;
+			int mask = 1 << LayerMask.NameToLayer("Obstacles");
+			cc.CollisionMask = mask;
 			cc.bounce = 1f;
 			cc.friction = 0f;
 		});
@@ -120,14 +120,14 @@ public class TronShoot : ShootBase
 
 	public override void OnUnitHit(Bullet bullet, GameObject unit)
 	{
-		GameObject gameObject = Instantiate(_particleHit, bullet.gameObject.transform.position, bullet.gameObject.transform.rotation) as GameObject;
-		gameObject.transform.SetParent(GameObject.Find("GameStage").transform);
-		gameObject.name = "BulletDestroyParticle";
-		ParticleSystem component = gameObject.GetComponent<ParticleSystem>();
-		ModifyImpact(component);
-		component.Play();
-		component.GetComponent<Renderer>().sortingLayerName = "Animations";
-		gameObject.AddComponent<ParticleAutoDestroy>();
+		GameObject impactInstance = Instantiate(_particleHit, bullet.gameObject.transform.position, bullet.gameObject.transform.rotation) as GameObject;
+		impactInstance.transform.SetParent(GameObject.Find("GameStage").transform);
+		impactInstance.name = "BulletDestroyParticle";
+		ParticleSystem ps = impactInstance.GetComponent<ParticleSystem>();
+		ModifyImpact(ps);
+		ps.Play();
+		ps.GetComponent<Renderer>().sortingLayerName = "Animations";
+		impactInstance.AddComponent<ParticleAutoDestroy>();
 		DoKnockback(bullet.gameObject, unit, 4f, 4f, 0.1f);
 	}
 
@@ -151,8 +151,8 @@ public class TronShoot : ShootBase
 		ParticleSystem.TextureSheetAnimationModule textureSheetAnimation = particle.textureSheetAnimation;
 		textureSheetAnimation.numTilesX = 3;
 		textureSheetAnimation.numTilesY = 3;
-		ParticleSystem component = particle.gameObject.transform.Find("Sparks").GetComponent<ParticleSystem>();
-		ParticleSystem.ColorOverLifetimeModule colorOverLifetime = component.colorOverLifetime;
+		ParticleSystem sparks = particle.gameObject.transform.Find("Sparks").GetComponent<ParticleSystem>();
+		ParticleSystem.ColorOverLifetimeModule colorOverLifetime = sparks.colorOverLifetime;
 		Gradient gradient = new Gradient();
 		gradient.SetKeys(new GradientColorKey[]{ new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.red, 1f) }, new GradientAlphaKey[]{new GradientAlphaKey(1f, 0f),new GradientAlphaKey(0f, 1f)});
 		colorOverLifetime.color = new ParticleSystem.MinMaxGradient(gradient);
@@ -160,7 +160,7 @@ public class TronShoot : ShootBase
 
 	public override void OnBulletBounce(Bullet bullet)
 	{
-		CollisionControl2D component = bullet.GetComponent<CollisionControl2D>();
+		CollisionControl2D cc = bullet.GetComponent<CollisionControl2D>();
 		// Upgrade 2 adds 6 damage on every bounce, so a bolt that bounces three times has gained
 		// 18.
 		if (SaveManager.Instance.GetUpgradeForUnit(11, 2) > 0)
@@ -168,10 +168,10 @@ public class TronShoot : ShootBase
 			bullet.Damage += 6;
 		}
 		// After the first bounce the bolt can also hit players and cover, not only obstacles.
-		int value = 1 << LayerMask.NameToLayer("Obstacles");
-		value |= 1 << LayerMask.NameToLayer("Players");
-		value |= 1 << LayerMask.NameToLayer("Cover");
-		component.CollisionMask = value;
+		int mask = 1 << LayerMask.NameToLayer("Obstacles");
+		mask |= 1 << LayerMask.NameToLayer("Players");
+		mask |= 1 << LayerMask.NameToLayer("Cover");
+		cc.CollisionMask = mask;
 		// Each bounce costs one HP. The base bolt dies after 4 bounces, or 8 with upgrade 1.
 		bullet.HP--;
 		bullet.RefreshTargets(null);
