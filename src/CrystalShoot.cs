@@ -8,7 +8,7 @@ public class CrystalShoot : ShootBase
 {
     float _aoe;
     float _expScale;
-    Sprite js;
+    Sprite _bulletSprite;
     Object _particleHit;
     Object _particleBlast;
 
@@ -23,7 +23,7 @@ public class CrystalShoot : ShootBase
 		_hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/energygun_hit");
 
 		//load the bullet sprite
-		js = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "bomb_projectile"); //Jewel
+		_bulletSprite = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "bomb_projectile"); //Jewel
 		
 		//load the impact material
 		_impactMaterial = AssetManager.Instance.LoadMaterial("Particles/asset_rocketeer_impact");
@@ -148,7 +148,7 @@ public class CrystalShoot : ShootBase
 		AudioManager.Instance.PlayOneShot(_fireAudio, 0.5f);
 
         //sprite
-        bullet.GetComponent<SpriteRenderer>().sprite = js;
+        bullet.GetComponent<SpriteRenderer>().sprite = _bulletSprite;
         GOMacros.SetScale(bullet, 0.25f, 0.25f, 1f);
 
         //collider

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class EddieShoot : ShootBase
 {
-    Sprite js;
+    Sprite _bulletSprite;
     Object _particleHit;
     Dictionary<Bullet, int> _bounces = new Dictionary<Bullet, int>();
     Dictionary<Bullet, bool> _returning = new Dictionary<Bullet, bool>();
@@ -18,7 +18,7 @@ public class EddieShoot : ShootBase
 	protected override void preloadVirtual()
 	{
 		//load the bullet sprite
-		js = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "orb"); //Eddie
+		_bulletSprite = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "orb"); //Eddie
 		
 		//the fire and hit audio needs to be set - 
 		_fireAudio = (AudioClip)AssetManager.Instance.Load("Audio/missile");
@@ -136,7 +136,7 @@ public class EddieShoot : ShootBase
 	protected override void modifyBullet(GameObject bullet)
 	{
         //set sprite
-        bullet.GetComponent<SpriteRenderer>().sprite = js;
+        bullet.GetComponent<SpriteRenderer>().sprite = _bulletSprite;
 
         //reference the projectile particle
 		ParticleSystem _projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();

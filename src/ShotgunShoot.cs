@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class ShotgunShoot : ShootBase
 {
-	private Sprite spr;
+	private Sprite _bulletSprite;
 	private UnityEngine.Object _particleDeflect;
 	private UnityEngine.Object _particleHit;
 	private float _clampedAngle;
@@ -27,7 +27,7 @@ public class ShotgunShoot : ShootBase
 	/// </summary>
 	protected override void preloadVirtual()
 	{
-		spr = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "projectile_tank");
+		_bulletSprite = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "projectile_tank");
 		_fireAudio = (AudioClip)AssetManager.Instance.Load("Audio/energygun");
 		_hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/energygun_hit");
 		_impactMaterial = AssetManager.Instance.LoadMaterial("Particles/asset_tank_impact");
@@ -336,7 +336,7 @@ public class ShotgunShoot : ShootBase
 		var conf = bullet.GetComponent<Bullet>();
 		conf.SpriteAngle = -90.0f;
 		
-		bullet.GetComponent<SpriteRenderer>().sprite = spr;
+		bullet.GetComponent<SpriteRenderer>().sprite = _bulletSprite;
 		var astCol = new Color();
 		astCol.r = 255; astCol.b = 255; astCol.g = 255; astCol.a = 255;
 		bullet.GetComponent<SpriteRenderer>().color = astCol;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class TronShoot : ShootBase
 {
-	private Sprite js;
+	private Sprite _bulletSprite;
 	private Object _particleHit;
 
 	public TronShoot()
@@ -17,7 +17,7 @@ public class TronShoot : ShootBase
 	{
 		_fireAudio = (AudioClip)AssetManager.Instance.Load("Audio/missile");
 		_hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/missile_hit");
-		js = GOMacros.loadSpritefromAtlas(this,"Atlases/Projectiles","projectile_tron");
+		_bulletSprite = GOMacros.loadSpritefromAtlas(this,"Atlases/Projectiles","projectile_tron");
 		_impactMaterial = AssetManager.Instance.LoadMaterial("Particles/asset_tank_impact");
 		_particleHit = AssetManager.Instance.Load("Particles/AlienImpact");
 		// Before the game starts, one throwaway impact is spawned with its sound removed and
@@ -99,7 +99,7 @@ public class TronShoot : ShootBase
 		bullet.transform.RotateAroundLocal(Vector3.forward, -Mathf.PI/2f);
 		bullet.GetComponent<Bullet>().SpriteAngle = -90f;
 		gameObject.GetComponent<CharControl>().AnimateSpriteState("Shoot");
-		bullet.GetComponent<SpriteRenderer>().sprite = js;
+		bullet.GetComponent<SpriteRenderer>().sprite = _bulletSprite;
 		Vector2 spriteSize = bullet.GetComponent<SpriteRenderer>().sprite.bounds.size;
 		bullet.GetComponent<BoxCollider2D>().size = new Vector2(1f, 0.25f);
 		GameObject glow = bullet.transform.Find("Glow").gameObject;
