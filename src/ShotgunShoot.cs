@@ -225,14 +225,14 @@ public class ShotgunShoot : ShootBase
 		{
 			return false;
 		}
-		var bllt = _currentTarget.GetComponent<Bullet>();
-		if (bllt == null)
+		var targetBullet = _currentTarget.GetComponent<Bullet>();
+		if (targetBullet == null)
 		{
-			var tmpEnt = _currentTarget.GetComponent<Entity>();
-			if (tmpEnt != null)
+			var targetEntity = _currentTarget.GetComponent<Entity>();
+			if (targetEntity != null)
 			{
 				//check if _currentTarget has health
-				if (tmpEnt.GetHealth() <= 0)
+				if (targetEntity.GetHealth() <= 0)
 				{
 					return false;
 				}
@@ -285,27 +285,27 @@ public class ShotgunShoot : ShootBase
 		var posX = gameObject.transform.position.x + _spriteOffset.x;
 		var posY = gameObject.transform.position.y + _spriteOffset.y;
 		
-		var trgtPos = TargetFunctions.getSpriteOffset(_currentTarget);
+		var targetOffset = TargetFunctions.getSpriteOffset(_currentTarget);
 
-		var trgtX = _currentTarget.transform.position.x + trgtPos.x;
-		var trgtY = _currentTarget.transform.position.y + trgtPos.y;
-		var tmpAngle = Mathf.Atan2(trgtY - posY, trgtX - posX);
+		var targetX = _currentTarget.transform.position.x + targetOffset.x;
+		var targetY = _currentTarget.transform.position.y + targetOffset.y;
+		var targetAngle = Mathf.Atan2(targetY - posY, targetX - posX);
 
 		// The origin x is mirrored toward the side of the target.
-		posX = _spriteOffset.x + origin.x * Mathf.Sign(Mathf.Cos(tmpAngle));
+		posX = _spriteOffset.x + origin.x * Mathf.Sign(Mathf.Cos(targetAngle));
 		posY = _spriteOffset.y + origin.y;
 		
-		var originSign = Mathf.Sign(Mathf.Cos(tmpAngle));
+		var originSign = Mathf.Sign(Mathf.Cos(targetAngle));
 
 		// Degrees are snapped to 5 degree steps, rounding toward the horizontal on each side: 37
 		// deg becomes 35, and -37 deg becomes -35.
-		if (originSign * Mathf.Sign(tmpAngle) > 0)
+		if (originSign * Mathf.Sign(targetAngle) > 0)
 		{
-			_clampedAngle = Mathf.Floor(Mathf.Rad2Deg * tmpAngle / 5.0f);
+			_clampedAngle = Mathf.Floor(Mathf.Rad2Deg * targetAngle / 5.0f);
 		}
 		else
 		{
-			_clampedAngle = Mathf.Ceil(Mathf.Rad2Deg * tmpAngle / 5.0f);
+			_clampedAngle = Mathf.Ceil(Mathf.Rad2Deg * targetAngle / 5.0f);
 		}
 		
 		_clampedAngle *= 5.0f;
@@ -333,13 +333,13 @@ public class ShotgunShoot : ShootBase
 		// Rotates a quarter turn clockwise around Z; SpriteAngle -90 records the same offset for
 		// the Bullet.
 		bullet.transform.RotateAroundLocal(Vector3.forward, -Mathf.PI * 0.5f);
-		var conf = bullet.GetComponent<Bullet>();
-		conf.SpriteAngle = -90.0f;
+		var bulletScript = bullet.GetComponent<Bullet>();
+		bulletScript.SpriteAngle = -90.0f;
 		
 		bullet.GetComponent<SpriteRenderer>().sprite = _bulletSprite;
-		var astCol = new Color();
-		astCol.r = 255; astCol.b = 255; astCol.g = 255; astCol.a = 255;
-		bullet.GetComponent<SpriteRenderer>().color = astCol;
+		var bulletColor = new Color();
+		bulletColor.r = 255; bulletColor.b = 255; bulletColor.g = 255; bulletColor.a = 255;
+		bullet.GetComponent<SpriteRenderer>().color = bulletColor;
 		
 		var boundSize = bullet.GetComponent<SpriteRenderer>().sprite.bounds.size;
 		bullet.GetComponent<BoxCollider2D>().size = boundSize * 0.66f;
@@ -359,19 +359,19 @@ public class ShotgunShoot : ShootBase
 		var posX = gameObject.transform.position.x + _spriteOffset.x;
 		var posY = gameObject.transform.position.y + _spriteOffset.y;
 		
-		var trgtPos = TargetFunctions.getSpriteOffset(_currentTarget);
+		var targetOffset = TargetFunctions.getSpriteOffset(_currentTarget);
 
-		var trgtX = _currentTarget.transform.position.x + trgtPos.x;
-		var trgtY = _currentTarget.transform.position.y + trgtPos.y;
-		var tmpAngle = Mathf.Atan2(trgtY - posY, trgtX - posX);
+		var targetX = _currentTarget.transform.position.x + targetOffset.x;
+		var targetY = _currentTarget.transform.position.y + targetOffset.y;
+		var targetAngle = Mathf.Atan2(targetY - posY, targetX - posX);
 		
 		// The recoil-jittered angle only decides which way the sprite faces; the velocity comes
 		// from _clampedAngle.
-		tmpAngle = Mathf.Atan2(trgtY - posY, trgtX - posX);
-		tmpAngle += Mathf.PI / 180.0f * UnityEngine.Random.Range(-BulletRecoil, BulletRecoil);
+		targetAngle = Mathf.Atan2(targetY - posY, targetX - posX);
+		targetAngle += Mathf.PI / 180.0f * UnityEngine.Random.Range(-BulletRecoil, BulletRecoil);
 		
-		var dirX = Mathf.Cos(tmpAngle);
-		var dirY = Mathf.Sin(tmpAngle);
+		var dirX = Mathf.Cos(targetAngle);
+		var dirY = Mathf.Sin(targetAngle);
 
 		if (gameObject.GetComponentInChildren<SpriteRenderer>())
 		{
@@ -388,25 +388,25 @@ public class ShotgunShoot : ShootBase
 		// A bullet is deflected once; OnBulletHit skips the ones already listed.
 		_deflected.Add(target);
 		
-		var bulletC = target.GetComponent<Bullet>();
+		var bullet = target.GetComponent<Bullet>();
 		// The bullet now belongs to this unit and heads back toward its former owner.
-		var prevSource = bulletC.Source;
-		bulletC.Source = gameObject;
-		bulletC.Target = prevSource;
+		var prevSource = bullet.Source;
+		bullet.Source = gameObject;
+		bullet.Target = prevSource;
 		// Integer truncation: 15 damage becomes 7, and 1 becomes 0.
-		bulletC.Damage = (int)(bulletC.Damage * 0.5f);
-		bulletC.InitSource();
-		var angleTo = GOMacros.getAngleTo(bulletC.Source, bulletC.Target);
-		var lc = bulletC.transform.localRotation;
-		lc.eulerAngles = new Vector3(0, 0, angleTo);
-		bulletC.transform.localRotation = lc;
-		bulletC.HP += 1;
-		var dci = bulletC.GetComponent<CollisionControl2D>();
-		var prevSpeed = dci.GetVelocity();
+		bullet.Damage = (int)(bullet.Damage * 0.5f);
+		bullet.InitSource();
+		var angleTo = GOMacros.getAngleTo(bullet.Source, bullet.Target);
+		var rotation = bullet.transform.localRotation;
+		rotation.eulerAngles = new Vector3(0, 0, angleTo);
+		bullet.transform.localRotation = rotation;
+		bullet.HP += 1;
+		var cc = bullet.GetComponent<CollisionControl2D>();
+		var prevSpeed = cc.GetVelocity();
 		// Reversing the velocity and scaling it by 1.25 sends the bullet back faster: (4, 0)
 		// becomes (-5, 0).
-		dci.setVelocityX(prevSpeed.x * -1.25f);
-		dci.setVelocityY(prevSpeed.y * -1.25f);
+		cc.setVelocityX(prevSpeed.x * -1.25f);
+		cc.setVelocityY(prevSpeed.y * -1.25f);
 		
 		var destroyFx = Instantiate(_particleDeflect, target.transform.position, target.transform.rotation) as GameObject;
 		var particleS = destroyFx.GetComponent<ParticleSystem>();

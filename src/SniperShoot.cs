@@ -102,8 +102,8 @@ public class SniperShoot : ShootBase
 	{
 		AudioManager.Instance.PlayOneShot(_fireAudio, 0.5f);
 		bullet.transform.RotateAroundLocal(Vector3.forward, -Mathf.PI * 0.5f);
-		var conf = bullet.GetComponent<Bullet>();
-		conf.SpriteAngle = -90.0f;
+		var bulletScript = bullet.GetComponent<Bullet>();
+		bulletScript.SpriteAngle = -90.0f;
 		
 		//play animation
 
