@@ -403,10 +403,10 @@ public class CharControl : MonoBehaviour, IPreloadable
 		cloneInit();
 	}
 
-	IEnumerator cloneJumpCoroutine (GameObject crC, float crDelay)
+	IEnumerator cloneJumpCoroutine (GameObject clone, float delay)
 	{
-		yield return new WaitForSeconds(crDelay);
-		crC.GetComponent<CharControl>().doJump(true);
+		yield return new WaitForSeconds(delay);
+		clone.GetComponent<CharControl>().doJump(true);
 	}
 
 	private void cloneJump()

@@ -40,9 +40,9 @@ public class CrystalShoot : ShootBase
             Destroy(particle.GetComponent<AudioSource>());
             Destroy(particle, 0.016f);
 
-            GameObject particle2 = (GameObject)Instantiate(_particleBlast);
-            Destroy(particle2.GetComponent<AudioSource>());
-            Destroy(particle2, 0.016f);
+            GameObject blastParticle = (GameObject)Instantiate(_particleBlast);
+            Destroy(blastParticle.GetComponent<AudioSource>());
+            Destroy(blastParticle, 0.016f);
         }
 	}
 	
@@ -255,20 +255,20 @@ public class CrystalShoot : ShootBase
         }
 
         //particle effect
-        GameObject particleObject2 = (GameObject)Instantiate(_particleBlast, bullet.transform.position, bullet.transform.rotation);
-        particleObject2.name = "EnergyBlastParticle"; //we need this so we can clean it up later
-        GOMacros.SetScale(particleObject2, _expScale, _expScale, _expScale);
-        ParticleSystem particle2 = particleObject2.GetComponent<ParticleSystem>();
-        particle2.Play();
+        GameObject blastObject = (GameObject)Instantiate(_particleBlast, bullet.transform.position, bullet.transform.rotation);
+        blastObject.name = "EnergyBlastParticle"; //we need this so we can clean it up later
+        GOMacros.SetScale(blastObject, _expScale, _expScale, _expScale);
+        ParticleSystem blastParticle = blastObject.GetComponent<ParticleSystem>();
+        blastParticle.Play();
 
         //change the particle layer
-        particle2.GetComponent<Renderer>().sortingLayerName = "Characters";
+        blastParticle.GetComponent<Renderer>().sortingLayerName = "Characters";
         // With sortingOrder -1 on the Characters layer, the blast draws behind characters that use
         // the default order of 0.
-        particle2.GetComponent<Renderer>().sortingOrder = -1;
+        blastParticle.GetComponent<Renderer>().sortingOrder = -1;
 
         //particle life manager
-        particleObject2.AddComponent<ParticleAutoDestroy>();
+        blastObject.AddComponent<ParticleAutoDestroy>();
     }
 	
 	public override void ModifyImpact(ParticleSystem particle) {

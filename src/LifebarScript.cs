@@ -72,27 +72,27 @@ public class LifebarScript : MonoBehaviour
 	
 	public void RefreshDisplayText(int HP, int S) 
 	{
-		GameObject o1 = _tHP;
+		GameObject hpText = _tHP;
 		
-		o1.GetComponent<TextMesh>().text = HP.ToString();
+		hpText.GetComponent<TextMesh>().text = HP.ToString();
 
-		GameObject o2 = _tSH.gameObject;
-		o2.GetComponent<TextMesh>().text = S.ToString();
+		GameObject shieldText = _tSH.gameObject;
+		shieldText.GetComponent<TextMesh>().text = S.ToString();
 
 		// Only toggles when the visibility changes; the dim overlay follows the health text.
-		if(o1.activeSelf != HP > 0) {
-			o1.SetActive(HP > 0);
+		if(hpText.activeSelf != HP > 0) {
+			hpText.SetActive(HP > 0);
 			_dim.gameObject.SetActive(HP > 0);
 
 		}
 
 		// With no shield the HP text is centred; otherwise it moves 0.4 right to make room.
 		if(S <= 0) {
-			o2.SetActive(false);
-			o1.transform.localPosition = new Vector3(0,0,0);
+			shieldText.SetActive(false);
+			hpText.transform.localPosition = new Vector3(0,0,0);
 		} else {
-			o2.SetActive(true);
-			o1.transform.localPosition = new Vector3(0.4f,0,0);
+			shieldText.SetActive(true);
+			hpText.transform.localPosition = new Vector3(0.4f,0,0);
 		}
 	}
 

@@ -98,10 +98,10 @@ public class RazorSlash : ShootBase
         float x0 = this.gameObject.transform.position.x + _spriteOffset.x;
         float y0 = this.gameObject.transform.position.y + _spriteOffset.y;
 
-        Vector2 offset2 = TargetFunctions.getSpriteOffset(_currentTarget);
+        Vector2 targetOffset = TargetFunctions.getSpriteOffset(_currentTarget);
 
-        float x1 = _currentTarget.transform.position.x + offset2.x;
-        float y1 = _currentTarget.transform.position.y + offset2.y;
+        float x1 = _currentTarget.transform.position.x + targetOffset.x;
+        float y1 = _currentTarget.transform.position.y + targetOffset.y;
 
         // Angle from this unit to the target, both measured at their sprite offsets; only the sign
         // of its cosine is used, to mirror the origin x.

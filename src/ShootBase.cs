@@ -24,13 +24,13 @@ public class ShootBase : MonoBehaviour, IPreloadable
 		if (!GameManager.Instance.GameStarted) {
 			Destroy((GameObject)Instantiate(_bar),0.016f);
 			
-			GameObject imp = (GameObject)Instantiate(_alienImpact);
-			Destroy(imp.GetComponent<AudioSource>());
-			Destroy(imp,0.016f);
+			GameObject alienImp = (GameObject)Instantiate(_alienImpact);
+			Destroy(alienImp.GetComponent<AudioSource>());
+			Destroy(alienImp,0.016f);
 
-			GameObject imp2 = (GameObject)Instantiate(_enemyImpact);
-			Destroy(imp2.GetComponent<AudioSource>());
-			Destroy(imp2,0.016f);
+			GameObject enemyImp = (GameObject)Instantiate(_enemyImpact);
+			Destroy(enemyImp.GetComponent<AudioSource>());
+			Destroy(enemyImp,0.016f);
 			
 			GameObject ret = (GameObject)Instantiate(_reticle);
 			Destroy(ret.GetComponent<AudioSource>());
