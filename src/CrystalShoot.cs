@@ -136,10 +136,10 @@ public class CrystalShoot : ShootBase
 	protected override void modifyBullet(GameObject bullet)
 	{
 		//reference the projectile particle
-		ParticleSystem _projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
+		ParticleSystem projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
 
-		//override the _projectileParticle emission so it does not emit particles when fired
-		ParticleSystem.EmissionModule emission = _projectileParticle.emission;
+		//override the projectileParticle emission so it does not emit particles when fired
+		ParticleSystem.EmissionModule emission = projectileParticle.emission;
 		// The emission rate is forced to zero so the bullet's child particle system does not trail
 		// particles.
 		emission.rate = new ParticleSystem.MinMaxCurve(0);
@@ -163,9 +163,9 @@ public class CrystalShoot : ShootBase
         GetComponent<CharControl>().AnimateSpriteState("Shoot");
 
         //glow
-        GameObject _glow = bullet.transform.Find("Glow").gameObject;
-        GOMacros.SetColor(_glow, 128, 255, 0, 128);
-        GOMacros.SetScale(_glow, 3f, 3f, 1f);
+        GameObject glow = bullet.transform.Find("Glow").gameObject;
+        GOMacros.SetColor(glow, 128, 255, 0, 128);
+        GOMacros.SetScale(glow, 3f, 3f, 1f);
 
         CollisionControl2D cc = bullet.GetComponent<CollisionControl2D>();
         // The bullet collides with both the Obstacles and Cover layers. bounce = 1 makes it

@@ -139,13 +139,13 @@ public class EddieShoot : ShootBase
         bullet.GetComponent<SpriteRenderer>().sprite = _bulletSprite;
 
         //reference the projectile particle
-		ParticleSystem _projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
+		ParticleSystem projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
 
         //re-color the particles
-        _projectileParticle.startColor = Color.white;		
+        projectileParticle.startColor = Color.white;		
 		
-		//override the _projectileParticle emission so it does not emit particles when fired
-		ParticleSystem.EmissionModule emission = _projectileParticle.emission;
+		//override the projectileParticle emission so it does not emit particles when fired
+		ParticleSystem.EmissionModule emission = projectileParticle.emission;
 		emission.enabled = false;
 		
 		// The two scales differ, so the orb stretches into an elongated shape over 0.15 s.
@@ -162,9 +162,9 @@ public class EddieShoot : ShootBase
 		GetComponent<CharControl>().AnimateSpriteState("Shoot");
 
         //glow
-        GameObject _glow = bullet.transform.Find("Glow").gameObject;
-        GOMacros.SetColor(_glow, 128, 0, 255, 128);
-        GOMacros.SetScale(_glow, 1f, 1f, 1f);
+        GameObject glow = bullet.transform.Find("Glow").gameObject;
+        GOMacros.SetColor(glow, 128, 0, 255, 128);
+        GOMacros.SetScale(glow, 1f, 1f, 1f);
 	}
 
     /// <summary>

@@ -136,10 +136,10 @@ public class EnergyGunShoot : ShootBase
 	protected override void modifyBullet(GameObject bullet)
 	{
 		//reference the projectile particle
-		ParticleSystem _projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
+		ParticleSystem projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
 
-		//override the _projectileParticle emission so it does not emit particles when fired
-		ParticleSystem.EmissionModule emission = _projectileParticle.emission;
+		//override the projectileParticle emission so it does not emit particles when fired
+		ParticleSystem.EmissionModule emission = projectileParticle.emission;
 		emission.rate = new ParticleSystem.MinMaxCurve(0);
 		
 		//this sometimes does not overlap nicely, but it's better than nothing?
@@ -153,9 +153,9 @@ public class EnergyGunShoot : ShootBase
 		bullet.GetComponent<Animator>().runtimeAnimatorController = _bulletAnimator;
 		
         //glow
-        GameObject _glow = bullet.transform.Find("Glow").gameObject;
-        GOMacros.SetColor(_glow, 0, 255, 255, 128);
-        GOMacros.SetScale(_glow, 1f, 1f, 1f);
+        GameObject glow = bullet.transform.Find("Glow").gameObject;
+        GOMacros.SetColor(glow, 0, 255, 255, 128);
+        GOMacros.SetScale(glow, 1f, 1f, 1f);
 
 		//collider
 		bullet.GetComponent<BoxCollider2D>().size = new Vector2(1.2f, 1.2f);
