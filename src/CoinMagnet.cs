@@ -56,8 +56,8 @@ public class CoinMagnet : MonoBehaviour
         {
             angle = GOMacros.getAngleTo(c, gameObject)*Mathf.Deg2Rad;
             CollisionControl2D cc = c.GetComponent<CollisionControl2D>();
-            PickUpCoin c_script = c.GetComponent<PickUpCoin>();
-            if (c_script.Ready)
+            PickUpCoin coinScript = c.GetComponent<PickUpCoin>();
+            if (coinScript.Ready)
             {
                 c.GetComponent<SpriteRenderer>().sortingLayerName = "Animations";
                 // A collision mask of 0 with gravity off lets the coin fly straight to the holder

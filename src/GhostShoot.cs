@@ -119,9 +119,9 @@ public class GhostShoot : ShootBase
 	{
 		while(obj != null)
 		{
-			Vector3 ta = obj.transform.eulerAngles;
-			ta.z -= 3.0f * Mathf.Sign(vel);
-			obj.transform.eulerAngles = ta;
+			Vector3 angles = obj.transform.eulerAngles;
+			angles.z -= 3.0f * Mathf.Sign(vel);
+			obj.transform.eulerAngles = angles;
 
 			yield return new WaitForEndOfFrame();
 		}

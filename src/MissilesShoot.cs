@@ -29,8 +29,8 @@ public class MissilesShoot : ShootBase
         if(!GameManager.Instance.GameStarted) {
             // Spawning the trail once and destroying it about a frame later forces it to load
             // before play starts, so the first missile does not stall.
-            GameObject obj = (GameObject)UnityEngine.Object.Instantiate(_missileTrail);
-            UnityEngine.Object.Destroy(obj, 0.016f);
+            GameObject trail = (GameObject)UnityEngine.Object.Instantiate(_missileTrail);
+            UnityEngine.Object.Destroy(trail, 0.016f);
         }
     }
 
@@ -151,10 +151,10 @@ public class MissilesShoot : ShootBase
         _activeMissiles.Add(bullet);
 
         // Get the child glow object
-        GameObject obj = bullet.transform.Find("Glow").gameObject;
-        obj.transform.localPosition = new Vector3(0.05f, 0.05f, 0f);
-        GOMacros.SetColor(obj, 171, 255, 0, 128);
-        GOMacros.SetScale(obj, 0.3f, 0.3f, 1f);
+        GameObject glow = bullet.transform.Find("Glow").gameObject;
+        glow.transform.localPosition = new Vector3(0.05f, 0.05f, 0f);
+        GOMacros.SetColor(glow, 171, 255, 0, 128);
+        GOMacros.SetScale(glow, 0.3f, 0.3f, 1f);
 
         // Flip the missile if it is going backwards
         if(bullet.GetComponent<CollisionControl2D>().GetVelocity().x < 0){

@@ -24,9 +24,9 @@ public class RazorSlash : ShootBase
         if(!GameManager.Instance.GameStarted) {
             // Warm-up spawn, removing its audio so nothing is heard before play and destroying it
             // about a frame later.
-            GameObject obj = (GameObject)UnityEngine.Object.Instantiate(_particleHit);
-            UnityEngine.Object.Destroy(obj.GetComponent<AudioSource>());
-            UnityEngine.Object.Destroy(obj, 0.016f);
+            GameObject particle = (GameObject)UnityEngine.Object.Instantiate(_particleHit);
+            UnityEngine.Object.Destroy(particle.GetComponent<AudioSource>());
+            UnityEngine.Object.Destroy(particle, 0.016f);
         }
     }
 
@@ -132,10 +132,10 @@ public class RazorSlash : ShootBase
 
         // Modify Glow
         // Get the child glow object
-        GameObject obj = bullet.transform.Find("Glow").gameObject;
-        GOMacros.SetColor(obj, 255, 128, 0, 255);
-        GOMacros.SetScale(obj, 1.5f, 0.75f, 1f);
-        obj.transform.localPosition = new Vector3(0.5f, 0f, 0f);
+        GameObject glow = bullet.transform.Find("Glow").gameObject;
+        GOMacros.SetColor(glow, 255, 128, 0, 255);
+        GOMacros.SetScale(glow, 1.5f, 0.75f, 1f);
+        glow.transform.localPosition = new Vector3(0.5f, 0f, 0f);
 
         AudioManager.Instance.PlayOneShot(_fireAudio, 0.5f); // Fire Sound 
         // SourceShoot is called only after all changes so the bullet registers with the modified
@@ -190,20 +190,20 @@ public class RazorSlash : ShootBase
 
         // Spikes bypass the normal firing cycle and are built by hand, so every bullet field the
         // base would set is copied below.
-        GameObject obj = (GameObject)UnityEngine.Object.Instantiate(_bulletPrefab, new Vector3(x0, y0, 0f), this.transform.rotation);
+        GameObject spike = (GameObject)UnityEngine.Object.Instantiate(_bulletPrefab, new Vector3(x0, y0, 0f), this.transform.rotation);
         // Attach to game stage until collided
-        obj.transform.SetParent(GameObject.Find("GameStage").transform);
+        spike.transform.SetParent(GameObject.Find("GameStage").transform);
         // Rotates the spike to face its direction of travel; 90 degrees is added because the
         // sprite points up.
-        obj.transform.RotateAroundLocal(Vector3.forward, angle + 90*Mathf.Deg2Rad);
-        CollisionControl2D collider = obj.GetComponent<CollisionControl2D>();
+        spike.transform.RotateAroundLocal(Vector3.forward, angle + 90*Mathf.Deg2Rad);
+        CollisionControl2D collider = spike.GetComponent<CollisionControl2D>();
         collider.setUseGravity(false);
         collider.AddVelocity(new Vector3(cos*TotalBulletSpeed(), sin*TotalBulletSpeed(), 0f));
 
         // Hacky: Set sort layer here - Sort layers set in Editor aren't set by code for some reason...?
-        obj.GetComponentInChildren<ParticleSystem>().GetComponent<Renderer>().sortingLayerName = "Animations";
+        spike.GetComponentInChildren<ParticleSystem>().GetComponent<Renderer>().sortingLayerName = "Animations";
 
-        Bullet bullet = obj.GetComponent<Bullet>();
+        Bullet bullet = spike.GetComponent<Bullet>();
         bullet.Source = this.gameObject;
         bullet.SourceShoot(this);
         // Spike lifetime follows the same Long Range rule as slashes: 0.3 seconds plus 0.3 per
@@ -217,26 +217,26 @@ public class RazorSlash : ShootBase
         bullet.HP = BulletHP;
         bullet.Explosion = _explodeParticle;
         bullet.SfxExplode = _hitAudio;
-        obj.transform.RotateAroundLocal(Vector3.forward, -90*Mathf.Deg2Rad);
-        obj.GetComponent<Bullet>().SpriteAngle = -90f;
+        spike.transform.RotateAroundLocal(Vector3.forward, -90*Mathf.Deg2Rad);
+        spike.GetComponent<Bullet>().SpriteAngle = -90f;
         // Change Sprite
-        obj.GetComponent<SpriteRenderer>().sprite = _spriteBullet;
+        spike.GetComponent<SpriteRenderer>().sprite = _spriteBullet;
         // Stop particle
-        ParticleSystem particle = obj.GetComponentInChildren<ParticleSystem>();
+        ParticleSystem particle = spike.GetComponentInChildren<ParticleSystem>();
         particle.startColor = Color.white;
         var emissions = particle.emission;
         emissions.enabled = false;
         // Modify Glow
         // Get the child glow object
-        GameObject glow = obj.transform.Find("Glow").gameObject;
+        GameObject glow = spike.transform.Find("Glow").gameObject;
         GOMacros.SetColor(glow, 255, 128, 0, 255);
         GOMacros.SetScale(glow, 1.5f, 0.75f, 1f);
         glow.transform.localPosition = new Vector3(0.5f, 0f, 0f);
 
         // Send to Bullet
-        obj.GetComponent<Bullet>().SourceShoot(this);
+        spike.GetComponent<Bullet>().SourceShoot(this);
 
-        GOMacros.SetScale(obj, 0.7f, 0.7f, 0.7f);
+        GOMacros.SetScale(spike, 0.7f, 0.7f, 0.7f);
     }
 
     public override void ModifyImpact(ParticleSystem particle)

@@ -45,10 +45,10 @@ public class ReticleAnimations : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-		Vector3 z = gameObject.transform.eulerAngles;
+		Vector3 angles = gameObject.transform.eulerAngles;
 		// Turns 75 degrees clockwise per second, independent of frame rate.
-		z.z += -75f * Time.deltaTime;
-		gameObject.transform.eulerAngles = z;
+		angles.z += -75f * Time.deltaTime;
+		gameObject.transform.eulerAngles = angles;
 	}
 
     /// <summary>
