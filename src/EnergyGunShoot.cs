@@ -24,8 +24,7 @@ public class EnergyGunShoot : ShootBase
 
 		_hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/energygun_hit");
 		
-		RuntimeAnimatorController bulletAnimatorController = AssetManager.Instance.LoadRuntimeAnimatorController("Particles/projectile_blue/Energy_Bullet");
-		_bulletAnimator = bulletAnimatorController;
+		_bulletAnimator = AssetManager.Instance.LoadRuntimeAnimatorController("Particles/projectile_blue/Energy_Bullet");
 		
 		//load the impact material
 		_impactMaterial = AssetManager.Instance.LoadMaterial("Particles/asset_energy_impact");
