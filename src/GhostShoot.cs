@@ -134,27 +134,27 @@ public class GhostShoot : ShootBase
 	/// </summary>
 	IEnumerator jitter(CollisionControl2D obj)
 	{
-		int m = 0;
-		int n = 1;
-		float a = Mathf.Atan2(obj.GetVelocity().y, obj.GetVelocity().x) * Mathf.Rad2Deg;
-		float angleOffset = Mathf.Sign(Mathf.Cos(a * Mathf.Deg2Rad));
+		int frames = 0;
+		int bend = 1;
+		float heading = Mathf.Atan2(obj.GetVelocity().y, obj.GetVelocity().x) * Mathf.Rad2Deg;
+		float angleOffset = Mathf.Sign(Mathf.Cos(heading * Mathf.Deg2Rad));
 		// Leftward shots have their sprite flipped vertically so it is not drawn upside down.
 		if(angleOffset == -1 && !obj.gameObject.GetComponent<SpriteRenderer>().flipY)
 		{
 			obj.gameObject.GetComponent<SpriteRenderer>().flipY = true;
 		}
-		a += 60.0f * angleOffset;
+		heading += 60.0f * angleOffset;
 		while(obj != null)
 		{
 			float force = obj.GetVelocity().magnitude;
-			a -= 4 * n * angleOffset;
-			obj.setVelocityX(force * Mathf.Cos(a * Mathf.Deg2Rad));
-			obj.setVelocityY(force * Mathf.Sin(a * Mathf.Deg2Rad));
-			m++;
-			if(m > 30)
+			heading -= 4 * bend * angleOffset;
+			obj.setVelocityX(force * Mathf.Cos(heading * Mathf.Deg2Rad));
+			obj.setVelocityY(force * Mathf.Sin(heading * Mathf.Deg2Rad));
+			frames++;
+			if(frames > 30)
 			{
-				m = 0;
-				n = n * -1;
+				frames = 0;
+				bend = bend * -1;
 			}
 			yield return new WaitForEndOfFrame();
 		}
