@@ -506,7 +506,7 @@ public class ShootBase : MonoBehaviour, IPreloadable
 			}
 		}
 
-		float s = _shotDelay;
+		float delay = _shotDelay;
 
 		if (Multishots.Count == 0)
 		{
@@ -514,11 +514,11 @@ public class ShootBase : MonoBehaviour, IPreloadable
 			// The target position is captured now, so delayed shots aim where the target was when
 			// the burst step fired, not where it is later.
 			Vector3 targetLoc = _currentTarget.transform.position;
-			LeanTween.delayedCall(s, () => { singleShot(0, ShotOrigin[0], targetLoc); });
+			LeanTween.delayedCall(delay, () => { singleShot(0, ShotOrigin[0], targetLoc); });
 		}
 		else
 		{
-			StartCoroutine(multi(s));
+			StartCoroutine(multi(delay));
 		}
 		return true;
 	}

@@ -168,7 +168,7 @@ public class ShotgunShoot : ShootBase
 			var particleCharge = Instantiate(AssetManager.Instance.Load("Particles/LucyCharge"), new Vector3(-0.25f, 0.5f, 0.0f), new Quaternion()) as GameObject;
 			particleCharge.transform.SetParent(gameObject.transform, false);
 			particleCharge.name = "LucyCharge";
-			ParticleSystem particleSs = particleCharge.GetComponent<ParticleSystem>();
+			ParticleSystem chargeParticle = particleCharge.GetComponent<ParticleSystem>();
 			Destroy(particleCharge, 1.8f);
 			_didDoubleJump = true;
 		}
@@ -182,10 +182,10 @@ public class ShotgunShoot : ShootBase
 			gameObject.GetComponentInChildren<Animator>().Play("Shoot");
 		});
 		
-		var particleSs = Instantiate(AssetManager.Instance.Load("Particles/LucySlam"), gameObject.transform.position, new Quaternion()) as GameObject;
-		particleSs.transform.SetParent(GameObject.Find("GameStage").transform);
-		particleSs.name = "LucySlam";
-		Destroy(particleSs, 3.0f);
+		var slamFx = Instantiate(AssetManager.Instance.Load("Particles/LucySlam"), gameObject.transform.position, new Quaternion()) as GameObject;
+		slamFx.transform.SetParent(GameObject.Find("GameStage").transform);
+		slamFx.name = "LucySlam";
+		Destroy(slamFx, 3.0f);
 		
 		var camControl = GameObject.Find("Main Camera").GetComponent<CameraTarget>();
 		camControl.ShakeCamera(0.12f, 0.12f, 0.3f);
@@ -243,17 +243,17 @@ public class ShotgunShoot : ShootBase
 		// when the shot was queued; a shot whose target is gone by then is not fired.
 		var targetLoc = _currentTarget.transform.position;
 
-		var tmpDelay = _shotDelay;
+		var delay = _shotDelay;
 
 		if (Multishots.Count == 0)
 		{
 			OnBeforeShoot(ShotOrigin[0]);
-			LeanTween.delayedCall(tmpDelay, () => { if (_currentTarget != null) singleShot(0.0f, ShotOrigin[0], targetLoc); });
+			LeanTween.delayedCall(delay, () => { if (_currentTarget != null) singleShot(0.0f, ShotOrigin[0], targetLoc); });
 		}
 		else
 		{
 			OnBeforeShoot(ShotOrigin[0]);
-			LeanTween.delayedCall(tmpDelay, () =>
+			LeanTween.delayedCall(delay, () =>
 			{
 				if (_currentTarget == null)
 				{
@@ -512,11 +512,11 @@ public class ShotgunShoot : ShootBase
     /// </summary>
     private void shadowBullet(Bullet bullet)
     {
-        var particleSs = Instantiate(AssetManager.Instance.Load("Particles/LucyBlast"), bullet.gameObject.transform.position, new Quaternion()) as GameObject;
-        particleSs.transform.SetParent(GameObject.Find("GameStage").transform);
-        particleSs.name = "LucyBlast";
-        var blastParticle = particleSs.GetComponent<ParticleSystem>();
-        Destroy(particleSs, 3.0f);
+        var blastFx = Instantiate(AssetManager.Instance.Load("Particles/LucyBlast"), bullet.gameObject.transform.position, new Quaternion()) as GameObject;
+        blastFx.transform.SetParent(GameObject.Find("GameStage").transform);
+        blastFx.name = "LucyBlast";
+        var blastParticle = blastFx.GetComponent<ParticleSystem>();
+        Destroy(blastFx, 3.0f);
         
         var shadowParticle = new GameObject();
         shadowParticle.transform.SetParent(GameObject.Find("GameStage").transform);
@@ -534,7 +534,7 @@ public class ShotgunShoot : ShootBase
         shadowSprite.sortingLayerID = originalSprite.sortingLayerID;
         shadowSprite.sortingOrder = originalSprite.sortingOrder;
         shadowSprite.material = AssetManager.Instance.LoadMaterial("Particles/TorriNex/glow");
-        GOMacros.SetScale(particleSs, shadowSprite.transform.localScale.x, shadowSprite.transform.localScale.y, shadowSprite.transform.localScale.z);
+        GOMacros.SetScale(blastFx, shadowSprite.transform.localScale.x, shadowSprite.transform.localScale.y, shadowSprite.transform.localScale.z);
         LeanTween.scale(shadowParticle, shadowSprite.transform.localScale + new Vector3(0.15f, 0.15f, 0.0f), 0.5f);
         StartCoroutine(fadeColor(shadowSprite));
         Destroy(shadowParticle, 1.1f);
