@@ -369,7 +369,7 @@ public class Entity : MonoBehaviour, IPreloadable {
 
         // Runs after the death delay. The last player waits at its death height for a continue, a
         // boss only disables this script, and everything else is destroyed.
-        Action anim = () => {
+        Action afterDeath = () => {
             if (isLastPlayer)
             {
                 Debug.Log("GAME OVER");
@@ -393,7 +393,7 @@ public class Entity : MonoBehaviour, IPreloadable {
 
         // Enemies vanish after 0.85 s. Everything else waits 2.5 s.
         float timeToDie = (prevTag == "Enemy") ? 0.85f : 2.5f;
-        LeanTween.delayedCall(timeToDie, anim);
+        LeanTween.delayedCall(timeToDie, afterDeath);
 
         if (_charControl != null) {
             _charControl.OnDeath();
