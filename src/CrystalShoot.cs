@@ -8,7 +8,7 @@ public class CrystalShoot : ShootBase
 {
     float _aoe;
     float _expScale;
-    Sprite js;
+    Sprite _bulletSprite;
     Object _particleHit;
     Object _particleBlast;
 
@@ -23,7 +23,7 @@ public class CrystalShoot : ShootBase
 		_hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/energygun_hit");
 
 		//load the bullet sprite
-		js = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "bomb_projectile"); //Jewel
+		_bulletSprite = GOMacros.loadSpritefromAtlas(this, "Atlases/Projectiles", "bomb_projectile"); //Jewel
 		
 		//load the impact material
 		_impactMaterial = AssetManager.Instance.LoadMaterial("Particles/asset_rocketeer_impact");
@@ -40,9 +40,9 @@ public class CrystalShoot : ShootBase
             Destroy(particle.GetComponent<AudioSource>());
             Destroy(particle, 0.016f);
 
-            GameObject particle2 = (GameObject)Instantiate(_particleBlast);
-            Destroy(particle2.GetComponent<AudioSource>());
-            Destroy(particle2, 0.016f);
+            GameObject blastParticle = (GameObject)Instantiate(_particleBlast);
+            Destroy(blastParticle.GetComponent<AudioSource>());
+            Destroy(blastParticle, 0.016f);
         }
 	}
 	
@@ -136,10 +136,10 @@ public class CrystalShoot : ShootBase
 	protected override void modifyBullet(GameObject bullet)
 	{
 		//reference the projectile particle
-		ParticleSystem _projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
+		ParticleSystem projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
 
-		//override the _projectileParticle emission so it does not emit particles when fired
-		ParticleSystem.EmissionModule emission = _projectileParticle.emission;
+		//override the projectileParticle emission so it does not emit particles when fired
+		ParticleSystem.EmissionModule emission = projectileParticle.emission;
 		// The emission rate is forced to zero so the bullet's child particle system does not trail
 		// particles.
 		emission.rate = new ParticleSystem.MinMaxCurve(0);
@@ -148,7 +148,7 @@ public class CrystalShoot : ShootBase
 		AudioManager.Instance.PlayOneShot(_fireAudio, 0.5f);
 
         //sprite
-        bullet.GetComponent<SpriteRenderer>().sprite = js;
+        bullet.GetComponent<SpriteRenderer>().sprite = _bulletSprite;
         GOMacros.SetScale(bullet, 0.25f, 0.25f, 1f);
 
         //collider
@@ -163,9 +163,9 @@ public class CrystalShoot : ShootBase
         GetComponent<CharControl>().AnimateSpriteState("Shoot");
 
         //glow
-        GameObject _glow = bullet.transform.Find("Glow").gameObject;
-        GOMacros.SetColor(_glow, 128, 255, 0, 128);
-        GOMacros.SetScale(_glow, 3f, 3f, 1f);
+        GameObject glow = bullet.transform.Find("Glow").gameObject;
+        GOMacros.SetColor(glow, 128, 255, 0, 128);
+        GOMacros.SetScale(glow, 3f, 3f, 1f);
 
         CollisionControl2D cc = bullet.GetComponent<CollisionControl2D>();
         // The bullet collides with both the Obstacles and Cover layers. bounce = 1 makes it
@@ -237,7 +237,7 @@ public class CrystalShoot : ShootBase
                 particleObject.transform.SetParent(nearbyObject.transform);
                 // The hit effect is parented to the target and placed at its sprite offset, so it
                 // follows the target as it moves.
-                particleObject.transform.localPosition = (Vector3)TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
+                particleObject.transform.localPosition = TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
                 particleObject.name = "BulletDestroyParticle"; //we need this so we can clean it up later
                 ParticleSystem particle = particleObject.GetComponent<ParticleSystem>();
                 ModifyImpact(particle);
@@ -255,20 +255,20 @@ public class CrystalShoot : ShootBase
         }
 
         //particle effect
-        GameObject particleObject2 = (GameObject)Instantiate(_particleBlast, bullet.transform.position, bullet.transform.rotation);
-        particleObject2.name = "EnergyBlastParticle"; //we need this so we can clean it up later
-        GOMacros.SetScale(particleObject2, _expScale, _expScale, _expScale);
-        ParticleSystem particle2 = particleObject2.GetComponent<ParticleSystem>();
-        particle2.Play();
+        GameObject blastObject = (GameObject)Instantiate(_particleBlast, bullet.transform.position, bullet.transform.rotation);
+        blastObject.name = "EnergyBlastParticle"; //we need this so we can clean it up later
+        GOMacros.SetScale(blastObject, _expScale, _expScale, _expScale);
+        ParticleSystem blastParticle = blastObject.GetComponent<ParticleSystem>();
+        blastParticle.Play();
 
         //change the particle layer
-        particle2.GetComponent<Renderer>().sortingLayerName = "Characters";
+        blastParticle.GetComponent<Renderer>().sortingLayerName = "Characters";
         // With sortingOrder -1 on the Characters layer, the blast draws behind characters that use
         // the default order of 0.
-        particle2.GetComponent<Renderer>().sortingOrder = -1;
+        blastParticle.GetComponent<Renderer>().sortingOrder = -1;
 
         //particle life manager
-        particleObject2.AddComponent<ParticleAutoDestroy>();
+        blastObject.AddComponent<ParticleAutoDestroy>();
     }
 	
 	public override void ModifyImpact(ParticleSystem particle) {

@@ -24,8 +24,7 @@ public class EnergyGunShoot : ShootBase
 
 		_hitAudio = (AudioClip)AssetManager.Instance.Load("Audio/energygun_hit");
 		
-		RuntimeAnimatorController bulletAnimatorController = AssetManager.Instance.LoadRuntimeAnimatorController("Particles/projectile_blue/Energy_Bullet");
-		_bulletAnimator = bulletAnimatorController;
+		_bulletAnimator = AssetManager.Instance.LoadRuntimeAnimatorController("Particles/projectile_blue/Energy_Bullet");
 		
 		//load the impact material
 		_impactMaterial = AssetManager.Instance.LoadMaterial("Particles/asset_energy_impact");
@@ -39,9 +38,9 @@ public class EnergyGunShoot : ShootBase
             Destroy(particle.GetComponent<AudioSource>());
             Destroy(particle, 0.016f);
 
-            GameObject particle2 = (GameObject)Instantiate(_particleBlast);
-            Destroy(particle2.GetComponent<AudioSource>());
-            Destroy(particle2, 0.016f);
+            GameObject blastParticle = (GameObject)Instantiate(_particleBlast);
+            Destroy(blastParticle.GetComponent<AudioSource>());
+            Destroy(blastParticle, 0.016f);
         }
 	}
 	
@@ -136,10 +135,10 @@ public class EnergyGunShoot : ShootBase
 	protected override void modifyBullet(GameObject bullet)
 	{
 		//reference the projectile particle
-		ParticleSystem _projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
+		ParticleSystem projectileParticle = bullet.GetComponentInChildren<ParticleSystem>();
 
-		//override the _projectileParticle emission so it does not emit particles when fired
-		ParticleSystem.EmissionModule emission = _projectileParticle.emission;
+		//override the projectileParticle emission so it does not emit particles when fired
+		ParticleSystem.EmissionModule emission = projectileParticle.emission;
 		emission.rate = new ParticleSystem.MinMaxCurve(0);
 		
 		//this sometimes does not overlap nicely, but it's better than nothing?
@@ -153,9 +152,9 @@ public class EnergyGunShoot : ShootBase
 		bullet.GetComponent<Animator>().runtimeAnimatorController = _bulletAnimator;
 		
         //glow
-        GameObject _glow = bullet.transform.Find("Glow").gameObject;
-        GOMacros.SetColor(_glow, 0, 255, 255, 128);
-        GOMacros.SetScale(_glow, 1f, 1f, 1f);
+        GameObject glow = bullet.transform.Find("Glow").gameObject;
+        GOMacros.SetColor(glow, 0, 255, 255, 128);
+        GOMacros.SetScale(glow, 1f, 1f, 1f);
 
 		//collider
 		bullet.GetComponent<BoxCollider2D>().size = new Vector2(1.2f, 1.2f);
@@ -225,7 +224,7 @@ public class EnergyGunShoot : ShootBase
                 //particle effect
                 GameObject particleObject = (GameObject)Instantiate(_particleHit, gameObject.transform.position, gameObject.transform.rotation);
                 particleObject.transform.SetParent(nearbyObject.transform);
-                particleObject.transform.localPosition = (Vector3)TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
+                particleObject.transform.localPosition = TargetFunctions.getSpriteOffset(nearbyObject.gameObject);
                 particleObject.name = "BulletDestroyParticle"; //we need this so we can clean it up later
                 ParticleSystem particle = particleObject.GetComponent<ParticleSystem>();
                 ModifyImpact(particle);
@@ -243,20 +242,20 @@ public class EnergyGunShoot : ShootBase
         }
 
         //particle effect
-        GameObject particleObject2 = (GameObject)Instantiate(_particleBlast, bullet.transform.position, bullet.transform.rotation);
-        particleObject2.name = "EnergyBlastParticle"; //we need this so we can clean it up later
-        GOMacros.SetScale(particleObject2, _expScale, _expScale, _expScale);
-        ParticleSystem particle2 = particleObject2.GetComponent<ParticleSystem>();
-        particle2.Play();
+        GameObject blastObject = (GameObject)Instantiate(_particleBlast, bullet.transform.position, bullet.transform.rotation);
+        blastObject.name = "EnergyBlastParticle"; //we need this so we can clean it up later
+        GOMacros.SetScale(blastObject, _expScale, _expScale, _expScale);
+        ParticleSystem blastParticle = blastObject.GetComponent<ParticleSystem>();
+        blastParticle.Play();
 
         //change the particle layer
-        particle2.GetComponent<Renderer>().sortingLayerName = "Characters";
+        blastParticle.GetComponent<Renderer>().sortingLayerName = "Characters";
         // With sortingOrder -1 on the Characters layer, the blast draws behind characters that use
         // the default order of 0.
-        particle2.GetComponent<Renderer>().sortingOrder = -1;
+        blastParticle.GetComponent<Renderer>().sortingOrder = -1;
 
         //particle life manager
-        particleObject2.AddComponent<ParticleAutoDestroy>();
+        blastObject.AddComponent<ParticleAutoDestroy>();
     }
 	
 	public override void ModifyImpact(ParticleSystem particle) {

@@ -24,13 +24,13 @@ public class ShootBase : MonoBehaviour, IPreloadable
 		if (!GameManager.Instance.GameStarted) {
 			Destroy((GameObject)Instantiate(_bar),0.016f);
 			
-			GameObject imp = (GameObject)Instantiate(_alienImpact);
-			Destroy(imp.GetComponent<AudioSource>());
-			Destroy(imp,0.016f);
+			GameObject alienImp = (GameObject)Instantiate(_alienImpact);
+			Destroy(alienImp.GetComponent<AudioSource>());
+			Destroy(alienImp,0.016f);
 
-			GameObject imp2 = (GameObject)Instantiate(_enemyImpact);
-			Destroy(imp2.GetComponent<AudioSource>());
-			Destroy(imp2,0.016f);
+			GameObject enemyImp = (GameObject)Instantiate(_enemyImpact);
+			Destroy(enemyImp.GetComponent<AudioSource>());
+			Destroy(enemyImp,0.016f);
 			
 			GameObject ret = (GameObject)Instantiate(_reticle);
 			Destroy(ret.GetComponent<AudioSource>());
@@ -506,7 +506,7 @@ public class ShootBase : MonoBehaviour, IPreloadable
 			}
 		}
 
-		float s = _shotDelay;
+		float delay = _shotDelay;
 
 		if (Multishots.Count == 0)
 		{
@@ -514,11 +514,11 @@ public class ShootBase : MonoBehaviour, IPreloadable
 			// The target position is captured now, so delayed shots aim where the target was when
 			// the burst step fired, not where it is later.
 			Vector3 targetLoc = _currentTarget.transform.position;
-			LeanTween.delayedCall(s, () => { singleShot(0, ShotOrigin[0], targetLoc); });
+			LeanTween.delayedCall(delay, () => { singleShot(0, ShotOrigin[0], targetLoc); });
 		}
 		else
 		{
-			StartCoroutine(multi(s));
+			StartCoroutine(multi(delay));
 		}
 		return true;
 	}
