@@ -167,16 +167,16 @@ public class AchievementManager
 
 	private void loadAchievements()
 	{
-		Dictionary<string, AchievementData> dictionary = new Dictionary<string, AchievementData>();
+		Dictionary<string, AchievementData> loaded = new Dictionary<string, AchievementData>();
 		foreach (KeyValuePair<string, AchievementData> achievement in _achievements)
 		{
 			// Entries are struct copies, so updated copies go into a new dictionary instead of
 			// changing the one being iterated.
 			AchievementData value = achievement.Value;
 			value.progress = SaveManager.Instance.LoadAchievementProgress(achievement.Value.id);
-			dictionary.Add(achievement.Key, value);
+			loaded.Add(achievement.Key, value);
 		}
-		_achievements = dictionary;
+		_achievements = loaded;
 	}
 
 	public void SaveAchievements()
@@ -201,24 +201,24 @@ public class AchievementManager
 		AchievementData value = _achievements[id];
 		value.progress += i;
 		_achievements[id] = value;
-		bool flag = false;
+		bool reachedTier = false;
 		for (int j = 0; j < value.tiers.Count; j++)
 		{
 			// A reward is given only when progress lands exactly on a tier. An increment that
 			// jumps past a tier, for example from 148 to 152 with tier 150, gives nothing.
 			if (value.progress == value.tiers[j])
 			{
-				flag = true;
+				reachedTier = true;
 				_pendingRewards += value.rewards[j];
 				break;
 			}
 		}
 		// Progress notices also appear every 10 counts below the last tier, for example at 10, 20
 		// and so on up to 290 for "Eliminate".
-		bool flag2 = value.progress % 10 == 0 && value.progress < value.tiers[value.tiers.Count - 1];
-		if (flag2 || flag)
+		bool progressNotice = value.progress % 10 == 0 && value.progress < value.tiers[value.tiers.Count - 1];
+		if (progressNotice || reachedTier)
 		{
-			popNotif(id, flag);
+			popNotif(id, reachedTier);
 		}
 	}
 
@@ -248,8 +248,8 @@ public class AchievementManager
 			{
 				pref.transform.Find("Coins").GetComponent<Text>().text = "";
 				pref.transform.Find("CoinsBG").gameObject.SetActive(value: false);
-				int num = Mathf.Min(achievementData.progress, achievementData.tiers[i]);
-				pref.transform.Find("Progress").GetComponent<Text>().text = "" + num + "/" + achievementData.tiers[i];
+				int shownProgress = Mathf.Min(achievementData.progress, achievementData.tiers[i]);
+				pref.transform.Find("Progress").GetComponent<Text>().text = "" + shownProgress + "/" + achievementData.tiers[i];
 				GOMacros.SetScale(pref.transform.Find("Bar").gameObject, 1f, 1f, 1f);
 				GOMacros.SetColor(pref.transform.Find("Bar").gameObject, 0, 255, 0, 255);
 			}
@@ -258,18 +258,18 @@ public class AchievementManager
 
 	private void popNotif(string id, bool didAchieve)
 	{
-		GameObject gameObject = GameObject.Find("CanvasUI").transform.Find("AchievementNotif").gameObject;
-		if (gameObject != null)
+		GameObject notif = GameObject.Find("CanvasUI").transform.Find("AchievementNotif").gameObject;
+		if (notif != null)
 		{
-			Vector2 anchoredPosition = gameObject.GetComponent<RectTransform>().anchoredPosition;
+			Vector2 anchoredPosition = notif.GetComponent<RectTransform>().anchoredPosition;
 			// Starts the notice above the screen, slides it in over 0.33 s, and slides it back out
 			// after 3.33 s.
 			anchoredPosition.y = 55f;
-			gameObject.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
-			LeanTween.move(gameObject.GetComponent<RectTransform>(), new Vector3(190f, -55f, 0f), 0.33f);
-			LeanTween.move(gameObject.GetComponent<RectTransform>(), new Vector3(190f, 55f, 0f), 0.33f).setDelay(3.33f);
-			UpdatePrefab(gameObject, id);
-			gameObject.SetActive(value: true);
+			notif.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
+			LeanTween.move(notif.GetComponent<RectTransform>(), new Vector3(190f, -55f, 0f), 0.33f);
+			LeanTween.move(notif.GetComponent<RectTransform>(), new Vector3(190f, 55f, 0f), 0.33f).setDelay(3.33f);
+			UpdatePrefab(notif, id);
+			notif.SetActive(value: true);
 			if (didAchieve)
 			{
 				GameObject achieve = GameObject.Find("CanvasUI").transform.Find("AchievementUnlocked").gameObject;
