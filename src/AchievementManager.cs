@@ -236,7 +236,7 @@ public class AchievementManager
 			if (achievementData.progress < achievementData.tiers[i])
 			{
 				pref.transform.Find("Coins").GetComponent<Text>().text = "" + achievementData.rewards[i];
-				pref.transform.Find("CoinsBG").gameObject.SetActive(value: true);
+				pref.transform.Find("CoinsBG").gameObject.SetActive(true);
 				GOMacros.SetColor(pref.transform.Find("Bar").gameObject, 255, 255, 255, 255);
 				pref.transform.Find("Progress").GetComponent<Text>().text = "" + achievementData.progress + "/" + achievementData.tiers[i];
 				GOMacros.SetScale(pref.transform.Find("Bar").gameObject, (float)achievementData.progress / (float)achievementData.tiers[i], 1f, 1f);
@@ -247,7 +247,7 @@ public class AchievementManager
 			if (i == achievementData.tiers.Count - 1)
 			{
 				pref.transform.Find("Coins").GetComponent<Text>().text = "";
-				pref.transform.Find("CoinsBG").gameObject.SetActive(value: false);
+				pref.transform.Find("CoinsBG").gameObject.SetActive(false);
 				int shownProgress = Mathf.Min(achievementData.progress, achievementData.tiers[i]);
 				pref.transform.Find("Progress").GetComponent<Text>().text = "" + shownProgress + "/" + achievementData.tiers[i];
 				GOMacros.SetScale(pref.transform.Find("Bar").gameObject, 1f, 1f, 1f);
@@ -269,11 +269,11 @@ public class AchievementManager
 			LeanTween.move(notif.GetComponent<RectTransform>(), new Vector3(190f, -55f, 0f), 0.33f);
 			LeanTween.move(notif.GetComponent<RectTransform>(), new Vector3(190f, 55f, 0f), 0.33f).setDelay(3.33f);
 			UpdatePrefab(notif, id);
-			notif.SetActive(value: true);
+			notif.SetActive(true);
 			if (didAchieve)
 			{
 				GameObject achieve = GameObject.Find("CanvasUI").transform.Find("AchievementUnlocked").gameObject;
-				achieve.SetActive(value: true);
+				achieve.SetActive(true);
 				LeanTween.delayedCall(3.33f, () => {
 					achieve.SetActive(false);
 				});
