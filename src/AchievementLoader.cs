@@ -109,9 +109,9 @@ public class AchievementLoader : MonoBehaviour
 
         // Now go and edit dictionary
         original.Clear();
-        foreach (AchievementManager.AchievementData meh in orderedList)
+        foreach (AchievementManager.AchievementData ach in orderedList)
         {
-            original.Add(meh.id, meh);
+            original.Add(ach.id, ach);
         }
     }
 
