@@ -28,7 +28,7 @@ public class AdButtonHandler : MonoBehaviour {
 		if (didSucceed) {
 			Debug.Log ("[AdHandler] REWARD SUCCESS");
 			SaveManager.Instance.AddCoins (100);
-			AnalyticsManager.Instance.LogSessionCoins(100, 3, GameManager.Instance.GetGameModeLevel());
+			AnalyticsManager.Instance.LogSessionCoins(100, (int)SessionCoinsType.Ads, GameManager.Instance.GetGameModeLevel());
 			updateCoins ();
 		} else {
 			Debug.Log ("[AdHandler] REWARD FAILED");
