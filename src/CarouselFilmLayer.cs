@@ -14,7 +14,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 	int _currentIndex = 0;
 	int _autoIndex = -1;
-	int _itemSize = 0;
+	int _itemCount = 0;
 
 	GameObject _viewPort;
 	GameObject _contentLayer;
@@ -161,7 +161,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 		RectTransform[] objs = _contentLayer.GetComponentsInChildren<RectTransform>(true);
 
-		_itemSize = 0;
+		_itemCount = 0;
 		_items.Clear();
 
 		foreach (RectTransform o in objs)
@@ -171,7 +171,7 @@ public class CarouselFilmLayer : MonoBehaviour
 				continue;
 			}
 
-			_itemSize++;
+			_itemCount++;
 
 			float xPos = 0;
 			float yPos = 0;
@@ -246,7 +246,7 @@ public class CarouselFilmLayer : MonoBehaviour
 	
 	int lastIndex()
 	{
-		return _itemSize - 1;
+		return _itemCount - 1;
 	}
 	
 	bool isLastItem()
@@ -371,7 +371,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 	public void OnTouchMoved()
 	{
-		if(_itemSize > PageSize || MainIndex != -1)
+		if(_itemCount > PageSize || MainIndex != -1)
 		{
 			_contentEndPos = _contentTransform.anchoredPosition;
 		}

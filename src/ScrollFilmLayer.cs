@@ -10,7 +10,7 @@ public class ScrollFilmLayer : MonoBehaviour {
 
 	private int _currentIndex;
     private int _autoIndex;
-	private int _itemSize;
+	private int _itemCount;
 
 	private GameObject _viewPort;
 	private GameObject _contentLayer;
@@ -120,7 +120,7 @@ public class ScrollFilmLayer : MonoBehaviour {
 	}
 
     private void onAutoSelect(){	
-        for (int i=0; i < _itemSize; i++) {	
+        for (int i=0; i < _itemCount; i++) {	
             // Gives the normalized position at which item i sits at the left (or top) edge. With a
             // 300-wide viewport, PageSize 3 and 900-wide content, item 2 gives 200 / 600 = 0.33.
             float _width = (IsHorizontal ? _viewTransform.rect.width : _viewTransform.rect.height) / PageSize;	
@@ -157,7 +157,7 @@ public class ScrollFilmLayer : MonoBehaviour {
         }
 
         RectTransform[] _childrens = _contentLayer.GetComponentsInChildren<RectTransform>();
-        _itemSize = 0;
+        _itemCount = 0;
         _items.Clear();
 
 		foreach (RectTransform child in _childrens) {
@@ -165,7 +165,7 @@ public class ScrollFilmLayer : MonoBehaviour {
             // placed nor listed.
             if(child == _contentLayer || child.parent != _contentLayer.transform) continue; 
 
-            _itemSize ++;
+            _itemCount ++;
 			float offsetX = 0.0f, offsetY = 0.0f;
 
 			if(IsHorizontal){
@@ -232,9 +232,9 @@ public class ScrollFilmLayer : MonoBehaviour {
 	/// </summary>
 	private int lastIndex(){
         if (MainIndex == -1) {
-            return (_itemSize - PageSize);
+            return (_itemCount - PageSize);
         } else {
-            return (_itemSize - 1);
+            return (_itemCount - 1);
         }
     }
 
@@ -344,7 +344,7 @@ public class ScrollFilmLayer : MonoBehaviour {
 	public void OnTouchMoved(){
         // The end position is not updated when everything fits in one page and MainIndex is -1, so
         // such a list never takes a drag as a page change.
-        if(_itemSize > PageSize || MainIndex != -1)
+        if(_itemCount > PageSize || MainIndex != -1)
             _contentEndPos = _contentTransform.anchoredPosition;	
 
 		float diff = 0.0f;
