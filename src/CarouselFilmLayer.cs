@@ -76,12 +76,12 @@ public class CarouselFilmLayer : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		float deltaTime = 150f * _scrollRect.elasticity * Time.deltaTime;
+		float speed = 150f * _scrollRect.elasticity * Time.deltaTime;
 		bool snapped = false;
 
 		if (_snapH)
 		{
-			_scrollRect.horizontalNormalizedPosition = Mathf.Lerp(_scrollRect.horizontalNormalizedPosition, _snapTarget.x, deltaTime);
+			_scrollRect.horizontalNormalizedPosition = Mathf.Lerp(_scrollRect.horizontalNormalizedPosition, _snapTarget.x, speed);
 
 			if (Mathf.Abs(_scrollRect.horizontalNormalizedPosition - _snapTarget.x) < .001f)
 			{
@@ -92,7 +92,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 		if( _snapV )
 		{
-			_scrollRect.verticalNormalizedPosition = Mathf.Lerp(_scrollRect.verticalNormalizedPosition, _snapTarget.y, deltaTime);
+			_scrollRect.verticalNormalizedPosition = Mathf.Lerp(_scrollRect.verticalNormalizedPosition, _snapTarget.y, speed);
 
 			if (Mathf.Abs(_scrollRect.verticalNormalizedPosition - _snapTarget.y) < .001f)
 			{
@@ -405,20 +405,20 @@ public class CarouselFilmLayer : MonoBehaviour
 		_isScrolling = false;
 
 		float dist = 0f;
-		float pct = 0f;
+		float itemWidth = 0f;
 
 		if (IsHorizontal)
 		{
 			dist = _contentStartPos.x - _contentEndPos.x;
-			pct = _viewTransform.rect.width / PageSize;
+			itemWidth = _viewTransform.rect.width / PageSize;
 		}
 		else
 		{
 			dist = _contentEndPos.y - _contentStartPos.y;
-			pct = _viewTransform.rect.width / PageSize;
+			itemWidth = _viewTransform.rect.width / PageSize;
 		}
 
-		float itemPct = dist / pct;
+		float itemPct = dist / itemWidth;
 
 		setButtonsEnabled(true);
 
