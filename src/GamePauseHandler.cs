@@ -53,11 +53,11 @@ public class GamePauseHandler : MonoBehaviour {
 			// Tweens are paused before the stage is walked; a tween started later, such as a popup
 			// scale, still runs.
 			LeanTween.pauseAll();
-			GameObject go = GameObject.Find("GameStage");
+			GameObject stage = GameObject.Find("GameStage");
 			// GetComponentsInChildren includes GameStage itself; a missing GameStage would throw
 			// here.
-			Transform[] array = go.GetComponentsInChildren<Transform>();
-			foreach (Transform f in array) {
+			Transform[] stageTransforms = stage.GetComponentsInChildren<Transform>();
+			foreach (Transform f in stageTransforms) {
                 MonoBehaviour[] gs = f.gameObject.GetComponents<MonoBehaviour>();
 			    foreach (MonoBehaviour g in gs) {
 				    Renderer r = f.GetComponent<Renderer>();
