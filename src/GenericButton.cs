@@ -22,24 +22,24 @@ public class GenericButton : MonoBehaviour {
         _trigger = gameObject.GetComponent<EventTrigger>();
 
         //OnPointerUp
-        EventTrigger.Entry entry = new EventTrigger.Entry();
-        entry.eventID = EventTriggerType.PointerUp;
-        entry.callback.AddListener((eventData) => {
+        EventTrigger.Entry pointerUp = new EventTrigger.Entry();
+        pointerUp.eventID = EventTriggerType.PointerUp;
+        pointerUp.callback.AddListener((eventData) => {
             LeanTween.scale(gameObject, new Vector3(1, 1, 1), 0.15f);
         });
-        _trigger.triggers.Add(entry);
+        _trigger.triggers.Add(pointerUp);
 
         // A dedicated AudioSource lets the click play even when other sounds use the object.
         _audioSource = gameObject.AddComponent<AudioSource>();
 
         //OnPointerDown
-        EventTrigger.Entry entry2 = new EventTrigger.Entry();
-        entry2.eventID = EventTriggerType.PointerDown;
-        entry2.callback.AddListener((eventData) => {
+        EventTrigger.Entry pointerDown = new EventTrigger.Entry();
+        pointerDown.eventID = EventTriggerType.PointerDown;
+        pointerDown.callback.AddListener((eventData) => {
             LeanTween.scale(gameObject, new Vector3(1.05f, 1.05f, 1.05f), 0.15f);
             _audioSource.PlayOneShot(Resources.Load<AudioClip>("Audio/target"), 0.05f);
         });
-        _trigger.triggers.Add(entry2);
+        _trigger.triggers.Add(pointerDown);
     }
 	
 	void Update () {
