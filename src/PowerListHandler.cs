@@ -34,7 +34,7 @@ public class PowerListHandler : MonoBehaviour {
 		}
 		// Icons are only ever added, never destroyed; spare ones are hidden at the end.
 		while (_icons.Count < buffList.Count) {
-			GameObject newIcon = (GameObject)Instantiate (Prefab, Vector3.zero, new Quaternion ());
+			GameObject newIcon = Instantiate (Prefab, Vector3.zero, new Quaternion ());
 			newIcon.transform.SetParent (this.gameObject.transform);
 			GOMacros.SetScale (newIcon, 1.0f, 1.0f, 1.0f);
 			_icons.Add (newIcon);
