@@ -15,7 +15,7 @@ public class SquadTests : EngineTest
         EngineHost.Run(0.2f);
     }
 
-    /// <summary>A rescued alien joins as the power-up screen adds one (PowerupScreenHandler.selectPower).</summary>
+    /// <summary>A rescued alien joins as the power-up screen adds one (PowerUpScreenHandler.selectPower).</summary>
     GameObject Join(int index)
     {
         GameObject clone = AlienStage.Alien(index, _leader.transform.position.x);
