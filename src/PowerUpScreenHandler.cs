@@ -245,15 +245,15 @@ public class PowerUpScreenHandler : MonoBehaviour
             if (img.gameObject.transform.Find("Icon"))
                 Destroy(img.gameObject.transform.Find("Icon").gameObject);
 
-            GameObject overlap = new GameObject();
-            overlap.name = "Icon";
+            GameObject overlay = new GameObject();
+            overlay.name = "Icon";
             // Because the overlay is a child, its position and scale are relative to the container
             // image.
-            overlap.transform.SetParent(img.gameObject.transform);
-            overlap.transform.localScale = new Vector3(1f, 1f, 1f);
-            overlap.transform.localPosition = Vector3.zero;
-            overlap.AddComponent<Image>().sprite = AssetManager.Instance.LoadSprite(_icons[i]);
-            overlap.GetComponent<Image>().SetNativeSize();
+            overlay.transform.SetParent(img.gameObject.transform);
+            overlay.transform.localScale = new Vector3(1f, 1f, 1f);
+            overlay.transform.localPosition = Vector3.zero;
+            overlay.AddComponent<Image>().sprite = AssetManager.Instance.LoadSprite(_icons[i]);
+            overlay.GetComponent<Image>().SetNativeSize();
         }
     }
 
@@ -289,20 +289,20 @@ public class PowerUpScreenHandler : MonoBehaviour
         // If an Alien buff.
         if (i <= 11)
         {
-            GameObject temp = GameManager.Instance.CreateAlien(i);
-            GOMacros.SetVisible(temp, true);
-            temp.SetActive(true);
-            temp.transform.SetParent(GameObject.Find("GameStage").transform);
-            temp.transform.position = _owner.transform.position;
+            GameObject clone = GameManager.Instance.CreateAlien(i);
+            GOMacros.SetVisible(clone, true);
+            clone.SetActive(true);
+            clone.transform.SetParent(GameObject.Find("GameStage").transform);
+            clone.transform.position = _owner.transform.position;
 
             // The clone starts with no player or button input; the owner drives it through
             // CloneAdd.
-            temp.GetComponent<CharControl>().ReceivePlayerInput = false;
-            temp.GetComponent<CharControl>().ReceiveButtonInput = false;
-            temp.GetComponent<CharControl>().CloneNumber = 0; // so CharControl is aware of its clone status
+            clone.GetComponent<CharControl>().ReceivePlayerInput = false;
+            clone.GetComponent<CharControl>().ReceiveButtonInput = false;
+            clone.GetComponent<CharControl>().CloneNumber = 0; // so CharControl is aware of its clone status
 
-            _owner.GetComponent<CharControl>().CloneAdd(temp);
-            temp.GetComponent<Entity>().ResetEntity(); // so new health and shield are displayed
+            _owner.GetComponent<CharControl>().CloneAdd(clone);
+            clone.GetComponent<Entity>().ResetEntity(); // so new health and shield are displayed
 
             AnalyticsManager.Instance.LogPowerup("+ Alien", GameManager.Instance.GetGameModeLevel());
             AnalyticsManager.Instance.LogPowerupAlien(_upgradeNames[i], GameManager.Instance.GetGameModeLevel());
