@@ -46,21 +46,21 @@ public class LevelSelectHandler : MonoBehaviour
 		_sagaMap.SelectNode(i);
 
 		Transform[] levels = gameObject.transform.Find("Levels").gameObject.GetComponentsInChildren<Transform>();
-		foreach (Transform T in levels)
+		foreach (Transform child in levels)
 		{
 			// GetComponentsInChildren also returns the container and deeper children; only direct
 			// children of Levels are level buttons.
-			if(T.parent == gameObject.transform.Find("Levels"))
+			if(child.parent == gameObject.transform.Find("Levels"))
 			{
-				LevelButtonHandler button = T.gameObject.GetComponent<LevelButtonHandler>();			
+				LevelButtonHandler button = child.gameObject.GetComponent<LevelButtonHandler>();			
 				if(button != null)
 				{
 					button.Sector = _sector;
 					// Button names must be a five-character prefix followed by the level number,
 					// e.g. a name ending in "3" after five characters gives level 3; other names
 					// make int.Parse throw.
-					string t = T.gameObject.name.Substring(5);
-					if(int.Parse(t) <= _lastLevel)
+					string levelNumber = child.gameObject.name.Substring(5);
+					if(int.Parse(levelNumber) <= _lastLevel)
 					{
 						button.UpdateStars();
 					}
