@@ -48,12 +48,12 @@ public class CharInfoHandler : MonoBehaviour {
 
 				// Now trigger stuff based on whether unlocked
 				// get sector for the unit
-				int secind = Mathf.Max(0, index-1);
-				secind = Mathf.Min (SagaMapManager.Instance.Sectors.Count - 1, secind);
+				int sectorIndex = Mathf.Max(0, index-1);
+				sectorIndex = Mathf.Min (SagaMapManager.Instance.Sectors.Count - 1, sectorIndex);
 
 				// Stars on the sector's tenth level also unlock the unit; this assumes each sector
 				// has at least ten levels.
-				bool isSectorUnlocked = SagaMapManager.Instance.Sectors [secind].levels [9].stars > 0;
+				bool isSectorUnlocked = SagaMapManager.Instance.Sectors [sectorIndex].levels [9].stars > 0;
 
 				// Have to unlock?
 				if (SaveManager.Instance.GetUnitUnlocked (index) || isSectorUnlocked)
