@@ -40,8 +40,8 @@ public class PostStoryHandler : MonoBehaviour
             _currentStars++;
         }
 
-        GameObject[] list = GameObject.FindGameObjectsWithTag("Rescue");
-        if (list.Length == 0)
+        GameObject[] rescues = GameObject.FindGameObjectsWithTag("Rescue");
+        if (rescues.Length == 0)
         {
             _currentStars++;
         }
