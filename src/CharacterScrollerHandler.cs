@@ -216,21 +216,21 @@ public class CharacterScrollerHandler : MonoBehaviour {
     /// the chosen box and dims the rest to grey 96.
     /// </summary>
     public void ButtonSelect(int index) {
-        List<ListBox> list = new List<ListBox>();
-        list.AddRange(_content.GetComponent<ListPositionCtrl>().listBoxes);
+        List<ListBox> boxes = new List<ListBox>();
+        boxes.AddRange(_content.GetComponent<ListPositionCtrl>().listBoxes);
 
-        GameObject item = list[index].gameObject;
+        GameObject item = boxes[index].gameObject;
 
         int cur = 0;
         int indexFound = 0;
-        foreach(var t in list) {
-            if(t.gameObject == item) {
-                t.gameObject.GetComponent<Image>().sprite = _selectSprite;
-                GOMacros.SetColor(t.gameObject.transform.Find("Image").gameObject, 255, 255, 255, 255);
+        foreach(var box in boxes) {
+            if(box.gameObject == item) {
+                box.gameObject.GetComponent<Image>().sprite = _selectSprite;
+                GOMacros.SetColor(box.gameObject.transform.Find("Image").gameObject, 255, 255, 255, 255);
                 indexFound = cur;
             } else {
-                t.gameObject.GetComponent<Image>().sprite = _deselectSprite;
-                GOMacros.SetColor(t.gameObject.transform.Find("Image").gameObject, 96, 96, 96, 255);
+                box.gameObject.GetComponent<Image>().sprite = _deselectSprite;
+                GOMacros.SetColor(box.gameObject.transform.Find("Image").gameObject, 96, 96, 96, 255);
             }
             cur++;
         }
