@@ -14,7 +14,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 	int _currentIndex = 0;
 	int _autoIndex = -1;
-	int _itemSize = 0;
+	int _itemCount = 0;
 
 	GameObject _viewPort;
 	GameObject _contentLayer;
@@ -76,12 +76,12 @@ public class CarouselFilmLayer : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		float deltaTime = 150f * _scrollRect.elasticity * Time.deltaTime;
+		float speed = 150f * _scrollRect.elasticity * Time.deltaTime;
 		bool snapped = false;
 
 		if (_snapH)
 		{
-			_scrollRect.horizontalNormalizedPosition = Mathf.Lerp(_scrollRect.horizontalNormalizedPosition, _snapTarget.x, deltaTime);
+			_scrollRect.horizontalNormalizedPosition = Mathf.Lerp(_scrollRect.horizontalNormalizedPosition, _snapTarget.x, speed);
 
 			if (Mathf.Abs(_scrollRect.horizontalNormalizedPosition - _snapTarget.x) < .001f)
 			{
@@ -92,7 +92,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 		if( _snapV )
 		{
-			_scrollRect.verticalNormalizedPosition = Mathf.Lerp(_scrollRect.verticalNormalizedPosition, _snapTarget.y, deltaTime);
+			_scrollRect.verticalNormalizedPosition = Mathf.Lerp(_scrollRect.verticalNormalizedPosition, _snapTarget.y, speed);
 
 			if (Mathf.Abs(_scrollRect.verticalNormalizedPosition - _snapTarget.y) < .001f)
 			{
@@ -161,7 +161,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 		RectTransform[] objs = _contentLayer.GetComponentsInChildren<RectTransform>(true);
 
-		_itemSize = 0;
+		_itemCount = 0;
 		_items.Clear();
 
 		foreach (RectTransform o in objs)
@@ -171,7 +171,7 @@ public class CarouselFilmLayer : MonoBehaviour
 				continue;
 			}
 
-			_itemSize++;
+			_itemCount++;
 
 			float xPos = 0;
 			float yPos = 0;
@@ -246,7 +246,7 @@ public class CarouselFilmLayer : MonoBehaviour
 	
 	int lastIndex()
 	{
-		return _itemSize - 1;
+		return _itemCount - 1;
 	}
 	
 	bool isLastItem()
@@ -371,7 +371,7 @@ public class CarouselFilmLayer : MonoBehaviour
 
 	public void OnTouchMoved()
 	{
-		if(_itemSize > PageSize || MainIndex != -1)
+		if(_itemCount > PageSize || MainIndex != -1)
 		{
 			_contentEndPos = _contentTransform.anchoredPosition;
 		}
@@ -405,20 +405,20 @@ public class CarouselFilmLayer : MonoBehaviour
 		_isScrolling = false;
 
 		float dist = 0f;
-		float pct = 0f;
+		float itemWidth = 0f;
 
 		if (IsHorizontal)
 		{
 			dist = _contentStartPos.x - _contentEndPos.x;
-			pct = _viewTransform.rect.width / PageSize;
+			itemWidth = _viewTransform.rect.width / PageSize;
 		}
 		else
 		{
 			dist = _contentEndPos.y - _contentStartPos.y;
-			pct = _viewTransform.rect.width / PageSize;
+			itemWidth = _viewTransform.rect.width / PageSize;
 		}
 
-		float itemPct = dist / pct;
+		float itemPct = dist / itemWidth;
 
 		setButtonsEnabled(true);
 
