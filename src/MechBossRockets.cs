@@ -125,7 +125,7 @@ public class MechBossRockets : ShootBase {
     }
 
     protected override void modifyBullet( GameObject bullet ) {
-        ParticleSystem trail = (ParticleSystem)bullet.GetComponentInChildren<ParticleSystem>();
+        ParticleSystem trail = bullet.GetComponentInChildren<ParticleSystem>();
         ParticleSystem.EmissionModule emi = trail.emission;
         emi.rate = new ParticleSystem.MinMaxCurve(12.0f);
         trail.startLifetime = 1.25f;

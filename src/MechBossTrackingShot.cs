@@ -126,7 +126,7 @@ public class MechBossTrackingShot : ShootBase {
     protected override void singleShot(float multi, Vector3 origin, Vector3 lastTargetLoc)
     {
 
-        GameObject particleShoot = (GameObject)Instantiate(_particleShoot) as GameObject;
+        GameObject particleShoot = (GameObject)Instantiate(_particleShoot);
         particleShoot.transform.position = lastTargetLoc;
         particleShoot.transform.SetParent(gameObject.transform.parent);
         particleShoot.name = "EnemyShootParticle";
@@ -168,7 +168,7 @@ public class MechBossTrackingShot : ShootBase {
                 DoKnockback(particleHit, col.gameObject, 4.0f, 4.0f, 0.3f);
             }
         }
-        GameObject particleBlast = (GameObject)Instantiate(_particleBlast, targetLoc, default(Quaternion)) as GameObject;
+        GameObject particleBlast = (GameObject)Instantiate(_particleBlast, targetLoc, default(Quaternion));
         particleBlast.name = "EnergyBlastParticle";
         GOMacros.SetScale(particleBlast, 1.75f, 1.75f, 1.75f);
         Destroy(particleBlast, 3.0f);
