@@ -101,8 +101,8 @@ public class DroneBossPhases : MonoBehaviour {
         // Spawn point is RoomCenter-relative and local to the boss's parent: x within ±7, y within
         // -3..4.
         Vector3 spawnPos = _movement.RoomCenter + new Vector3(Random.Range(-7f, 7f), Random.Range(-3f, 4f), 0f);
-        int altLvl = GameManager.Instance.CurrentLevel;
-        int tmpLvl = GameManager.Instance.AlarmLevel;
+        int savedLevel = GameManager.Instance.CurrentLevel;
+        int savedAlarmLevel = GameManager.Instance.AlarmLevel;
         LeanTween.delayedCall(0.016f, () => {
             // Unity's overloaded null check skips the spawn if the boss was destroyed during the
             // delay.
@@ -132,8 +132,8 @@ public class DroneBossPhases : MonoBehaviour {
                 drone.transform.localPosition = spawnPos;
 
                 LeanTween.delayedCall(0.016f, () => {
-                    GameManager.Instance.CurrentLevel = altLvl;
-                    GameManager.Instance.AlarmLevel = tmpLvl;
+                    GameManager.Instance.CurrentLevel = savedLevel;
+                    GameManager.Instance.AlarmLevel = savedAlarmLevel;
                 });
             }
         });

@@ -147,8 +147,8 @@ public class GunshipBossPhases : MonoBehaviour {
         string enemy = "Enemies/SoldierHunter";
         // Spawns 5 units below the boss, within ±6 x, in the parent's local space.
         Vector3 spawnPos = gameObject.transform.localPosition + new Vector3(Random.Range(-6f, 6f), -5f, 0f);
-        int altLvl = GameManager.Instance.CurrentLevel;
-        int tmpLvl = GameManager.Instance.SoldierLevel;
+        int savedLevel = GameManager.Instance.CurrentLevel;
+        int savedSoldierLevel = GameManager.Instance.SoldierLevel;
         LeanTween.delayedCall(0.016f, () => {
             if (this != null && gameObject != null) {
                 GameObject particle = Instantiate(_spawnParticle, spawnPos, new Quaternion()) as GameObject;
@@ -177,8 +177,8 @@ public class GunshipBossPhases : MonoBehaviour {
                 }
 
                 LeanTween.delayedCall(0.016f, () => {
-                    GameManager.Instance.CurrentLevel = altLvl;
-                    GameManager.Instance.SoldierLevel = tmpLvl;
+                    GameManager.Instance.CurrentLevel = savedLevel;
+                    GameManager.Instance.SoldierLevel = savedSoldierLevel;
                 });
             }
         });
