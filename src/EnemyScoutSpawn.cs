@@ -42,9 +42,9 @@ public class EnemyScoutSpawn:MonoBehaviour {
 	
 	private void OnDestroy() {
 		// Only summons still inactive are destroyed; ones already summoned outlive the scout.
-		foreach( GameObject gg in _summons ) {
-			if ( !gg.activeSelf ) {
-				Destroy(gg);
+		foreach( GameObject summon in _summons ) {
+			if ( !summon.activeSelf ) {
+				Destroy(summon);
 			}
 		}
 	}
@@ -53,17 +53,17 @@ public class EnemyScoutSpawn:MonoBehaviour {
 		_didSpawn = true;
 		_target = target;
 		
-		Collider2D room1 = Physics2D.OverlapPoint (gameObject.transform.position, 1 << LayerMask.NameToLayer ("Rooms"));
+		Collider2D spawnRoom = Physics2D.OverlapPoint (gameObject.transform.position, 1 << LayerMask.NameToLayer ("Rooms"));
 		// A room passed in overrides the one found under the scout.
-		if ( room != null ) { room1 = room; }
+		if ( room != null ) { spawnRoom = room; }
 		
 		// The room path runs only when Enemies is empty; otherwise summons come from the hidden
 		// list filled in initSummons.
-		if ( room1 != null && Enemies.Count == 0 ) {
-			room1.GetComponent<RoomBehaviour>().Player = _target;
-			room1.GetComponent<RoomBehaviour>().RemoveScouts();
+		if ( spawnRoom != null && Enemies.Count == 0 ) {
+			spawnRoom.GetComponent<RoomBehaviour>().Player = _target;
+			spawnRoom.GetComponent<RoomBehaviour>().RemoveScouts();
 			for( int i = 0; i < Summoned; i++ ) {
-				room1.GetComponent<RoomBehaviour>().SpawnEnemy();
+				spawnRoom.GetComponent<RoomBehaviour>().SpawnEnemy();
 			}
 		}else {
 			StartCoroutine( summonList() );
@@ -74,13 +74,13 @@ public class EnemyScoutSpawn:MonoBehaviour {
 		if ( Enemies.Count > 0 ) {
 			for( int i = 0; i < Summoned; i++ ) {
 				// Each summon picks a random prefab from Enemies, so duplicates are allowed.
-				GameObject aa = Instantiate ( AssetManager.Instance.Load(Enemies[UnityEngine.Random.Range(0, Enemies.Count)])) as GameObject;
+				GameObject summon = Instantiate ( AssetManager.Instance.Load(Enemies[UnityEngine.Random.Range(0, Enemies.Count)])) as GameObject;
 				// disable timeout for preobjects
-				aa.GetComponent<Entity>().timeOut = -1.0f;
-				aa.transform.SetParent(GameObject.Find("GameStage").transform);
-				aa.SetActive( false );
-				Debug.Log("SUMMON INIT "+aa);
-				_summons.Add( aa );
+				summon.GetComponent<Entity>().timeOut = -1.0f;
+				summon.transform.SetParent(GameObject.Find("GameStage").transform);
+				summon.SetActive( false );
+				Debug.Log("SUMMON INIT "+summon);
+				_summons.Add( summon );
 			}
 		}
 	}
@@ -100,14 +100,14 @@ public class EnemyScoutSpawn:MonoBehaviour {
 	}
 	
 	private IEnumerator summonOne(int index) {
-		Vector3 p = Vector3.zero;
+		Vector3 offset = Vector3.zero;
 		// Random horizontal offset of up to one unit either side, and 0.35 units up.
-		p.x += UnityEngine.Random.Range(-1.0f, 1.0f);
+		offset.x += UnityEngine.Random.Range(-1.0f, 1.0f);
 		if( enabled ) {
-			p.y += 0.35f;
+			offset.y += 0.35f;
 			if ( this != null && this.gameObject != null ) {
-				 GameObject particle = Instantiate(_spawnParticle, p+this.gameObject.transform.position, Quaternion.identity) as GameObject;
-				 _pos.Add(p+this.gameObject.transform.position);
+				 GameObject particle = Instantiate(_spawnParticle, offset+this.gameObject.transform.position, Quaternion.identity) as GameObject;
+				 _pos.Add(offset+this.gameObject.transform.position);
 				particle.transform.SetParent( GameObject.Find ("GameStage").transform );
 			}
 			yield return new WaitForSeconds(0.6f);
@@ -116,10 +116,10 @@ public class EnemyScoutSpawn:MonoBehaviour {
 		yield return new WaitForSeconds(0.1f);
 		while( enabled ) {
 			if ( this != null && this.gameObject != null ) {
-				GameObject en = _summons[index];
-				en.SetActive(true);
-				en.transform.position = _pos[index];
-				EnemyAIBase ai = en.GetComponent<EnemyAIBase>();
+				GameObject summon = _summons[index];
+				summon.SetActive(true);
+				summon.transform.position = _pos[index];
+				EnemyAIBase ai = summon.GetComponent<EnemyAIBase>();
 				if ( ai != null) { ai.SetCurrentTarget( _target ); }
 			}
 			yield break;
