@@ -34,13 +34,13 @@ public class HunterBossSMissiles : ShootBase {
 			GameObject.Destroy(particle.GetComponent<AudioSource>());
 			GameObject.Destroy(particle.gameObject,0.016f);
 			
-			GameObject particle2 = GameObject.Instantiate(_particleHit) as GameObject;
-			GameObject.Destroy(particle2.GetComponent<AudioSource>());
-			GameObject.Destroy(particle2.gameObject,0.016f);
+			GameObject hitParticle = GameObject.Instantiate(_particleHit) as GameObject;
+			GameObject.Destroy(hitParticle.GetComponent<AudioSource>());
+			GameObject.Destroy(hitParticle.gameObject,0.016f);
 			
-			GameObject particle3 = GameObject.Instantiate(_particleBlast) as GameObject;
-			GameObject.Destroy(particle3.GetComponent<AudioSource>());
-			GameObject.Destroy(particle3.gameObject,0.016f);
+			GameObject blastParticle = GameObject.Instantiate(_particleBlast) as GameObject;
+			GameObject.Destroy(blastParticle.GetComponent<AudioSource>());
+			GameObject.Destroy(blastParticle.gameObject,0.016f);
 		}
 	}
 	void Awake() {
@@ -123,10 +123,10 @@ public class HunterBossSMissiles : ShootBase {
 		yield return new WaitForSeconds(1f);
 		// Waits 1 s, then keeps polling every 0.3 s while this component is disabled.
 		while(!this.enabled) { yield return new WaitForSeconds(0.3f); }
-		float randAngle = GOMacros.getAngleTo(this.gameObject,_currentTarget)*Mathf.Deg2Rad;
+		float targetAngle = GOMacros.getAngleTo(this.gameObject,_currentTarget)*Mathf.Deg2Rad;
 		// The rocket spawns 30 units past the target, on the far side from the boss, so it flies
 		// back toward the boss's side.
-		float spawnX = targetLoc.x + Mathf.Sign(Mathf.Cos(randAngle))*30f;
+		float spawnX = targetLoc.x + Mathf.Sign(Mathf.Cos(targetAngle))*30f;
 		float spawnY = targetLoc.y + UnityEngine.Random.Range(-5f,5f);
 		// Aimed at the recorded position, not the live one. With homing 0 it flies straight: about
 		// 30.4 units at most, taking roughly 4.7 s at speed 6.5, within BulletLife 6.
