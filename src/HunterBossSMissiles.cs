@@ -116,10 +116,10 @@ public class HunterBossSMissiles : ShootBase {
 	protected override void singleShot(float multi,Vector3 origin,Vector3 lastTargetLoc) {
 		for(int i=0;i<1;i++) {
 			Vector3 tLoc = lastTargetLoc;
-			StartCoroutine(explosion(tLoc));
+			StartCoroutine(launchRocket(tLoc));
 		}
 	}
-	IEnumerator explosion(Vector3 targetLoc) {
+	IEnumerator launchRocket(Vector3 targetLoc) {
 		yield return new WaitForSeconds(1f);
 		// Waits 1 s, then keeps polling every 0.3 s while this component is disabled.
 		while(!this.enabled) { yield return new WaitForSeconds(0.3f); }

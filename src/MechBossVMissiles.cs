@@ -155,7 +155,7 @@ public class MechBossVMissiles : ShootBase
 			ps.GetComponent<Renderer> ().sortingLayerName = "Animations";
 			pObj.AddComponent<ParticleAutoDestroy> ();
 
-			this.StartCoroutine (this.explosion (clusterTargetLoc));
+			this.StartCoroutine (this.launchRocket (clusterTargetLoc));
 		}
 	}
 
@@ -163,7 +163,7 @@ public class MechBossVMissiles : ShootBase
 	/// Spawns the rocket 25 units above the boss after a one-second warning, so the marker shows
 	/// before impact.
 	/// </summary>
-	IEnumerator explosion (Vector3 targetLoc)
+	IEnumerator launchRocket (Vector3 targetLoc)
 	{
 		yield return new WaitForSeconds (1f);
 		// Waits while the component is disabled, so a paused boss holds its pending rockets
