@@ -174,11 +174,11 @@ public class MechBossVMissiles : ShootBase
 		
 		// Offsetting the spawn x by up to ±5 makes the rockets fall at a slant rather than
 		// straight down.
-		float x_vel = targetLoc.x + UnityEngine.Random.Range (-5f, 5f);
-		float y_vel = this.gameObject.transform.position.y + +25f;
-		float angle = Mathf.Atan2 (targetLoc.y - y_vel, targetLoc.x - x_vel);
+		float spawn_x = targetLoc.x + UnityEngine.Random.Range (-5f, 5f);
+		float spawn_y = this.gameObject.transform.position.y + 25f;
+		float angle = Mathf.Atan2 (targetLoc.y - spawn_y, targetLoc.x - spawn_x);
 		
-		GameObject bullet = (GameObject)Instantiate (this._bulletPrefab, new Vector3 (x_vel, y_vel, 0f), this.transform.rotation);
+		GameObject bullet = (GameObject)Instantiate (this._bulletPrefab, new Vector3 (spawn_x, spawn_y, 0f), this.transform.rotation);
 		bullet.transform.SetParent (GameObject.Find ("GameStage").transform);
 		bullet.transform.RotateAroundLocal (Vector3.forward, -90f * Mathf.Deg2Rad);
 		CollisionControl2D cc2d = bullet.GetComponent<CollisionControl2D> ();
