@@ -130,8 +130,8 @@ public class MechBossVMissiles : ShootBase
 		Animator anim = this.gameObject.GetComponent<Animator> ();
 		// The rocket animation is skipped while a charge state plays so it does not cut the charge
 		// short. The shot still fires.
-		bool doShoot = !(anim.GetCurrentAnimatorStateInfo (0).IsName ("IdleCharge") || anim.GetCurrentAnimatorStateInfo (0).IsName ("ChargeIdle"));
-		if (doShoot) {
+		bool angry = !(anim.GetCurrentAnimatorStateInfo (0).IsName ("IdleCharge") || anim.GetCurrentAnimatorStateInfo (0).IsName ("ChargeIdle"));
+		if (angry) {
 			this.PlayShootAnimator ("Rockets");
 		}
 	}
