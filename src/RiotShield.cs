@@ -38,11 +38,11 @@ public class RiotShield : MonoBehaviour, IDamageModifier {
         if (_shieldUp && bullet != null) {
             var flip = gameObject.GetComponentInChildren<SpriteRenderer>().flipX;
 
-            bool b = false;
+            bool fromFront = false;
             var facingLeftAndBulletFromLeft = bullet.gameObject.transform.position.x < gameObject.transform.position.x && flip;
             var facingRightAndBulletFromRight = bullet.gameObject.transform.position.x > gameObject.transform.position.x && !flip;
-            b = facingLeftAndBulletFromLeft || facingRightAndBulletFromRight;
-            if (b) {
+            fromFront = facingLeftAndBulletFromLeft || facingRightAndBulletFromRight;
+            if (fromFront) {
                 return 1;
             }
         }
