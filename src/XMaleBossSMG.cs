@@ -113,24 +113,24 @@ public class XMaleBossSMG : ShootBase
     public override void OnBeforeMulti(Vector3 origin)
     {
         //If you are trying to rotate the origin (particle spawn) instead of the entire object, do it here
-        float tox = gameObject.transform.position.x + _spriteOffset.x;
-        float toy = gameObject.transform.position.y + _spriteOffset.y;
-        Vector2 so2 = TargetFunctions.getSpriteOffset(_currentTarget);
-        float tx = _currentTarget.transform.position.x + so2.x;
-        float ty = _currentTarget.transform.position.y + so2.y;
-        float angle = Mathf.Atan2(ty - toy, tx - tox);
+        float originX = gameObject.transform.position.x + _spriteOffset.x;
+        float originY = gameObject.transform.position.y + _spriteOffset.y;
+        Vector2 targetOffset = TargetFunctions.getSpriteOffset(_currentTarget);
+        float tx = _currentTarget.transform.position.x + targetOffset.x;
+        float ty = _currentTarget.transform.position.y + targetOffset.y;
+        float angle = Mathf.Atan2(ty - originY, tx - originX);
         // The origin x is mirrored by the sign of cos(angle), so the flash appears on the side
         // facing the target.
-        tox = _spriteOffset.x + origin.x * Mathf.Sign(Mathf.Cos(angle));
-        toy = _spriteOffset.y + origin.y;
-        GameObject probe = Instantiate(_particleShoot) as GameObject;
-        probe.transform.SetParent(gameObject.transform);
-        probe.transform.localPosition = new Vector3(tox, toy);
-        probe.name = "EnemyShootParticle";
-        var ps = probe.GetComponent<ParticleSystem>();
+        originX = _spriteOffset.x + origin.x * Mathf.Sign(Mathf.Cos(angle));
+        originY = _spriteOffset.y + origin.y;
+        GameObject particle = Instantiate(_particleShoot) as GameObject;
+        particle.transform.SetParent(gameObject.transform);
+        particle.transform.localPosition = new Vector3(originX, originY);
+        particle.name = "EnemyShootParticle";
+        var ps = particle.GetComponent<ParticleSystem>();
         ps.Play();
         ps.GetComponent<Renderer>().sortingLayerName = "Animations";
-        probe.AddComponent<ParticleAutoDestroy>();
+        particle.AddComponent<ParticleAutoDestroy>();
     }
 
     protected override void modifyBullet(GameObject bullet)

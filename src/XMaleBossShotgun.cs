@@ -42,12 +42,12 @@ public class XMaleBossShotgun : ShootBase
             GameObject particle = (GameObject)Instantiate(_particleShoot);
             Destroy(particle.GetComponent<AudioSource>());
             Destroy(particle, 0.016f);
-            GameObject particleh = (GameObject)Instantiate(_particleHit);
-            Destroy(particleh.GetComponent<AudioSource>());
-            Destroy(particleh, 0.016f);
-            GameObject particleb = (GameObject)Instantiate(_particleBlast);
-            Destroy(particleb.GetComponent<AudioSource>());
-            Destroy(particleb, 0.016f);
+            GameObject hitParticle = (GameObject)Instantiate(_particleHit);
+            Destroy(hitParticle.GetComponent<AudioSource>());
+            Destroy(hitParticle, 0.016f);
+            GameObject blastParticle = (GameObject)Instantiate(_particleBlast);
+            Destroy(blastParticle.GetComponent<AudioSource>());
+            Destroy(blastParticle, 0.016f);
         }
     }
 
@@ -96,23 +96,23 @@ public class XMaleBossShotgun : ShootBase
     public override void OnBeforeShoot(Vector3 origin)
     {
         //If you are trying to rotate the origin (particle spawn) instead of the entire object, do it here
-        float tox = gameObject.transform.position.x + _spriteOffset.x;
-        float toy = gameObject.transform.position.y + _spriteOffset.y;
-        Vector2 so2 = TargetFunctions.getSpriteOffset(_currentTarget);
-        float tx = _currentTarget.transform.position.x + so2.x;
-        float ty = _currentTarget.transform.position.y + so2.y;
-        float angle = Mathf.Atan2(ty - toy, tx - tox);
+        float originX = gameObject.transform.position.x + _spriteOffset.x;
+        float originY = gameObject.transform.position.y + _spriteOffset.y;
+        Vector2 targetOffset = TargetFunctions.getSpriteOffset(_currentTarget);
+        float tx = _currentTarget.transform.position.x + targetOffset.x;
+        float ty = _currentTarget.transform.position.y + targetOffset.y;
+        float angle = Mathf.Atan2(ty - originY, tx - originX);
         // Mirrors the origin toward the target the same way the SMG does.
-        tox = _spriteOffset.x + origin.x * Mathf.Sign(Mathf.Cos(angle));
-        toy = _spriteOffset.y + origin.y;
-        GameObject probe = Instantiate(_particleShoot) as GameObject;
-        probe.transform.SetParent(gameObject.transform);
-        probe.transform.localPosition = new Vector3(tox, toy);
-        probe.name = "EnemyShootParticle";
-        var ps = probe.GetComponent<ParticleSystem>();
+        originX = _spriteOffset.x + origin.x * Mathf.Sign(Mathf.Cos(angle));
+        originY = _spriteOffset.y + origin.y;
+        GameObject particle = Instantiate(_particleShoot) as GameObject;
+        particle.transform.SetParent(gameObject.transform);
+        particle.transform.localPosition = new Vector3(originX, originY);
+        particle.name = "EnemyShootParticle";
+        var ps = particle.GetComponent<ParticleSystem>();
         ps.Play();
         ps.GetComponent<Renderer>().sortingLayerName = "Animations";
-        probe.AddComponent<ParticleAutoDestroy>();
+        particle.AddComponent<ParticleAutoDestroy>();
 
         gameObject.GetComponent<EnemyAIBase>().StopAndFire();
         // The hold pose plays only on the first shot of a burst, so the second shot does not
@@ -129,17 +129,17 @@ public class XMaleBossShotgun : ShootBase
     /// </summary>
     protected override void singleShot(float multi, Vector3 origin, Vector3 lastTargetLoc)
     {
-        GameObject probe = Instantiate(_particleShoot) as GameObject;
-        probe.transform.position = lastTargetLoc;
+        GameObject marker = Instantiate(_particleShoot) as GameObject;
+        marker.transform.position = lastTargetLoc;
         // Parented to the boss's parent rather than the boss, so the marker stays at the target
         // spot while the boss moves.
-        probe.transform.SetParent(gameObject.transform.parent);
-        probe.name = "EnemyShootParticle";
-        probe.SetScale(2, 2, 2);
-        var ps = probe.GetComponent<ParticleSystem>();
+        marker.transform.SetParent(gameObject.transform.parent);
+        marker.name = "EnemyShootParticle";
+        marker.SetScale(2, 2, 2);
+        var ps = marker.GetComponent<ParticleSystem>();
         ps.Play();
         ps.GetComponent<Renderer>().sortingLayerName = "Animations";
-        probe.AddComponent<ParticleAutoDestroy>();
+        marker.AddComponent<ParticleAutoDestroy>();
 
         StartCoroutine(explosion(lastTargetLoc));
         PlayShootAnimator("ShotAttack");
@@ -161,20 +161,20 @@ public class XMaleBossShotgun : ShootBase
                 // Passes null as the bullet because this damage comes from no projectile.
                 c.GetComponent<Entity>().TakeDamage(Damage, null, gameObject);
 
-                GameObject obj = (GameObject)Instantiate(_particleHit, gameObject.transform.position, gameObject.transform.rotation);
-                obj.transform.SetParent(c.transform);
-                obj.transform.localPosition = TargetFunctions.getSpriteOffset(c.gameObject);
-                obj.name = "BulletDestroyParticle";
-                Destroy(obj, 3);
+                GameObject hitParticle = (GameObject)Instantiate(_particleHit, gameObject.transform.position, gameObject.transform.rotation);
+                hitParticle.transform.SetParent(c.transform);
+                hitParticle.transform.localPosition = TargetFunctions.getSpriteOffset(c.gameObject);
+                hitParticle.name = "BulletDestroyParticle";
+                Destroy(hitParticle, 3);
                 // Knockback is applied from the hit particle, which sits on the victim's sprite
                 // offset.
-                DoKnockback(obj, c.gameObject, 4f, 4f, 0.3f);
+                DoKnockback(hitParticle, c.gameObject, 4f, 4f, 0.3f);
             }
         }
-        GameObject probe = (GameObject)Instantiate(_particleBlast, targetLoc, new Quaternion());
-        probe.name = "EnergyBlastParticle";
-        probe.SetScale(1.75f, 1.75f, 1.75f);
-        Destroy(probe, 3);
+        GameObject blast = (GameObject)Instantiate(_particleBlast, targetLoc, new Quaternion());
+        blast.name = "EnergyBlastParticle";
+        blast.SetScale(1.75f, 1.75f, 1.75f);
+        Destroy(blast, 3);
     }
 
     /// <summary>
