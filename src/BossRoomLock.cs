@@ -22,8 +22,8 @@ public class BossRoomLock : MonoBehaviour
         // The polling loop starts after a 3 s delay so the room is not checked while the level is
         // still settling.
         StartCoroutine(doorLocks());
-        foreach(var x in BossUnits)
-            x.SetActive(false);
+        foreach(var unit in BossUnits)
+            unit.SetActive(false);
         _bossLife = GameObject.Find("CanvasUI").transform.Find("BossLife").gameObject;
         _bossLife.SetActive(false);
     }
@@ -105,12 +105,12 @@ public class BossRoomLock : MonoBehaviour
             gameObject.GetComponent<RoomBehaviour>().SetDoorsEnabled(false);
             // Survivors are hidden and their shooters disabled, so the boss reappears from a clean
             // state on the next lock.
-            foreach(var x in BossUnits)
+            foreach(var unit in BossUnits)
             {
-                x.SetActive(false);
-                ShootBase[] sb = x.GetComponentsInChildren<ShootBase>();
-                foreach(var y in sb)
-                    y.enabled = false;
+                unit.SetActive(false);
+                ShootBase[] shoots = unit.GetComponentsInChildren<ShootBase>();
+                foreach(var shoot in shoots)
+                    shoot.enabled = false;
             }
             _isAnimating = false;
             _bossLife.SetActive(false);
@@ -137,11 +137,11 @@ public class BossRoomLock : MonoBehaviour
             yield return new WaitForSeconds(1f);
             gameObject.GetComponent<RoomBehaviour>().SetDoorsEnabled(true);
             yield return new WaitForSeconds(2f);
-            foreach(var x in BossUnits)
+            foreach(var unit in BossUnits)
             {
                 // Only the teleport effect plays here. The units stay inactive until endWarning
                 // enables them.
-                GameObject particle = Instantiate(_spawnParticle, x.transform.position, new Quaternion()) as GameObject;
+                GameObject particle = Instantiate(_spawnParticle, unit.transform.position, new Quaternion()) as GameObject;
                 particle.SetScale(1.7f, 1.7f, 1.7f);
                 AudioManager.Instance.PlayOneShot((AudioClip)AssetManager.Instance.Load("Audio/teleportin"), 1f);
             }
@@ -154,17 +154,17 @@ public class BossRoomLock : MonoBehaviour
         yield return new WaitForSeconds(2.5f);
         // Each unit becomes the life-bar target in turn, so with several units the bar ends up
         // tracking the last one in the list.
-        foreach(var x in BossUnits)
+        foreach(var unit in BossUnits)
         {
-            x.SetActive(true);
-            ShootBase[] sb = x.GetComponentsInChildren<ShootBase>();
-            foreach(var y in sb)
+            unit.SetActive(true);
+            ShootBase[] shoots = unit.GetComponentsInChildren<ShootBase>();
+            foreach(var shoot in shoots)
             {
-                y.enabled = true;
-                y.Reinitialize();
+                shoot.enabled = true;
+                shoot.Reinitialize();
             }
             _bossLife.SetActive(true);
-            _bossLife.GetComponent<BossLifeHandler>().SetTarget(x);
+            _bossLife.GetComponent<BossLifeHandler>().SetTarget(unit);
         }
         // The Warning object is looked up again, since it may no longer exist when this runs.
         if(GameObject.Find("CanvasTransition").transform.Find("Warning"))
