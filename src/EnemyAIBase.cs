@@ -201,11 +201,11 @@ public class EnemyAIBase : MonoBehaviour {
   }
   
   protected void playAnimation(string anim) {
-    bool notDeath = anim != "Death";
-    // notDeath ends up true only when a non-death animation is asked for while the Entity is dead.
-    notDeath = notDeath && (gameObject.GetComponent<Entity>() && gameObject.GetComponent<Entity>().IsDead());
+    bool blocked = anim != "Death";
+    // blocked ends up true only when a non-death animation is asked for while the Entity is dead.
+    blocked = blocked && (gameObject.GetComponent<Entity>() && gameObject.GetComponent<Entity>().IsDead());
     
-    if (notDeath) { // cant animate if dead, allow death anim to play if called
+    if (blocked) { // cant animate if dead, allow death anim to play if called
       return;
     }
 
