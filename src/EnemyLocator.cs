@@ -82,7 +82,7 @@ public class EnemyLocator : MonoBehaviour {
     Vector2 edgeOfView(Vector2 rect, float deg) {
         float PI = Mathf.PI;
         float pi2 = PI * 2.0f;
-        float radian = 0.017453292f * deg;
+        float radian = Mathf.Deg2Rad * deg;
         while(radian < -PI) {
             radian += pi2;
         }
