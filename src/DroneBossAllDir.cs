@@ -143,9 +143,9 @@ public class DroneBossAllDir : ShootBase
         bullet.GetComponent<Animator>().runtimeAnimatorController = _bulletAnimator;
         bullet.gameObject.SetScale(1.5f, 1.5f, 1.5f);
 		
-		ParticleSystem _particle = bullet.GetComponentInChildren<ParticleSystem>();
-        _particle.startColor = Color.white;
-        var em = _particle.emission;
+		ParticleSystem particle = bullet.GetComponentInChildren<ParticleSystem>();
+        particle.startColor = Color.white;
+        var em = particle.emission;
         em.enabled = false;
 
         AudioManager.Instance.PlayOneShot(_fireAudio, 0.5f);

@@ -98,14 +98,14 @@ public class DroneBossLaser : ShootBase
     }
     protected override void modifyBullet( GameObject bullet )
     {
-        ParticleSystem _particle = bullet.GetComponentInChildren<ParticleSystem>();
-        var em = _particle.emission;
+        ParticleSystem particle = bullet.GetComponentInChildren<ParticleSystem>();
+        var em = particle.emission;
         // Each bullet gets a dense red trail: 16 particles per second, 0.85 s lifetime and size
         // 1.5.
         em.rate = new ParticleSystem.MinMaxCurve(16);
-        _particle.startColor = new Color(1f, 0f, 0f, 1f);
-        _particle.startLifetime = 0.85f;
-        _particle.startSize = 1.5f;
+        particle.startColor = new Color(1f, 0f, 0f, 1f);
+        particle.startLifetime = 0.85f;
+        particle.startSize = 1.5f;
 
         GameObject trail = bullet.transform.Find("Glow").gameObject;
         trail.SetColor(0, 0, 0, 128);
