@@ -107,8 +107,8 @@ public class XMaleBossAI : EnemyAIBase
                 // _forcedJump is set at once so later ticks cannot queue another jump before the
                 // delayed call runs.
                 _forcedJump = true;
-                var dp = _isFiring ? 0.5f : 0.016f;
-                LeanTween.delayedCall(dp, () => {          // duhe pause hud boss sum shootin
+                var delay = _isFiring ? 0.5f : 0.016f;
+                LeanTween.delayedCall(delay, () => {          // duhe pause hud boss sum shootin
                     if (_isFiring) {
                         _waitCount++;
                         // If firing is still going on after 10 delayed checks, firing is cleared.
