@@ -341,11 +341,11 @@ public class VisionMesh : MonoBehaviour
 		_curTime = Timeout;
 		_currentTarget = go;
 
-		GameObject ne = GameObject.Instantiate(AssetManager.Instance.Load("YellowExplosion"), gameObject.transform.position, gameObject.transform.rotation) as GameObject;
-		ParticleSystem ps = ne.GetComponent<ParticleSystem>();
+		GameObject lockFlash = GameObject.Instantiate(AssetManager.Instance.Load("YellowExplosion"), gameObject.transform.position, gameObject.transform.rotation) as GameObject;
+		ParticleSystem ps = lockFlash.GetComponent<ParticleSystem>();
 		ps.Play();
 		ps.GetComponent<Renderer>().sortingLayerName = "Animations";
-		ne.AddComponent<ParticleAutoDestroy>();
+		lockFlash.AddComponent<ParticleAutoDestroy>();
 
 
 		// The lock flash is parented to the target so it follows it.
