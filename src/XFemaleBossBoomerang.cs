@@ -168,13 +168,13 @@ public class XFemaleBossBoomerang : ShootBase
 		this.StartCoroutine (this.spin (pObj, bullet.GetComponent<CollisionControl2D> ().GetVelocity ().x));
 	}
 
-	IEnumerator spin (GameObject obj, float vel)
+	IEnumerator spin (GameObject spinner, float vel)
 	{
 		// Ends once the spinner is destroyed along with its projectile.
-		while (obj != null) {
-			Vector3 pRotation = obj.transform.eulerAngles;
+		while (spinner != null) {
+			Vector3 pRotation = spinner.transform.eulerAngles;
 			pRotation.z += 6 * Mathf.Sign (vel);
-			obj.transform.eulerAngles = pRotation;
+			spinner.transform.eulerAngles = pRotation;
 			yield return new WaitForEndOfFrame ();
 		}
 	}
