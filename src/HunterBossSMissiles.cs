@@ -115,8 +115,7 @@ public class HunterBossSMissiles : ShootBase {
 	/// </summary>
 	protected override void singleShot(float multi,Vector3 origin,Vector3 lastTargetLoc) {
 		for(int i=0;i<1;i++) {
-			Vector3 tLoc = lastTargetLoc;
-			StartCoroutine(launchRocket(tLoc));
+			StartCoroutine(launchRocket(lastTargetLoc));
 		}
 	}
 	IEnumerator launchRocket(Vector3 targetLoc) {
