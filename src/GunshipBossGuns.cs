@@ -122,7 +122,7 @@ public class GunshipBossGuns : ShootBase {
 
     override protected void modifyBullet(GameObject bullet) {
         // Rotation of -π/2 rad matches the -90° SpriteAngle set below.
-        bullet.transform.RotateAroundLocal(Vector3.forward, -1.5707964f);
+        bullet.transform.RotateAroundLocal(Vector3.forward, -Mathf.PI / 2);
         bullet.GetComponent<Bullet>().SpriteAngle = -90f;
         bullet.GetComponent<SpriteRenderer>().sprite = _spriteBullet;
         bullet.GetComponent<Animator>().enabled = true;

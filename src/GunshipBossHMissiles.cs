@@ -138,7 +138,7 @@ public class GunshipBossHMissiles : ShootBase {
         em.rate = new ParticleSystem.MinMaxCurve(10);
         particle.startLifetime = 1.55f;
         particle.startSize = 1.55f;
-        bullet.transform.RotateAroundLocal(Vector3.forward, -1.5707964f);
+        bullet.transform.RotateAroundLocal(Vector3.forward, -Mathf.PI / 2);
         bullet.GetComponent<Bullet>().SpriteAngle = -90f;
         bullet.GetComponent<SpriteRenderer>().sprite = _spriteBullet;
         AudioManager.Instance.PlayOneShot(_fireAudio, 0.5f);
