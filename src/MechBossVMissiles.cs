@@ -130,8 +130,8 @@ public class MechBossVMissiles : ShootBase
 		Animator anim = this.gameObject.GetComponent<Animator> ();
 		// The rocket animation is skipped while a charge state plays so it does not cut the charge
 		// short. The shot still fires.
-		bool doShoot = !(anim.GetCurrentAnimatorStateInfo (0).IsName ("IdleCharge") || anim.GetCurrentAnimatorStateInfo (0).IsName ("ChargeIdle"));
-		if (doShoot) {
+		bool angry = !(anim.GetCurrentAnimatorStateInfo (0).IsName ("IdleCharge") || anim.GetCurrentAnimatorStateInfo (0).IsName ("ChargeIdle"));
+		if (angry) {
 			this.PlayShootAnimator ("Rockets");
 		}
 	}
@@ -155,7 +155,7 @@ public class MechBossVMissiles : ShootBase
 			ps.GetComponent<Renderer> ().sortingLayerName = "Animations";
 			pObj.AddComponent<ParticleAutoDestroy> ();
 
-			this.StartCoroutine (this.explosion (clusterTargetLoc));
+			this.StartCoroutine (this.launchRocket (clusterTargetLoc));
 		}
 	}
 
@@ -163,7 +163,7 @@ public class MechBossVMissiles : ShootBase
 	/// Spawns the rocket 25 units above the boss after a one-second warning, so the marker shows
 	/// before impact.
 	/// </summary>
-	IEnumerator explosion (Vector3 targetLoc)
+	IEnumerator launchRocket (Vector3 targetLoc)
 	{
 		yield return new WaitForSeconds (1f);
 		// Waits while the component is disabled, so a paused boss holds its pending rockets
@@ -174,11 +174,11 @@ public class MechBossVMissiles : ShootBase
 		
 		// Offsetting the spawn x by up to ±5 makes the rockets fall at a slant rather than
 		// straight down.
-		float x_vel = targetLoc.x + UnityEngine.Random.Range (-5f, 5f);
-		float y_vel = this.gameObject.transform.position.y + +25f;
-		float angle = Mathf.Atan2 (targetLoc.y - y_vel, targetLoc.x - x_vel);
+		float spawn_x = targetLoc.x + UnityEngine.Random.Range (-5f, 5f);
+		float spawn_y = this.gameObject.transform.position.y + 25f;
+		float angle = Mathf.Atan2 (targetLoc.y - spawn_y, targetLoc.x - spawn_x);
 		
-		GameObject bullet = (GameObject)Instantiate (this._bulletPrefab, new Vector3 (x_vel, y_vel, 0f), this.transform.rotation);
+		GameObject bullet = (GameObject)Instantiate (this._bulletPrefab, new Vector3 (spawn_x, spawn_y, 0f), this.transform.rotation);
 		bullet.transform.SetParent (GameObject.Find ("GameStage").transform);
 		bullet.transform.RotateAroundLocal (Vector3.forward, -90f * Mathf.Deg2Rad);
 		CollisionControl2D cc2d = bullet.GetComponent<CollisionControl2D> ();
