@@ -42,7 +42,7 @@ public class AudioManager : MonoBehaviour
 	private void Start()
 	{
 		// Removes all existing sources, then builds one music source and six effect sources.
-		foreach (AudioSource audioSource in base.gameObject.GetComponentsInChildren<AudioSource>())
+		foreach (AudioSource audioSource in gameObject.GetComponentsInChildren<AudioSource>())
 		{
 			if (audioSource != _bgm)
 			{
@@ -52,14 +52,14 @@ public class AudioManager : MonoBehaviour
 		_audioSources = new List<AudioSource>();
 		if (_bgm == null)
 		{
-			_bgm = base.gameObject.AddComponent<AudioSource>();
+			_bgm = gameObject.AddComponent<AudioSource>();
 		}
-		_audioSources.Add(base.gameObject.AddComponent<AudioSource>());
-		_audioSources.Add(base.gameObject.AddComponent<AudioSource>());
-		_audioSources.Add(base.gameObject.AddComponent<AudioSource>());
-		_audioSources.Add(base.gameObject.AddComponent<AudioSource>());
-		_audioSources.Add(base.gameObject.AddComponent<AudioSource>());
-		_audioSources.Add(base.gameObject.AddComponent<AudioSource>());
+		_audioSources.Add(gameObject.AddComponent<AudioSource>());
+		_audioSources.Add(gameObject.AddComponent<AudioSource>());
+		_audioSources.Add(gameObject.AddComponent<AudioSource>());
+		_audioSources.Add(gameObject.AddComponent<AudioSource>());
+		_audioSources.Add(gameObject.AddComponent<AudioSource>());
+		_audioSources.Add(gameObject.AddComponent<AudioSource>());
 	}
 
 	public void PlayOneShot(AudioClip clip, float volume = 1f)
@@ -76,7 +76,7 @@ public class AudioManager : MonoBehaviour
 	{
 		if (_bgm == null)
 		{
-			_bgm = base.gameObject.AddComponent<AudioSource>();
+			_bgm = gameObject.AddComponent<AudioSource>();
 		}
 		// The clip, loop and volume are set even while muted, so ToggleSound can start it later.
 		_bgm.clip = clip;
@@ -123,7 +123,7 @@ public class AudioManager : MonoBehaviour
 		}
 		if (free == null)
 		{
-			free = base.gameObject.AddComponent<AudioSource>();
+			free = gameObject.AddComponent<AudioSource>();
 			_audioSources.Add(free);
 		}
 		return free;

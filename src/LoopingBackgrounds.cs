@@ -19,19 +19,19 @@ public class LoopingBackgrounds : MonoBehaviour
 	private void Start()
 	{
 		_camera = GameObject.FindGameObjectWithTag("MainCamera");
-		if (base.gameObject.transform.parent != null)
+		if (gameObject.transform.parent != null)
 		{
 			// The parent's scale stretches both the period and the threshold, so scaled tiles
 			// still join without gaps.
-			_scaleX = base.gameObject.transform.parent.localScale.x;
-			_scaleY = base.gameObject.transform.parent.localScale.y;
+			_scaleX = gameObject.transform.parent.localScale.x;
+			_scaleY = gameObject.transform.parent.localScale.y;
 		}
 	}
 
 	private void Update()
 	{
-		Vector3 position = base.gameObject.transform.position;
-		float offsetX = _camera.transform.position.x - base.gameObject.transform.position.x;
+		Vector3 position = gameObject.transform.position;
+		float offsetX = _camera.transform.position.x - gameObject.transform.position.x;
 		// With scale 1, a camera 64 units to the right moves the tile 128 units right, past its
 		// neighbour.
 		if (offsetX >= 64f * _scaleX)
@@ -42,7 +42,7 @@ public class LoopingBackgrounds : MonoBehaviour
 		{
 			position.x -= 128f * _scaleX;
 		}
-		float offsetY = _camera.transform.position.y - base.gameObject.transform.position.y;
+		float offsetY = _camera.transform.position.y - gameObject.transform.position.y;
 		if (offsetY >= 36f * _scaleY)
 		{
 			position.y += 72f * _scaleY;
@@ -51,6 +51,6 @@ public class LoopingBackgrounds : MonoBehaviour
 		{
 			position.y -= 72f * _scaleY;
 		}
-		base.gameObject.transform.position = position;
+		gameObject.transform.position = position;
 	}
 }
