@@ -99,7 +99,7 @@ public class AchievementManager
 	private void initAchievements()
 	{
 		_achievements = new Dictionary<string, AchievementData>();
-		AchievementData achievementData = default(AchievementData);
+		AchievementData achievementData = new AchievementData();
 		achievementData.id = "Eliminate";
 		achievementData.name = "Eliminate Enemies";
 		achievementData.description = "A lot of enemies.";
